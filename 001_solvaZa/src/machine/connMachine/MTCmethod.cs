@@ -1,0 +1,13 @@
+namespace solvaZa.machine.connMachine
+{
+    public interface MTCmethod
+    {
+        /// <summary>
+        /// Returns the connection state as an int.
+        /// </summary>
+        int getStateMTC();
+
+        void killer();
+
+    }
+}
