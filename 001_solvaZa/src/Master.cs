@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
-using Ttsman;
+using static solvaZa.Ttsman;
 using solvaZa.socketIP;
 using System.IO;
 using System.Net;
@@ -858,7 +858,7 @@ namespace solvaZa
 
         public string getType()
         {
-            return A_parm.p4_conv(i_mast);
+            return A_parm.p4_conv(A_parm.p4_let(i_mast));
         }
         public string getDesc()
         {

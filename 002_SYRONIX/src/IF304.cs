@@ -116,7 +116,7 @@ namespace SYRONIX
                 {
 
                     string[] lineUri0 = url.Split(new char[] { '/', '/' });
-                    var lineUri = lineUri0[2].Split(':', StringSplitOptions.None);
+                    var lineUri = lineUri0[2].Split(new char[] { ':' }, StringSplitOptions.None);
                     this.textBox_IP.Text = lineUri[0];
                     if (isMachineConn)
                         this.textBox_IP.BackColor = Color.GreenYellow;
@@ -140,7 +140,7 @@ namespace SYRONIX
                     // configuration instead.
                     url = confIP.getIp();
                     string[] lineUri0 = url.Split(new char[] { '/', '/' });
-                    var lineUri = lineUri0[2].Split(':', StringSplitOptions.None);
+                    var lineUri = lineUri0[2].Split(new char[] { ':' }, StringSplitOptions.None);
                     this.textBox_IP.Text = lineUri[0];
 
                     if (isBlink)

@@ -1,6 +1,5 @@
 using solvaZa.machine.connMachine;
 using solvaZa.machine.opcClient;
-using solvaZa.machine.plcManager;
 using solvaZa.objectTTS.DB;
 using solvaZa.objectTTS.StructDat;
 using solvaZa.objectTTS.Util;

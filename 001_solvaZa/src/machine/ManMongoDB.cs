@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using solvaZa.machine.connMachine;
 using solvaZa.objectTTS;
+using DB = solvaZa.objectTTS.DB;
 using MongoDB.Bson;
 using MongoDB.Driver;
 

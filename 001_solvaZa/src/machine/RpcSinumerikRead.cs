@@ -18,6 +18,46 @@ namespace solvaZa.machine
         public RpcSinumerikRead()
 		{}
 
+		/// <summary>
+		/// Asks SinuCom for every variable of the request; the replies come through RxVARxH, and exit
+		/// leaves WAIT with 0 once all arrived or -2 after the timer
+		/// </summary>
+		public void startRead(connMachine.StructRPC structRPC)
+		{
+			numReq = structRPC.requestRPC.Count;
+			responseRPC = new string[numReq];
+			for (int i = 0; i < numReq; i++) responseRPC[i] = "";
+			response = "";
+			exit = WAIT;
+			if (m_Machine == null)
+			{
+				m_Machine = new SINCOM.Machine();
+				m_Machine.RxVARxH += new SINCOM._IMachineEvents_RxVARxHEventHandler(RxVARxH);
+			}
+			// a timer still running from an earlier read would end this one
+			try
+			{
+				if (thTimerRcp != null && thTimerRcp.IsAlive) thTimerRcp.Abort();
+			}
+			catch (System.Exception) { }
+			timerRcp = new WorkerTimer(this);
+			thTimerRcp = new Thread(new ThreadStart(timerRcp.runTimer));
+			thTimerRcp.Name = "RPC timer " + structRPC.machineID;
+			thTimerRcp.IsBackground = true;
+			thTimerRcp.Start();
+			try
+			{
+				for (int i = 0; i < numReq; i++)
+				{
+					m_Machine.RxVAR(i + 1, 0, structRPC.machineID, structRPC.requestRPC[i]);
+				}
+			}
+			catch (System.Exception)
+			{
+				exit = -1;
+			}
+		}
+
 		private class WorkerTimer
 		{
 			RpcSinumerikRead read = null;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using solvaZa.socketIP ;
 using System.Threading;
-using solvaZa.controller;
 
 namespace solvaZa.manFTP {
 public class FunctionFTP {

@@ -7,7 +7,6 @@ using solvaZa.objectTTS.WebServer;
 using solvaZa.objectTTS.Util;
 using solvaZa.userTTS;
 using solvaZa.objectTTS.OPC;
-using solvaZa.objectTTS.MTCON;
 using System.Collections.Generic;
 
 
@@ -319,7 +318,7 @@ namespace solvaZa.objectTTS {
              stm.setAdd(add+"");
              stm.position = k+"";
              stm.application = "0";
-             stm.type = tF.p4_conv(add);
+             stm.type = tF.p4_conv(tF.p4_let(add));
              stm.desc = tF.p4_letd(add);
              stm.confM = "0";
              if (tF.p3_let(add, 1))

@@ -87,6 +87,7 @@ namespace solvaZa.userTTS
         {
             structIniDB = new StructIniDB();
             structIniVAC = new StructIniVAC();
+            structIniWebServer = new StructIniWebServer();
             parmUser = new ArrayList();
             specialParm = new SpeialParm();
             enviroProp = new PropertiesTTS();

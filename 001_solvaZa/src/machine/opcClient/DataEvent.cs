@@ -172,10 +172,8 @@ namespace solvaZa.machine.opcClient
             iOPCServerName = (String)conFig[1];
             groupOPC = (ArrayList)conFig[2];
             // watchdog
-            Type catype = Type.GetTypeFromCLSID(new Guid("28E68F9A-8D75-11D1-8DC3-3C302A000000"));
-            // Creates the DA Automation server object from its CLSID. This throws here if that COM
-            // class is not registered on the machine.
-            opcTTS = (OPCAutomation.OPCServer)Activator.CreateInstance(catype);
+            // Built directly: creating it by CLSID (Type.GetTypeFromCLSID) aborts Mono.
+            opcTTS = new OPCAutomation.OPCServer();
             // set Client Name
             opcTTS.ClientName = nameClient;
             // create watchdog
