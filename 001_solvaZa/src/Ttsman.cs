@@ -177,8 +177,8 @@ namespace solvaZa
             sm.slaveV = A_parm.letV(i);
             actM[i] = true;
             sesM[i] = session;
-            // Parameter A holds the address of the master.
-            IPTTS[i] = new Master(sm.mParm[0], sm, logSys, session, A_parm, i);
+            // Parameter A holds the address of the master, G its port.
+            IPTTS[i] = new Master(sm.mParm[0], sm, logSys, session, A_parm, i, A_parm.p_convG(i));
         }
         public void actAllMasters()
         {
@@ -352,6 +352,10 @@ namespace solvaZa
             }
             public void runTts()
             {
+                // The user's handlers reach the engine through strTTS, which holds it only once
+                // the constructor has returned.
+                while (end_thr && man.strTTS.getTtsManInst() != man)
+                    Thread.Sleep(thrTime);
                 while (end_thr)
                 {
                     while (end_thr && !hBufMast.isEmpty())
@@ -366,7 +370,11 @@ namespace solvaZa
                                 Console.Out.WriteLine(man.logSys.letDate() + vocab[DefConst.loc, 11] + " " + e.Message);
                         }
                     }
-                    man.checkState(++tick * thrTime >= 10000);
+                    try
+                    {
+                        man.checkState(++tick * thrTime >= 10000);
+                    }
+                    catch (Exception) { }
                     if (tick * thrTime >= 10000) tick = 0;
                     Thread.Sleep(thrTime);
                 }
