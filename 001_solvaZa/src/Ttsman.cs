@@ -138,8 +138,8 @@ namespace solvaZa
             // The parameter builder reaches the engine and its store only through Parmup.
             PARMUP.ext_buildp(this, new ArrayList());
             PARMUP.let_parm(A_parm, new ArrayList());
-            if (!fl_extpar)
-                A_parm.loadParm(vPathFile);
+            if (!fl_extpar && A_parm.loadParm(vPathFile))
+                REC_PARM.pak_parm();
             strTTS.RD_parm(strTTS.getParmBuild());
             for (int i = 0; i < maCHine.Count; i++)
             {
