@@ -8,7 +8,6 @@ namespace SYRONIX
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
             Application.Run(new IF304());
         }
     }
