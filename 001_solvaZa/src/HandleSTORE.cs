@@ -602,6 +602,8 @@ namespace solvaZa {
 					
 					}
 				}
+				// file pronto: i dati arrivati intanto sulla connessione dati attendono nel buffer
+				handleSTORE.setFunction(14);
 			}
 			private void requestPUTstart() {
 				
@@ -619,7 +621,7 @@ namespace solvaZa {
 						while(!handleSTORE.handBufDATASTORE.isEmpty()) {
 							string bufRec = (string)handleSTORE.handBufDATASTORE.ReadBuf();
 							if (handleSTORE.handObj.typeFile.Equals("A")) {
-								handleSTORE.writerBk.WriteLine(bufRec);
+								handleSTORE.writerBk.Write(bufRec);
 								handleSTORE.writerBk.Flush();
 							}
 							else {

@@ -112,7 +112,7 @@ namespace SYRONIX
             try
             {
 
-                if (objMan != null)
+                if (objMan != null && url.Length > 0)
                 {
 
                     string[] lineUri0 = url.Split(new char[] { '/', '/' });
@@ -136,8 +136,8 @@ namespace SYRONIX
                 }
                 else
                 {
-                    // Before the first connection event the address comes from the stored
-                    // configuration instead.
+                    // Before the first connection event, and after Set IP until the next one, the
+                    // address comes from the stored configuration instead.
                     url = confIP.getIp();
                     string[] lineUri0 = url.Split(new char[] { '/', '/' });
                     var lineUri = lineUri0[2].Split(new char[] { ':' }, StringSplitOptions.None);

@@ -477,9 +477,8 @@ namespace solvaZa.machine
                                         NewRecordData newRecordData = new NewRecordData();
                                         newRecordData.userID = Convert.ToInt32(cFrameData.Substring(off, 10), 16).ToString();
                                         DateTime dataTime = DateTime.Parse("2000-01-02 00:00:00");
-                                        // The 4-byte field is added as ticks × 1000, meaning units
-                                        // of 100 µs, counted from 2000-01-02.
-                                        long ticTime = dataTime.Ticks + Convert.ToInt64(cFrameData.Substring((off + 10), 8), 16) * 1000;
+                                        // The 4-byte field counts seconds from 2000-01-02.
+                                        long ticTime = dataTime.Ticks + Convert.ToInt64(cFrameData.Substring((off + 10), 8), 16) * TimeSpan.TicksPerSecond;
                                         DateTime dTime = new DateTime(ticTime);
                                         newRecordData.dataTime = dTime.ToString("dd-MM-yyyy HH:mm:ss");
                                         newRecordData.backupCode = cFrameData.Substring(off + 18, 2);

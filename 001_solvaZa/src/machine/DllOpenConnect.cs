@@ -57,7 +57,7 @@ namespace solvaZa.machine
             try
             {
                 // Relative path, resolved against the process working directory.
-                string filePath = "OPConnect\\OPC32\\OpenCRead.exe";
+                string filePath = "OPConnect/OPC32/OpenCRead.exe";
                 procOPC = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 string argument = "";
@@ -101,8 +101,8 @@ namespace solvaZa.machine
         /// </summary>
         private void ReadOPCHandler(object sendingProcess, DataReceivedEventArgs outLine)
         {
-            // Data is null for the end-of-stream event, so a null entry can be added.
-            structOPC.responseOPC.Add(outLine.Data);
+            // Data is null for the end-of-stream event: it is no value of the table.
+            if (outLine.Data != null) structOPC.responseOPC.Add(outLine.Data);
         }
         /// <summary>
         /// Sends a program to the controller; url is "path|id" or just a path. Returns true only on
@@ -127,7 +127,7 @@ namespace solvaZa.machine
                         path = url.Substring(0, pp);
                         idprg = url.Substring(pp + 1);
                     }
-                    string filePath = "OPConnect\\\\OPC32\\\\OpenCRead.exe";
+                    string filePath = "OPConnect/OPC32/OpenCRead.exe";
                     procOPC = new Process();
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     string argument = "";

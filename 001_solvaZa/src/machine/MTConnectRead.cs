@@ -13,8 +13,8 @@ namespace solvaZa.machine
         private DataMTConnect dataCon = null;
         public connMachine.StructMTC structMTC = null;
         /// <summary>
-        /// Link state read by getStatCon: 0 after data arrives, 1 once the buffer is found empty, 2
-        /// until either has happened.
+        /// Link state read by getStatCon: 0 after data arrives, 1 from the check after the buffer
+        /// is found empty, 2 until either has happened.
         /// </summary>
         private int stateCon = 2;
 
@@ -62,13 +62,15 @@ namespace solvaZa.machine
 
         public int getStatCon()
         {
-            // Requires StartRead to have set structMTC; an empty buffer overrides the healthy
-            // state until new data arrives.
+            // Requires StartRead to have set structMTC; the state stands for this check (extractMTC
+            // has just drained the buffer), and an empty buffer makes the next check report 1
+            // unless new data arrives before it.
+            int state = stateCon;
             if (structMTC.hbufMtc.isEmpty())
             {
                 stateCon = 1;
             }
-            return stateCon;
+            return state;
         }
 
      

@@ -563,7 +563,7 @@ namespace solvaZa.machine
 			List<string> fieldL = new List<string>();
 			try
 			{
-				fieldL = (List<string>)Convert.ChangeType(fieldObj, typeof(DS));
+				fieldL = (List<string>)(object)fieldObj;
 			}
 			catch (Exception) { }
 			// Setting this flag restarts the worker's startup wait, so the first poll happens only
@@ -937,7 +937,7 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("SocketTCP"))
 				{
-					bool resul = manSocketTCP.putSocket(outMach.ToString());
+					bool resul = manSocketTCP.putSocket(outMachIn.ToString());
 					return resul;
 				}
 				else if (conn.typeCon.Equals("HTTP_client"))
@@ -964,7 +964,7 @@ namespace solvaZa.machine
 			{
 				if (conn.typeCon.Equals("File_RW"))
 				{
-					bool resul = manFtp.deleteFtp(url);
+					bool resul = manFile.deleteFtp(url);
 					return resul;
 				}
 				else if (conn.typeCon.Equals("FTP_client"))
@@ -981,6 +981,15 @@ namespace solvaZa.machine
 				{
 					bool resul = manPartProgram.abortUpLoad();
 					return resul;
+				}
+				else if (conn.typeCon.Equals("PostgreSQL") || conn.typeCon.Equals("SQlite") || conn.typeCon.Equals("MongoDB"))
+				{
+					// url is "field=value": the rows whose field holds value (as text) are deleted
+					int ip = url.IndexOf("=");
+					string idField = url.Substring(0, ip).Trim(), value = url.Substring(ip + 1).Trim();
+					if (conn.typeCon.Equals("PostgreSQL")) return manPostgreSQL.delPostgreSQL(idField, value);
+					if (conn.typeCon.Equals("SQlite")) return manSQlite.delSQlite(idField, value);
+					return manMongoDB.delMongoDB(idField, value);
 				}
 			}
 			catch (Exception) { }

@@ -48,6 +48,7 @@ namespace solvaZa.machine
                     extFile = fileName.Substring(ind + 1);
                 }
                 ftp = new FTPclient(mach.conn.ipserver, dir, mach.conn.user, mach.conn.passw);
+                ftp.setPassive(true);
             }
             else
                 SignalState.msgBox();

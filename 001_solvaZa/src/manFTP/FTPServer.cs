@@ -465,7 +465,7 @@ public class FTPServer
 				bool esito = handleSTORE.requestDELE(leftovers);
 				if (esito)
 				{
-					sesCTRL.txSocket("200 command Ok\r\n");
+					sesCTRL.txSocket("250 command Ok\r\n");
 				}
 				else
 				{
@@ -491,11 +491,10 @@ public class FTPServer
 		client.setStepCon(timeData);
 		client.setIsOneConn(true);
 		string name = "clientDATA" + handleSTORE.getHandID();
-		client.initialize(handleSTORE.getClientIP(), handleSTORE.getClientPort(), name, this);
-		client.startTimeout(timeDataSlow);
-		handleSTORE.setClientDATA(client);
 		string dirInDir = handleSTORE.getCurDir();
-		string sFileDir = "c:\\";
+		// radice del disco: "c:\" su Windows; su Linux (Mono) non ci sono dischi e la radice è "\" (MONO_IOMAP la porta a "/")
+		string root = (System.IO.Path.DirectorySeparatorChar == '\\') ? "c:\\" : "\\";
+		string sFileDir = root;
 		if (dirInDir.Length > 0)
 		{
 			sFileDir = dirInDir + "\\" + pathFile;
@@ -506,10 +505,14 @@ public class FTPServer
 			// cerca se nel nome è indicato il driver
 			if (sFileDir.IndexOf(":", 0, 2) == -1)
 			{
-				sFileDir = "c:\\" + pathFile;
+				sFileDir = root + pathFile;
 			}
 		}
 		handleSTORE.setFunctionDATA(request, sFileDir, pathFile, isFull);
+		// la connessione dati parte dopo la richiesta: conSock la legge appena connesso
+		client.initialize(handleSTORE.getClientIP(), handleSTORE.getClientPort(), name, this);
+		client.startTimeout(timeDataSlow);
+		handleSTORE.setClientDATA(client);
 	}
 	private void dataAnalizer(HandleSTORE handleSTORE, SocketTCP<FTPServer> clientTCP, string record)
 	{
@@ -608,9 +611,6 @@ public class FTPServer
 								case getFile: 
 									handleSTORE.setFunctionDATA(startGetFile, "", "", false);
 									break;
-                                case putFile:
-		                            handleSTORE.setFunctionDATA(startPutFile, "", "", false);
-                                    break;
 							}
 						}
 					}
@@ -695,6 +695,15 @@ public class FTPServer
 		if (sniffer != null) sniffer.killer();
 		sniffer = null;
 		endthr = false;
+		// chiude anche il server di controllo (porta 21) e gli HandleSTORE delle sessioni
+		try
+		{
+			if (serverCNTL != null) serverCNTL.killer();
+			for (int i = 0; i < listSTORE.Count; i++) ((HandleSTORE) listSTORE[i]).killer();
+		}
+		catch (System.Exception e)
+		{
+		}
 	}
 }
 }

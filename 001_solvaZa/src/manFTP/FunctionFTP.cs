@@ -170,7 +170,7 @@ public class FunctionFTP {
             case runFun :
                 int state = -1 ;
                 if (!ftpClient.getPassive()) {
-                    sessionDATA.getState() ;
+                    state = sessionDATA.getState() ;
                 }
                 else {
                     state = clientTCPPasv.getState() ;
@@ -178,7 +178,8 @@ public class FunctionFTP {
                 if (state == 0) {
                     // The records to store are taken from the client's reply for this funID. While
                     // none are available, the state stays runFun and polling continues.
-                    listRecord = ftpClient.getReply(funPut, funID).replyRecord ;
+                    FTPClient.ReplyFun reply = ftpClient.getReply(funPut, funID) ;
+                    listRecord = (reply != null) ? reply.replyRecord : null ;
                     if ((listRecord != null)) {
                         for (int i = 0 ; i < listRecord.Count ; i++) {
                             string str = listRecord[i].ToString() ;

@@ -62,8 +62,8 @@ namespace solvaZa.manHTTP
    port = eport;
    handlePro = eHandlepro;
    try{
-    worDirectory = handlePro.workingDirHTTP + "\\";
-    phpDirectory = handlePro.phpDirHTTP + "\\";
+    worDirectory = handlePro.workingDirHTTP + System.IO.Path.DirectorySeparatorChar;
+    phpDirectory = handlePro.phpDirHTTP + System.IO.Path.DirectorySeparatorChar;
     handleUp = new HandleUp();
     handleUp.handClass = handlePro.handClassHTTP;
    }catch(Exception){

@@ -331,7 +331,7 @@ private Type clMan = null;
 
   private Process launchPro()
   {
-   string proAppPHP = pathPHP+"php-cgi.exe";
+   string proAppPHP = pathPHP+"php-cgi";
    Process process = new Process();
    System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
    System.Collections.Generic.IDictionary<string,string> eVar = startInfo.Environment;

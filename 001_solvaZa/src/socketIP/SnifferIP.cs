@@ -63,7 +63,10 @@ namespace solvaZa.socketIP
             }
             catch (Exception ex)
             {
-                // Any failure leaves a reader that loops on exceptions until killer is called.
+                // Any failure leaves a reader that loops on exceptions until killer is called: a
+                // socket already made (root on Linux, where receive-all fails) is closed, so its
+                // Receive fails instead of blocking for good.
+                if (sockCap != null) sockCap.Close();
                 System.Console.Out.WriteLine("Sniffer Fail No Administrator");
             }
         }

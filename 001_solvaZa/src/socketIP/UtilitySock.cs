@@ -21,10 +21,14 @@ namespace solvaZa.socketIP
         /// Returns the first IPv4 address of an Ethernet or Wi-Fi adapter that is up, scanning
         /// adapters in the order the OS lists them. An empty exLocalHost accepts the first such
         /// address; otherwise only an exact text match is returned. Returns null when nothing
-        /// matches.
+        /// matches. "127.0.0.1" or "localhost" gives the loopback address, as ServerTCP binds it.
         /// </summary>
         public IPAddress getLocalAd(string exLocalHost)
         {
+            if (exLocalHost.Equals("127.0.0.1") || exLocalHost.ToUpper().Equals("LOCALHOST"))
+            {
+                return IPAddress.Parse("127.0.0.1");
+            }
             UnicastIPAddressInformationCollection ipCollection = null;
             NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
             foreach (NetworkInterface n in adapters)

@@ -397,12 +397,12 @@ namespace solvaZa.machine.opcClient
                             if (clientOpc.sessionUA == null){
                                 clientOpc.taskConnUA = clientOpc.CreateClient();
                                 clientOpc.taskConnUA.Wait();
-                            }
 
-                            clientOpc.wrReadUA = new WorkerRead(clientOpc);
-                            clientOpc.thReadUA = new Thread(clientOpc.wrReadUA.runRead);
-                            clientOpc.thReadUA.Name = "Read Server nodes";
-                            clientOpc.thReadUA.Start();
+                                clientOpc.wrReadUA = new WorkerRead(clientOpc);
+                                clientOpc.thReadUA = new Thread(clientOpc.wrReadUA.runRead);
+                                clientOpc.thReadUA.Name = "Read Server nodes";
+                                clientOpc.thReadUA.Start();
+                            }
 
                         }catch (Exception exc){
                             string recordLog = clientOpc.mach.type + " " + clientOpc.nameClient + " " + ManOpc.vocabOP[19];

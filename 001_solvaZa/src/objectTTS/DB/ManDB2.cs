@@ -260,7 +260,7 @@ namespace solvaZa.objectTTS.DB
                             {
                                 nfi.NumberDecimalSeparator = ".";
                                 // Convertiamo il valore double
-                                double par = Convert.ToDouble(((Decimal)value[i]).ToString(df, nfi));
+                                double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi));
                                 this.commandDB.Parameters.Add(AddWithValue("@Parm" + i.ToString(), par));
                             }
                             else if (tipoCol.IndexOf("Timestamp") != -1)

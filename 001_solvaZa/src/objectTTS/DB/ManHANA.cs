@@ -308,7 +308,7 @@ namespace solvaZa.objectTTS.DB
                             {
                                 nfi.NumberDecimalSeparator = ".";
                                 // Convertiamo il valore double
-                                Double par = Convert.ToDouble(((Decimal)value[i]).ToString(df, nfi));
+                                Double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi));
                                 this.commandDB.Parameters.AddWithValue(colMiss[i], par);
                             }
                             else if (tipoCol.IndexOf("Timestamp") != -1)

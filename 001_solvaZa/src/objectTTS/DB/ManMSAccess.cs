@@ -240,7 +240,7 @@ namespace solvaZa.objectTTS.DB
                             {
                                 nfi.NumberDecimalSeparator = ".";
                                 // Convertiamo il valore double
-                                Double par = Convert.ToDouble(((Decimal)value[i]).ToString(df, nfi));
+                                Double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi));
                                 this.commandDB.Parameters.AddWithValue("@Parm" + i.ToString(), par);
                             }
                             else if (tipoCol.IndexOf("Timestamp") != -1)

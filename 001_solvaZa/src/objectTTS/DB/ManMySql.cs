@@ -181,7 +181,7 @@ namespace solvaZa.objectTTS.DB
                             else if (sType.IndexOf("Double") != -1)
                             {
                                 nfi.NumberDecimalSeparator = ".";
-                                double dValue = Convert.ToDouble(((decimal)value[index]).ToString(df, nfi));
+                                double dValue = Convert.ToDouble(Convert.ToDecimal(value[index]).ToString(df, nfi));
                                 commandDB.Parameters.AddWithValue("@Parm" + index.ToString(), dValue);
                             }
                             else if (sType.IndexOf("Timestamp") != -1)

@@ -180,7 +180,7 @@ namespace solvaZa.objectTTS.DB
                             else if (t.IndexOf("Double") != -1)
                             {
                                 nfi.NumberDecimalSeparator = ".";
-                                double x = Convert.ToDouble(((Decimal)value[rcol]).ToString(df, nfi));
+                                double x = Convert.ToDouble(Convert.ToDecimal(value[rcol]).ToString(df, nfi));
                                 commandDB.Parameters.AddWithValue("@Parm" + rcol.ToString(), x);
                             }
                             else if (t.IndexOf("Timestamp") != -1)

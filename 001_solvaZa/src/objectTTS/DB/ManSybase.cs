@@ -150,7 +150,7 @@ namespace solvaZa.objectTTS.DB
                                 commandDB.Parameters.AddWithValue(fields[i],(int)value[i]);
                             }else if(tp.IndexOf("Double") != -1){
                                 nfi.NumberDecimalSeparator = ".";
-                                double douValue = System.Convert.ToDouble(((decimal)value[i]).ToString(df,nfi));
+                                double douValue = System.Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df,nfi));
                                 commandDB.Parameters.AddWithValue(fields[i],douValue);
                             }else if(tp.IndexOf("Timestamp") != -1){
                                 commandDB.Parameters.AddWithValue(fields[i],value[i]);

@@ -202,7 +202,7 @@ namespace solvaZa.objectTTS.DB
                     value.Add(field[rcol].objField);
 
                     // Gestione del filtro WHERE (inizio aggiunta)
-                    string t = (columnTab[rcol + 1].objField).GetType().ToString();
+                    string t = field[rcol].objField.GetType().ToString();
                     if (t.IndexOf("String") != -1)
                     {
                         filter += field[rcol].nameField + " = '" + field[rcol].objField?.ToString()?.Replace("'", "''") + "' AND ";
@@ -210,7 +210,7 @@ namespace solvaZa.objectTTS.DB
                     else if (t.IndexOf("Double") != -1)
                     {
                         nfi.NumberDecimalSeparator = ".";
-                        double d = Convert.ToDouble(((Decimal)field[rcol].objField).ToString(df, nfi));
+                        double d = Convert.ToDouble(Convert.ToDecimal(field[rcol].objField).ToString(df, nfi));
                         filter += field[rcol].nameField + " = " + d + " AND ";
                     }
                     else if (t.IndexOf("Int32") != -1)

@@ -194,11 +194,11 @@ namespace solvaZa.objectTTS.Util
         {
             Dictionary<string, string> old = new Dictionary<string, string>();
             if (pre != null)
-                foreach (ArrayList r in pre)
+                foreach (IList r in pre)
                     foreach (FieldColumn f in r)
                         old[f.nameField] = f.objField?.ToString();
             ArrayList ret = new ArrayList();
-            foreach (ArrayList r in record)
+            foreach (IList r in record)
             {
                 ArrayList nr = new ArrayList();
                 foreach (FieldColumn f in r)

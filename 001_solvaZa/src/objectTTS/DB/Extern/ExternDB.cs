@@ -173,6 +173,7 @@ namespace solvaZa.objectTTS.DB.Extern {
 
         public void setAllConf(ArrayList confTTS)
         {
+            initObj();
             if (masterDB.conDB())
             {
                 seConf(confTTS);
@@ -697,7 +698,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         structMaster.logM = getObject(kM, tabMaster[6]);
 
                         string dr = structMaster.add ?? "";
-                        if (typeDB == 2 || typeDB == 6) dr = "'" + structMaster.add + "'";
+                        if (typeDB == 2 || typeDB == 6 || typeDB == 9) dr = "'" + structMaster.add + "'";
                         string stri = "WHERE parmaster" + uScore+ "addM = " + dr;
                         List<ArrayList> tabD = parmMasterDB.letTable(null, stri);
                         ArrayList parmMast = new ArrayList();
@@ -724,7 +725,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                                 structSlave.desc = getObject(ksT, tabSlave[4]);
                                 ArrayList hwoL = new ArrayList();
                                 string ds = structSlave.add ?? "";
-                                if (typeDB == 2 || typeDB == 6) ds = "'" + structSlave.add + "'";
+                                if (typeDB == 2 || typeDB == 6 || typeDB == 9) ds = "'" + structSlave.add + "'";
                                 //----------------------
                                 stri = "WHERE hwo"+ uScore+ "addS = " + ds + " AND  hwo" + uScore + "addM = " + dr+
                                     " ORDER by hwo" + uScore+ "ihwo";
@@ -931,7 +932,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         {
                             FieldColumn field = new FieldColumn();
                             FieldColumn kfield = (FieldColumn)listTT[i];
-                            if (kfield.objField != null)
+                            if (kfield.objField != null && kfield.objField != DBNull.Value)
                             {
                                 field.nameField = (string)kfield.objField;
                                 kfield = (FieldColumn)listTT[i + 1];

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using solvaZa;
+using solvaZa.machine;
+using solvaZa.objectTTS;
+using solvaZa.objectTTS.StructDat;
+using solvaZa.userTTS;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// Machine kinds over files: File_RW (text, PDF, xlsx), EUROMAP 63 over a folder, FTP
+    /// </summary>
+    public class MachineFileTest
+    {
+        /// <summary>
+        /// A Machine element of confObjectTTS.xml, read every second
+        /// </summary>
+        public static string mach(string type, string typeCon, string eUrl, string tabFile, string user, string add, string vc)
+        {
+            return "<Machine type=\"" + type + "\" desc=\"m\" typeCon=\"" + typeCon + "\" eUrl=\"" + eUrl + "\" tabFile=\"" + tabFile +
+                "\" user=\"" + user + "\" password=\"\" add=\"" + add + "\" vc=\"" + vc + "\" position=\"0\" cadenza=\"1|SEC\" log=\"0\" />";
+        }
+
+        /// <summary>
+        /// Starts the engine with the machines (and OPC tables) given, then builds the named
+        /// machines again behind the licence flag
+        /// </summary>
+        public static StrTTS startMachines(string elements, params string[] types)
+        {
+            File.WriteAllText("confObjectTTS.xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Configurazioni>" + elements + "</Configurazioni>");
+            StrTTS tts = new StrTTS();
+            tts.setFl_extpar(true);
+            tts.setFl_COM(true);
+            tts.initialize();
+            licensed(true);
+            foreach (string type in types) tts.getTtsManInst().restartMachine(type);
+            return tts;
+        }
+
+        public static void licensed(bool on)
+        {
+            typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, on);
+        }
+
+        public static void stop(StrTTS tts)
+        {
+            tts.globalKiller();
+            licensed(false);
+        }
+
+        /// <summary>
+        /// MACHINE frames seen so far, kept across calls until one holding the text arrives
+        /// </summary>
+        public static bool frame(StrTTS tts, List<string> seen, string text)
+        {
+            return EngineTest.waitFor(() =>
+            {
+                EvStrTTS e;
+                while ((e = tts.readQueCOM()) != null)
+                    if (e.evTTS == "MACHINE") seen.Add(e.frame);
+                return seen.Exists(f => f.Contains(text));
+            });
+        }
+
+        [Fact]
+        public void FileRWReadsTextLinesThenEOFWritesAndDeletes()
+        {
+            using (TestDir d = new TestDir())
+            {
+                Directory.CreateDirectory("in");
+                File.WriteAllText("in/data.txt", "first line\r\nsecond line\n");
+                StrTTS tts = startMachines(mach("F1", "File_RW", "", d.dir + "/in/data.txt", "US-ASCII", "", ""), "F1");
+                try
+                {
+                    List<string> seen = new List<string>();
+                    Assert.True(frame(tts, seen, "value = EOF"));
+                    Assert.Contains("row = 1 name = data.txt value = first line", seen);
+                    Assert.Contains("row = 2 name = data.txt value = second line", seen);
+                    Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("F1");
+                    Assert.True(m.putMachine("out.txt", new List<string> { "A", "B" }));
+                    Assert.Equal("A\nB\n", File.ReadAllText("out.txt").Replace("\r", ""));
+                    Assert.True(m.delMachine("out.txt"));
+                    Assert.False(File.Exists("out.txt"));
+                }
+                finally { stop(tts); }
+            }
+        }
+    
+        public class Row { public string code; public string qty; }
+
+        [Fact]
+        public void FileRWReadsPdfPageAndWrittenSheetRows()
+        {
+            using (TestDir d = new TestDir())
+            {
+                Directory.CreateDirectory("pdf");
+                Directory.CreateDirectory("xls");
+                UglyToad.PdfPig.Writer.PdfDocumentBuilder b = new UglyToad.PdfPig.Writer.PdfDocumentBuilder();
+                UglyToad.PdfPig.Writer.PdfPageBuilder pg = b.AddPage(UglyToad.PdfPig.Content.PageSize.A4);
+                UglyToad.PdfPig.Writer.PdfDocumentBuilder.AddedFont font = b.AddStandard14Font(UglyToad.PdfPig.Fonts.Standard14Fonts.Standard14Font.Helvetica);
+                pg.AddText("Order 42", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
+                pg.AddText("Qty 7", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 680), font);
+                File.WriteAllBytes("pdf/doc.pdf", b.Build());
+                new solvaZa.MSDocument.WriteExcelFile<Row, Row>(d.dir + "/xls/book.xlsx").setListFromExcel("S1",
+                    new List<Row> { new Row { code = "code", qty = "qty" }, new Row { code = "A2", qty = "7" }, new Row { code = "B3", qty = "9" } }, null);
+                StrTTS tts = startMachines(mach("P1", "File_RW", "", d.dir + "/pdf/doc.pdf", "US-ASCII", "", ""), "P1");
+                try
+                {
+                    List<string> seen = new List<string>();
+                    Assert.True(frame(tts, seen, "value = EOF"));
+                    Assert.Contains("row = 1 name = doc.pdf value = Order 42||Qty 7||", seen);
+                }
+                finally { stop(tts); }
+                tts = startMachines(mach("X1", "File_RW", "", d.dir + "/xls/book.xlsx", "US-ASCII", "", ""), "X1");
+                try
+                {
+                    tts.getTtsManInst().getMachine("X1").selectDB(new Row(), "code|B3");
+                    List<string> seen = new List<string>();
+                    Assert.True(frame(tts, seen, "value = EOF"));
+                    Assert.Contains("row = 1 name = book.xlsx value = B3||9", seen);
+                    Assert.DoesNotContain(seen, f => f.Contains("A2"));
+                }
+                finally { stop(tts); }
+            }
+        }
+    
+        [Fact]
+        public void Euromap63JobRunsAndDataLinesBecomeRowsThenTheFileGoes()
+        {
+            using (TestDir d = new TestDir())
+            {
+                Directory.CreateDirectory("sess");
+                File.WriteAllText("euromap63.txt", "ActCntCyc=4711\nActTimCyc=12.5\n");
+                System.Diagnostics.Process machine = EngineTest.startStub("Euromap63Machine", "sess");
+                string rows = "";
+                int r = 0;
+                foreach (string l in new[] { "JOB 1 RESPONSE \"JOB1.LOG\";", "REPORT REP0001 REWRITE \"DATA.DAT\"", "START IMMEDIATE STOP NEVER CYCLIC SHOT 1", "PARAMETERS ActCntCyc, ActTimCyc;" })
+                    rows += "<FieldOPC row=\"" + (++r) + "\" item=\"" + l.Replace("\"", "&quot;") + "\" varType=\"String\" access=\"Read\" comment=\"\" />";
+                StrTTS tts = startMachines(mach("E1", "EUROMAP63", "", d.dir + "/sess", "", "1", "") +
+                    "<TabOPC typeMach=\"E1\"><tabOPC>" + rows + "</tabOPC></TabOPC>", "E1");
+                try
+                {
+                    List<string> seen = new List<string>();
+                    Assert.True(frame(tts, seen, "name = EuromapData value = "));
+                    Assert.Contains(seen, f => f.StartsWith("row = 0 name = EuromapData value = ") && f.EndsWith(",4711,12.5"));
+                    Assert.Contains("received SESS0000.REQ: REQ_0001 EXECUTE \"REQTTS.JOB\";", EngineTest.outOf(machine));
+                    Assert.True(EngineTest.waitFor(() => !File.Exists("sess/DATA.DAT")));
+                }
+                finally
+                {
+                    stop(tts);
+                    machine.Kill();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,333 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using solvaZa.manFTP;
+using solvaZa.objectTTS;
+using solvaZa.socketIP;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// The library's network parts on loopback: TCP server and client, UDP, FTP server and client
+    /// (local files and a plug-in handler), CRC, capture
+    /// </summary>
+    public class NetworkTest
+    {
+        private static void lic(bool on)
+        {
+            typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, on);
+        }
+
+        private static int freePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int p = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return p;
+        }
+
+        private static T poll<T>(Func<T> f) where T : class
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                T v = f();
+                if (v != null) return v;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        private static string text(Func<string> get)
+        {
+            return poll(() => { string s = get(); return s.Length > 0 ? s : null; });
+        }
+
+        public class Host
+        {
+            public List<string> events = new List<string>();
+            public SessionServer<Host> ses;
+            public void conSockServer(string name, bool conn, SessionServer<Host> s)
+            {
+                lock (events) events.Add(s.getName() + " " + conn);
+                if (conn) ses = s;
+            }
+            public void conSock(string name, bool conn)
+            {
+                lock (events) events.Add(name + " " + conn);
+            }
+            public bool has(string e)
+            {
+                lock (events) return events.Contains(e);
+            }
+        }
+
+        [Fact]
+        public void TcpServerAndClientTextHexReconnectAndTimeout()
+        {
+            lic(true);
+            int port = freePort();
+            Host h = new Host();
+            Host c = new Host();
+            ServerTCP<Host> srv = new ServerTCP<Host>();
+            SocketTCP<Host> cl = new SocketTCP<Host>();
+            try
+            {
+                srv.setExLocalHost("127.0.0.1");
+                Assert.True(srv.initialize(port, "srv", h));
+                Assert.True(cl.initialize("127.0.0.1", port, "cli", c));
+                SessionServer<Host> ses = poll(() => h.ses);
+                Assert.NotNull(poll(() => c.has("cli True") ? "" : null));
+                cl.txSocket("hello");
+                Assert.Equal("hello", text(ses.getSocket));
+                ses.txSocket("world");
+                Assert.Equal("world", text(cl.getSocket));
+                ses.setHexData(true);
+                cl.setHexData(true);
+                cl.txTCPHex(new byte[] { 0x01, 0xAB });
+                Assert.Equal("01AB", text(ses.getSocket));
+                ses.txTCPHex(new byte[] { 0x0A, 0xFF });
+                Assert.Equal("0AFF", text(cl.getSocket));
+
+                // the server drops the client: its next sends fail and it connects again
+                ses.killer();
+                Assert.NotNull(poll(() => { cl.txSocket("x"); return h.ses != ses ? h.ses : null; }));
+                Assert.True(c.has("cli False"));
+
+                // a silent session is closed by its timeout and the host told
+                SessionServer<Host> ses2 = h.ses;
+                ses2.startTimeout(2);
+                Assert.NotNull(poll(() => h.has(ses2.getName() + " False") ? "" : null));
+                Assert.Null(ses2.getSocketTcp());
+            }
+            finally
+            {
+                cl.killer();
+                srv.killer();
+                lic(false);
+            }
+        }
+
+        [Fact]
+        public void UdpBetweenTwoLoopbackPortsTextAndHex()
+        {
+            lic(true);
+            int p1 = freePort(), p2 = freePort();
+            SocketUDP u1 = new SocketUDP();
+            SocketUDP u2 = new SocketUDP();
+            try
+            {
+                u1.setExLocalHost("127.0.0.1");
+                u2.setExLocalHost("127.0.0.1");
+                Assert.True(u1.initialize("127.0.0.1", p2.ToString(), p1.ToString(), false, true));
+                Assert.True(u2.initialize("127.0.0.1", p1.ToString(), p2.ToString(), true, true));
+                u1.txUDP("ciao");
+                Assert.Equal("6369616F", text(u2.getUDP));
+                u2.txUDPHex(new byte[] { 0x41, 0x0A });
+                Assert.Equal("A\n", text(u1.getUDP));
+            }
+            finally
+            {
+                u1.killer();
+                u2.killer();
+                lic(false);
+            }
+        }
+
+        [Theory]
+        [InlineData(false, false, 0x91, 0x6F)]   // CRC-16/MCRF4XX of "123456789" is 0x6F91
+        [InlineData(false, true, 0x6F, 0x91)]
+        [InlineData(true, false, 0x37, 0x4B)]    // CRC-16/MODBUS of "123456789" is 0x4B37
+        [InlineData(true, true, 0x4B, 0x37)]
+        public void CrcAppendedAndChecked(bool type, bool inv, int b0, int b1)
+        {
+            byte[] o = new ManCRC(false, type, inv).outCKS("123456789");
+            Assert.Equal(new byte[] { 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, (byte)b0, (byte)b1 }, o);
+            string crc = b0.ToString("X2") + b1.ToString("X2");
+            Assert.True(new ManCRC(false, type, inv).rCRCn("123456789" + crc));
+            Assert.False(new ManCRC(false, type, inv).rCRCn("123456780" + crc));
+            // hex frames: the payload is two characters a byte
+            Assert.Equal(o, new ManCRC(true, type, inv).outCKS("313233343536373839"));
+            Assert.True(new ManCRC(true, type, inv).rCRCn("313233343536373839" + crc));
+        }
+
+        [Fact]
+        public void CaptureFlagsOnlyItsConnection()
+        {
+            // on Linux the receive-all socket fails: the sniffer stays, with an empty buffer
+            SnifferIP s = new SnifferIP(IPAddress.Loopback, "test");
+            Capture c = new Capture("127.0.0.1", 5000, 40000, s, "test");
+            try
+            {
+                // IPv4 + TCP from 127.0.0.1:5000 to port 40000, flags PSH ACK, then FIN ACK
+                byte[] f = new byte[40];
+                f[0] = 0x45; f[12] = 127; f[15] = 1; f[16] = 127; f[19] = 1;
+                f[20] = 0x13; f[21] = 0x88; f[22] = 0x9C; f[23] = 0x40; f[33] = 0x18;
+                byte[] other = (byte[])f.Clone();
+                other[23] = 0x41; other[33] = 0x04;     // RST to another port
+                s.getHandBuFSocket().WriteBuf(other);
+                s.getHandBuFSocket().WriteBuf(f);
+                Assert.NotNull(poll(() => c.getIsFrame() ? "" : null));
+                Assert.False(c.getFlRST());
+                byte[] fin = (byte[])f.Clone();
+                fin[33] = 0x11;
+                s.getHandBuFSocket().WriteBuf(fin);
+                Assert.NotNull(poll(() => c.getFlFIN() ? "" : null));
+                Assert.False(c.getFlRST());
+            }
+            finally
+            {
+                c.killer();
+                s.killer();
+            }
+        }
+
+        /// <summary>
+        /// FTP handler that leaves the requests to the server's own local files
+        /// </summary>
+        public class LocalFiles : EnvironmentFTP
+        {
+            public object requestFUN(ulong id, int fun, string path, string type) { return null; }
+            public object responseFUN(ulong id, int fun) { return null; }
+            public object isAlive(ulong id, int fun) { return null; }
+            public void endFUN(ulong id, int fun) { }
+            public object funPUTinit(string file) { return null; }
+            public object funPUTaquire(HandBuffer buf, ulong id) { return null; }
+            public void killer() { }
+        }
+
+        /// <summary>
+        /// FTP handler that serves files kept in memory
+        /// </summary>
+        public class MemFiles : EnvironmentFTP
+        {
+            public static Dictionary<string, string> files = new Dictionary<string, string>();
+            private object resp;
+            private string put;
+            public object requestFUN(ulong id, int fun, string path, string type)
+            {
+                lock (files)
+                {
+                    if (fun == FunctionFTP.funDir) resp = new ArrayList(files.Keys);
+                    else if (fun == FunctionFTP.funGet) resp = files.ContainsKey(path) ? new ArrayList { files[path] } : new ArrayList();
+                    else if (fun == FunctionFTP.funPut) resp = true;
+                    else resp = files.Remove(path);
+                }
+                return true;
+            }
+            public object responseFUN(ulong id, int fun) { return resp; }
+            public object isAlive(ulong id, int fun) { return true; }
+            public void endFUN(ulong id, int fun) { }
+            public object funPUTinit(string file) { put = file; lock (files) files[file] = ""; return true; }
+            public object funPUTaquire(HandBuffer buf, ulong id)
+            {
+                lock (files) while (!buf.isEmpty()) files[put] += (string)buf.ReadBuf();
+                return true;
+            }
+            public void killer() { }
+        }
+
+        private static object run(FTPClient cl, ulong id, int fun, string path, string type, ArrayList put = null)
+        {
+            if (put != null) cl.funClient(fun, id, put);
+            FunctionFTP f = new FunctionFTP(cl, id, fun, path, type);
+            bool read = fun == FunctionFTP.funDir || fun == FunctionFTP.funGet;
+            FTPClient.ReplyFun r = poll(() => read ? cl.getReply(fun, id) : cl.putEsito(fun, id));
+            Assert.NotNull(r);
+            if (!read) return r.esito;
+            return String.Join("", (string[])r.replyRecord.ToArray(typeof(string)));
+        }
+
+        private static FTPServer ftpServer()
+        {
+            ArrayList users = new ArrayList();
+            users.Add(new { handClass = typeof(LocalFiles), user = "tts", pass = "secret" });
+            users.Add(new { handClass = typeof(MemFiles), user = "mem", pass = "pw" });
+            return new FTPServer(users, "127.0.0.1");
+        }
+
+        [Fact]
+        public void FtpServerAndClientOnLocalFiles()
+        {
+            lic(true);
+            FTPServer srv = null;
+            FTPClient cl = null;
+            SocketTCP<Host> sock = new SocketTCP<Host>();
+            using (TestDir t = new TestDir())
+            {
+                try
+                {
+                    srv = ftpServer();
+                    // paths from the root of the drive, as "c:\" + path on Windows
+                    string dir = t.dir.TrimStart('/').Replace('/', '\\') + "\\";
+                    File.WriteAllText("a.txt", "alpha\r\n");
+                    File.WriteAllText("b.txt", "line1\r\nline2\r\n");
+
+                    // a wrong pass is refused
+                    sock.initialize("127.0.0.1", 21, "ftp", new Host());
+                    Assert.StartsWith("220", text(sock.getSocket));
+                    sock.txSocket("USER tts\r\n");
+                    Assert.StartsWith("331", text(sock.getSocket));
+                    sock.txSocket("PASS wrong\r\n");
+                    Assert.StartsWith("530", text(sock.getSocket));
+                    sock.txSocket("LIST\r\n");
+                    Assert.StartsWith("530", text(sock.getSocket));
+
+                    cl = new FTPClient("127.0.0.1", "tts", "secret", "127.0.0.1");
+                    string list = (string)run(cl, 1, FunctionFTP.funDir, dir, "A");
+                    Assert.Contains("a.txt", list);
+                    Assert.Contains("b.txt", list);
+                    Assert.Equal("line1\r\nline2\r\n", run(cl, 2, FunctionFTP.funGet, dir + "b.txt", "A"));
+                    Assert.Equal("6C696E65310D0A6C696E65320D0A", run(cl, 3, FunctionFTP.funGet, dir + "b.txt", "I"));
+                    Assert.True((bool)run(cl, 4, FunctionFTP.funPut, dir + "c.txt", "A", new ArrayList { "uno\r\n", "due\r\n" }));
+                    Assert.Equal("uno\r\ndue\r\n", poll(() => File.Exists("c.txt") && File.ReadAllText("c.txt").Length == 10 ? File.ReadAllText("c.txt") : null));
+                    Assert.True((bool)run(cl, 5, FunctionFTP.funPut, dir + "d.bin", "I", new ArrayList { "00FF0D0A", "41" }));
+                    Assert.NotNull(poll(() => File.Exists("d.bin") && File.ReadAllBytes("d.bin").Length == 5 ? "" : null));
+                    Assert.Equal(new byte[] { 0x00, 0xFF, 0x0D, 0x0A, 0x41 }, File.ReadAllBytes("d.bin"));
+                    Assert.True((bool)run(cl, 6, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
+                    Assert.False(File.Exists("a.txt"));
+                    Assert.False((bool)run(cl, 7, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
+                }
+                finally
+                {
+                    sock.killer();
+                    if (cl != null) cl.killer();
+                    if (srv != null) srv.killer();
+                    lic(false);
+                }
+            }
+        }
+
+        [Fact]
+        public void FtpServerThroughPlugInHandler()
+        {
+            lic(true);
+            FTPServer srv = null;
+            FTPClient cl = null;
+            try
+            {
+                lock (MemFiles.files) { MemFiles.files.Clear(); MemFiles.files["one.txt"] = "first\r\n"; }
+                srv = ftpServer();
+                cl = new FTPClient("127.0.0.1", "mem", "pw", "127.0.0.1");
+                Assert.True((bool)run(cl, 1, FunctionFTP.funPut, "two.txt", "A", new ArrayList { "hello\r\n" }));
+                Assert.NotNull(poll(() => { lock (MemFiles.files) return MemFiles.files.ContainsKey("two.txt") && MemFiles.files["two.txt"] == "hello\r\n" ? "" : null; }));
+                Assert.Equal("one.txttwo.txt", run(cl, 2, FunctionFTP.funDir, "", "A"));
+                Assert.Equal("hello\r\n", run(cl, 3, FunctionFTP.funGet, "two.txt", "A"));
+                Assert.True((bool)run(cl, 4, FunctionFTP.funDel, "one.txt", "A"));
+                lock (MemFiles.files) Assert.False(MemFiles.files.ContainsKey("one.txt"));
+            }
+            finally
+            {
+                if (cl != null) cl.killer();
+                if (srv != null) srv.killer();
+                lic(false);
+            }
+        }
+    }
+}
