@@ -1,9 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using solvaZa;
 using solvaZa.machine;
+using solvaZa.manFTP;
 using solvaZa.objectTTS;
 using solvaZa.objectTTS.StructDat;
 using solvaZa.userTTS;
@@ -154,6 +156,38 @@ namespace tests
                 {
                     stop(tts);
                     machine.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void FtpClientMachineReadsPutsAndDeletes()
+        {
+            using (TestDir d = new TestDir())
+            {
+                Directory.CreateDirectory("in");
+                File.WriteAllText("in/data.txt", "first line\r\nsecond line\r\n");
+                // the project's own server takes "\dir\sub\" paths
+                string dir = d.dir.Replace('/', '\\') + "\\in\\";
+                StrTTS tts = startMachines(mach("T1", "FTP_client", "127.0.0.1", dir + "data.txt", "tts", "", "").Replace("password=\"\"", "password=\"secret\""), "T1");
+                FTPServer srv = null;
+                try
+                {
+                    srv = new FTPServer(new ArrayList { new { handClass = typeof(NetworkTest.LocalFiles), user = "tts", pass = "secret" } }, "127.0.0.1");
+                    List<string> seen = new List<string>();
+                    Assert.True(frame(tts, seen, "value = EOF"));
+                    Assert.Contains("row = 1 name = data.txt value = first line", seen);
+                    Assert.Contains("row = 2 name = data.txt value = second line", seen);
+                    Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("T1");
+                    Assert.True(m.putMachine("out.txt", new List<string> { "A", "B" }));
+                    Assert.True(EngineTest.waitFor(() => File.Exists("in/out.txt") && File.ReadAllText("in/out.txt") == "A\r\nB\r\n"));
+                    Assert.True(m.delMachine("out.txt"));
+                    Assert.False(File.Exists("in/out.txt"));
+                }
+                finally
+                {
+                    stop(tts);
+                    if (srv != null) srv.killer();
                 }
             }
         }

@@ -33,12 +33,14 @@ namespace solvaZa.machine
             if (SignalState.isFlsecur())
             {
                 mach = emachconn;
-                fileName = mach.conn.filein.Replace("\\", "/");
+                // The folder keeps the separators given and its last one: the project's own server
+                // takes "dir\sub\" paths only.
+                fileName = mach.conn.filein;
                 int ind = 0;
-                // Without a "/" the files are looked for in the login folder of the user.
-                if ((ind = fileName.LastIndexOf("/")) != -1)
+                // Without a "/" or "\" the files are looked for in the login folder of the user.
+                if ((ind = fileName.LastIndexOfAny(new char[] { '/', '\\' })) != -1)
                 {
-                    dir = fileName.Substring(0, ind);
+                    dir = fileName.Substring(0, ind + 1);
                     fileName = fileName.Substring(ind + 1);
                 }
                 // Splits at the first dot, so "a.b.txt" gives name "a" and extension "b.txt".
@@ -48,7 +50,6 @@ namespace solvaZa.machine
                     extFile = fileName.Substring(ind + 1);
                 }
                 ftp = new FTPclient(mach.conn.ipserver, dir, mach.conn.user, mach.conn.passw);
-                ftp.setPassive(true);
             }
             else
                 SignalState.msgBox();
@@ -89,7 +90,7 @@ namespace solvaZa.machine
             {
                 string fileKey = list.Current.ToString();
                 if (!selectFile(fileKey) || !ttsUsr.parseMachine<ConnMachine<FTPparm>>(mach, fileKey)) continue;
-                List<string> lines = ftp.getFtp((dir.Length > 0) ? dir + "/" + fileKey : fileKey);
+                List<string> lines = ftp.getFtp(dir + fileKey);
                 if (lines == null) continue;
                 foreach (string l in lines)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -31,7 +32,8 @@ namespace solvaZa.machine.manFile
         public FTPclient(string eipServer, string esessionPath, string euser, string epassword)
         {
             ipServer = eipServer;
-            sessionPath = esessionPath.Replace("\\", "/").TrimEnd('/');
+            // as given: the project's own server takes "dir\sub\" paths only
+            sessionPath = esessionPath;
             user = euser;
             password = epassword;
         }
@@ -137,11 +139,12 @@ namespace solvaZa.machine.manFile
         }
 
         /// <summary>
-        /// Name of the session folder, unless absolute
+        /// Name in the session folder, unless absolute
         /// </summary>
         private string pathOf(string name)
         {
             if (sessionPath.Length == 0 || name.StartsWith("/")) return name;
+            if (sessionPath.EndsWith("/") || sessionPath.EndsWith("\\")) return sessionPath + name;
             return sessionPath + "/" + name;
         }
 
@@ -149,8 +152,29 @@ namespace solvaZa.machine.manFile
         {
             if (client == null)
             {
-                client = new FTPClient(ipServer, user, password, "");
+                client = new FTPClient(ipServer, user, password, localOf(ipServer));
                 client.setPassive(isPassive);
+            }
+        }
+
+        /// <summary>
+        /// Local address on the way to the server, for the PORT command (127.0.0.1 for a server on
+        /// loopback); "" leaves the choice to the client (the first Ethernet address)
+        /// </summary>
+        private static string localOf(string ip)
+        {
+            try
+            {
+                using (Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    // a UDP connect sends nothing: it only picks the route
+                    s.Connect(ip, 21);
+                    return ((IPEndPoint)s.LocalEndPoint).Address.ToString();
+                }
+            }
+            catch (Exception)
+            {
+                return "";
             }
         }
 
