@@ -97,8 +97,9 @@ namespace solvaZa.machine
                         socketPARP = new SocketTCP<ManPartProgram>();
                         socketPARP.setExLocalHost(localIP);
                         socketPARP.setStepCon(2000);
-                        socketPARP.initialize(ipDevice, portDevice, "clientPARP",  this);
+                        // Set before initialize starts the connect thread, whose conSock sets 0.
                         statePart = 1;
+                        socketPARP.initialize(ipDevice, portDevice, "clientPARP",  this);
                         break;
                     case FOLDER:
                         pathFileShared = machconn.conn.devIP;
