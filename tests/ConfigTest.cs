@@ -51,16 +51,7 @@ namespace tests
         internal static void licence(bool on)
         {
             StrTTS.setLite(on);
-            typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, on);
-        }
-
-        internal static int freePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            TestDir.licence(on);
         }
 
         internal static void waitFor(Func<bool> cond, string what)
@@ -199,7 +190,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = freePort();
+                int port = TestDir.freePort();
                 File.WriteAllText("confObjectTTS.xml", conf("press line", "M1", "opc.tcp://127.0.0.1:" + port, "TTS_VAC", ""));
                 licence(true);
                 OnlineTTS s = new OnlineTTS();
@@ -247,7 +238,7 @@ namespace tests
                     File.WriteAllText("pass.txt", "Key = " + key + "\nPass = " + new string('A', 32) + "\n");
 
                     // the web server is a gated part: it does not listen
-                    int port = freePort();
+                    int port = TestDir.freePort();
                     File.WriteAllText("serverHTTP.ini", "port=" + port + "\n");
                     File.WriteAllText("confObjectTTS.xml", conf("press line", "M1", "opc.tcp://127.0.0.1:1", "TTS_VAC", "web"));
                     StrTTS s = start(new StrTTS(), true);

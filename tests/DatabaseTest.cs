@@ -27,11 +27,6 @@ namespace tests
     /// </summary>
     public class DatabaseTest
     {
-        private static void lic(bool on)
-        {
-            typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, on);
-        }
-
         private static FieldColumn fc(string name, object value, string row = "")
         {
             return new FieldColumn { nameField = name, objField = value, row = row };
@@ -60,7 +55,7 @@ namespace tests
             tts.setFl_extpar(true);
             tts.setFl_COM(true);
             tts.initialize();
-            lic(true);
+            TestDir.licence(true);
             tts.getTtsManInst().restartMachine("M1");
             return tts;
         }
@@ -91,7 +86,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                lic(true);
+                TestDir.licence(true);
                 StrTTS tts = null;
                 try
                 {
@@ -114,7 +109,7 @@ namespace tests
                 finally
                 {
                     tts?.globalKiller();
-                    lic(false);
+                    TestDir.licence(false);
                 }
             }
         }
@@ -143,7 +138,7 @@ namespace tests
                 finally
                 {
                     tts.globalKiller();
-                    lic(false);
+                    TestDir.licence(false);
                     srv.stop();
                 }
             }
@@ -161,7 +156,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                lic(true);
+                TestDir.licence(true);
                 try
                 {
                     ObjectDB o = stock(typeDB, typeDB == 8 ? "store.db" : "tts", "stock");
@@ -180,7 +175,7 @@ namespace tests
                 }
                 finally
                 {
-                    lic(false);
+                    TestDir.licence(false);
                 }
             }
         }
@@ -188,7 +183,7 @@ namespace tests
         [Fact]
         public void UnsupportedKindsBuildNoManagerAndGiveNoConfiguration()
         {
-            lic(true);
+            TestDir.licence(true);
             try
             {
                 foreach (int typeDB in new[] { 3, 7 })
@@ -199,7 +194,7 @@ namespace tests
             }
             finally
             {
-                lic(false);
+                TestDir.licence(false);
             }
         }
 
@@ -231,7 +226,7 @@ namespace tests
                 new ArrayList { "DB_Connection", new StructIniDB { typeDB = typeDB, database = "tts", scheme = "conf_", ipserver = "127.0.0.1", user = "tts", password = "tts" },
                     new StructIniVAC { ipMaster = "127.0.0.1", portVAC = "5000" }, new StructIniWebServer { workingDir = "web", phpDir = "/usr/bin", classHandler = "h", localHost = "127.0.0.1", portHTTP = 8091 } },
                 new ArrayList { opc } };
-            lic(true);
+            TestDir.licence(true);
             try
             {
                 StrTTS tts = new StrTTS();
@@ -243,7 +238,7 @@ namespace tests
             }
             finally
             {
-                lic(false);
+                TestDir.licence(false);
             }
         }
     }

@@ -38,15 +38,6 @@ namespace tests
                 "</hwoA></Slave></slaveA></Master></Configurazioni>";
         }
 
-        public static int freePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         public static Process startStub(string name, string args)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name + ".exe");
@@ -147,7 +138,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                File.WriteAllText("confObjectTTS.xml", confMaster(freePort()));
+                File.WriteAllText("confObjectTTS.xml", confMaster(TestDir.freePort()));
                 StrTTS tts = new StrTTS();
                 tts.setFl_extpar(true);
                 tts.setFl_consol(false);

@@ -62,11 +62,6 @@ namespace tests
             return ctl<TextBox>(f, "textBox_IP").BackColor == Color.GreenYellow;
         }
 
-        private static void setLicence(bool on)
-        {
-            typeof(SignalState).GetField("flsecur", priv).SetValue(null, on);
-        }
-
         /// <summary>
         /// Shows the panel, sets the licence state behind it and lets the panel build its board
         /// connection again (the engine's SignalState has just set the flag from the refused
@@ -75,7 +70,7 @@ namespace tests
         private static IF304 openLicensed(IF304 f)
         {
             f.Show();
-            setLicence(true);
+            TestDir.licence(true);
             ((TTSIF304)typeof(IF304).GetField("ttsIF304", priv).GetValue(f)).restart();
             Assert.True(waitUI(() => connected(f)));
             return f;
@@ -85,7 +80,7 @@ namespace tests
         {
             ((Thread)typeof(IF304).GetField("thIPIF304", priv).GetValue(f)).Abort();
             ((TTSIF304)typeof(IF304).GetField("ttsIF304", priv).GetValue(f)).globalKiller();
-            setLicence(false);
+            TestDir.licence(false);
             f.FormClosing -= f.IF304_FormClosing;
             f.Dispose();
             foreach (Process p in boards) p.Kill();
@@ -96,7 +91,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 writeConf(port);
                 Process board = startBoard("127.0.0.1", port);
                 IF304 f = new IF304();
@@ -126,7 +121,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 writeConf(port);
                 // Set IP always writes port 4840: a free loopback address takes the second board
                 string ip2 = "";
@@ -187,7 +182,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 writeConf(port);
                 Process board = startBoard("127.0.0.1", port);
                 IF304 f = openLicensed(new IF304());
@@ -224,7 +219,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 writeConf(port);
                 Process board = startBoard("127.0.0.1", port);
                 IF304 f = openLicensed(new IF304());
@@ -289,7 +284,7 @@ namespace tests
         {
             using (TestDir dir = new TestDir())
             {
-                writeConf(EngineTest.freePort());
+                writeConf(TestDir.freePort());
                 ProcessStartInfo pi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SYRONIX.exe") + "\"");
                 pi.UseShellExecute = false;
                 pi.RedirectStandardOutput = true;

@@ -60,7 +60,7 @@ namespace tests
             using (new TestDir())
             {
                 File.WriteAllText("mtconnect.txt", "Xpos=12.5\nSpindle=800\n");
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 System.Diagnostics.Process agent = EngineTest.startStub("MTConnectAgent", port.ToString());
                 TcpListener adapter = new TcpListener(IPAddress.Loopback, 0);
                 adapter.Start();
@@ -102,7 +102,7 @@ namespace tests
             {
                 File.WriteAllText("prog.nc", "O200\nG1 X10\nM30\n");
                 Directory.CreateDirectory("share");
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 System.Diagnostics.Process dev = EngineTest.startStub("PartProgramDevice", port.ToString());
                 StrTTS tts = null;
                 try
@@ -195,7 +195,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 System.Diagnostics.Process term = EngineTest.startStub("BioTerminal", port.ToString());
                 StrTTS tts = null;
                 try

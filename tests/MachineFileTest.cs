@@ -38,20 +38,15 @@ namespace tests
             tts.setFl_extpar(true);
             tts.setFl_COM(true);
             tts.initialize();
-            licensed(true);
+            TestDir.licence(true);
             foreach (string type in types) tts.getTtsManInst().restartMachine(type);
             return tts;
-        }
-
-        public static void licensed(bool on)
-        {
-            typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, on);
         }
 
         public static void stop(StrTTS tts)
         {
             tts.globalKiller();
-            licensed(false);
+            TestDir.licence(false);
         }
 
         /// <summary>

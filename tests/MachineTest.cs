@@ -23,7 +23,6 @@ namespace tests
     /// </summary>
     public class MachineTest
     {
-        private static readonly FieldInfo flsecur = typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static);
         private readonly List<string> rows = new List<string>();
 
         private static string mach(string type, string typeCon, string eUrl, string tabFile = "", string user = "", string password = "", string add = "", string vc = "", string cadenza = "1")
@@ -51,7 +50,7 @@ namespace tests
             if (!conf.StartsWith("<?xml")) conf = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Configurazioni>" + conf + "</Configurazioni>";
             File.WriteAllText("confObjectTTS.xml", conf);
             StrTTS.setLite(true);
-            flsecur.SetValue(null, true);
+            TestDir.licence(true);
             StrTTS tts = new StrTTS();
             tts.setFl_extpar(true);
             tts.setFl_COM(true);
@@ -62,7 +61,7 @@ namespace tests
         private static void stop(StrTTS tts)
         {
             tts.globalKiller();
-            flsecur.SetValue(null, false);
+            TestDir.licence(false);
             StrTTS.setLite(false);
         }
 
@@ -124,7 +123,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 // unit 1: speed -2, count 2 + 1 * 65536 (low word first), name "ABC"; unit 2: speed 7
                 File.WriteAllText("regs.txt", "1 10 0xFFFE\n1 11 2\n1 12 1\n1 13 0x4142\n1 14 0x4300\n2 10 7\n2 11 0\n2 12 0\n2 13 0\n2 14 0\n");
                 Process plc = EngineTest.startStub("ModbusServer", port + " \"" + Path.GetFullPath("regs.txt") + "\"");
@@ -243,7 +242,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                int port = EngineTest.freePort();
+                int port = TestDir.freePort();
                 HttpListener server = new HttpListener();
                 server.Prefixes.Add("http://127.0.0.1:" + port + "/");
                 server.Start();

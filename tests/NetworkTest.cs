@@ -19,20 +19,6 @@ namespace tests
     /// </summary>
     public class NetworkTest
     {
-        private static void lic(bool on)
-        {
-            typeof(SignalState).GetField("flsecur", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, on);
-        }
-
-        private static int freePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int p = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return p;
-        }
-
         private static T poll<T>(Func<T> f) where T : class
         {
             for (int i = 0; i < 300; i++)
@@ -71,8 +57,8 @@ namespace tests
         [Fact]
         public void TcpServerAndClientTextHexReconnectAndTimeout()
         {
-            lic(true);
-            int port = freePort();
+            TestDir.licence(true);
+            int port = TestDir.freePort();
             Host h = new Host();
             Host c = new Host();
             ServerTCP<Host> srv = new ServerTCP<Host>();
@@ -110,15 +96,15 @@ namespace tests
             {
                 cl.killer();
                 srv.killer();
-                lic(false);
+                TestDir.licence(false);
             }
         }
 
         [Fact]
         public void UdpBetweenTwoLoopbackPortsTextAndHex()
         {
-            lic(true);
-            int p1 = freePort(), p2 = freePort();
+            TestDir.licence(true);
+            int p1 = TestDir.freePort(), p2 = TestDir.freePort();
             SocketUDP u1 = new SocketUDP();
             SocketUDP u2 = new SocketUDP();
             try
@@ -136,7 +122,7 @@ namespace tests
             {
                 u1.killer();
                 u2.killer();
-                lic(false);
+                TestDir.licence(false);
             }
         }
 
@@ -255,7 +241,7 @@ namespace tests
         [Fact]
         public void FtpServerAndClientOnLocalFiles()
         {
-            lic(true);
+            TestDir.licence(true);
             FTPServer srv = null;
             FTPClient cl = null;
             SocketTCP<Host> sock = new SocketTCP<Host>();
@@ -299,7 +285,7 @@ namespace tests
                     sock.killer();
                     if (cl != null) cl.killer();
                     if (srv != null) srv.killer();
-                    lic(false);
+                    TestDir.licence(false);
                 }
             }
         }
@@ -307,7 +293,7 @@ namespace tests
         [Fact]
         public void FtpServerThroughPlugInHandler()
         {
-            lic(true);
+            TestDir.licence(true);
             FTPServer srv = null;
             FTPClient cl = null;
             try
@@ -326,7 +312,7 @@ namespace tests
             {
                 if (cl != null) cl.killer();
                 if (srv != null) srv.killer();
-                lic(false);
+                TestDir.licence(false);
             }
         }
     }

@@ -22,6 +22,23 @@ namespace tests
             Environment.CurrentDirectory = dir;
         }
 
+        /// <summary>
+        /// The licensed state, set from the test itself (PLAN: no pass is ever made)
+        /// </summary>
+        public static void licence(bool on)
+        {
+            typeof(solvaZa.objectTTS.SignalState).GetField("flsecur", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, on);
+        }
+
+        public static int freePort()
+        {
+            System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
             Environment.CurrentDirectory = old;

@@ -25,7 +25,7 @@ namespace tests
 
         private static StrTTS startWeb(out int port)
         {
-            port = ConfigTest.freePort();
+            port = TestDir.freePort();
             File.WriteAllText("serverHTTP.ini", "port=" + port + "\nuser=\npassword=\n");
             File.WriteAllText("confObjectTTS.xml", ConfigTest.conf("press line", "M1", "opc.tcp://127.0.0.1:1", "TTS_VAC", webfront()));
             ConfigTest.licence(true);

@@ -9,7 +9,6 @@ namespace solvaZa
     [ClassInterface(ClassInterfaceType.None)]
     public class Slave : ISlave
     {
-        private const string hexad = "0123456789:;<=>?";
         /// <summary>
         /// 0 configured, 1 not configured, 2 configuration failed
         /// </summary>
@@ -30,8 +29,8 @@ namespace solvaZa
             this.eTconf_lu = eTconf_lu;
             for (int k = 0; k < DefConst.n_lu; k++)
             {
-                lunit[k] = new Hwobject(hexad.Substring(k, 1), SKtts, logSys, mflg);
-                lunit[k].h_Aduf = hexad.Substring(isl / 16, 1) + hexad.Substring(isl % 16, 1);
+                lunit[k] = new Hwobject(A_p.inthex(k), SKtts, logSys, mflg);
+                lunit[k].h_Aduf = A_p.dechex(isl + "");
                 for (int j = 0; j < DefConst.n_parm; j++)
                     if (!string.IsNullOrEmpty(eParm_lu[k, j])) lunit[k].h_Parm_lu[j] = eParm_lu[k, j];
                 for (int j = 0; j < 3; j++)

@@ -226,7 +226,7 @@ namespace solvaZa
         /// </summary>
         public int hexaduf(string adu)
         {
-            return hexad.IndexOf(adu[0]) * 16 + hexad.IndexOf(adu[1]);
+            return A_parm.p_chexaduf(adu);
         }
         /// <summary>
         /// Day of the week of the terminal clock: Monday "1" to Sunday "7"

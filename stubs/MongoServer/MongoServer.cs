@@ -216,52 +216,59 @@ namespace MongoServer
             string name = cmd.GetElement(0).Name;
             lock (store)
             {
-                switch (name.ToLower())
+                try
                 {
-                    case "ismaster":
-                    case "hello":
-                        return new BsonDocument { { "helloOk", true }, { "ismaster", true }, { "isWritablePrimary", true },
-                            { "maxBsonObjectSize", 16777216 }, { "maxMessageSizeBytes", 48000000 }, { "maxWriteBatchSize", 100000 },
-                            { "localTime", DateTime.UtcNow }, { "minWireVersion", 0 }, { "maxWireVersion", 17 }, { "readOnly", false }, { "connectionId", conn }, { "ok", 1.0 } };
-                    case "find":
-                        BsonArray found = new BsonArray();
-                        foreach (BsonDocument d in coll(db + "." + cmd[0].AsString))
-                        {
-                            if (match(d, cmd.GetValue("filter", new BsonDocument()).AsBsonDocument)) found.Add(d);
-                        }
-                        return new BsonDocument { { "cursor", new BsonDocument { { "firstBatch", found }, { "id", 0L }, { "ns", db + "." + cmd[0].AsString } } }, { "ok", 1.0 } };
-                    case "insert":
-                        return new BsonDocument { { "n", insert(db + "." + cmd[0].AsString, cmd["documents"].AsBsonArray) }, { "ok", 1.0 } };
-                    case "update":
-                        int n = 0, nMod = 0;
-                        foreach (BsonDocument u in cmd["updates"].AsBsonArray)
-                        {
+                    switch (name.ToLower())
+                    {
+                        case "ismaster":
+                        case "hello":
+                            return new BsonDocument { { "helloOk", true }, { "ismaster", true }, { "isWritablePrimary", true },
+                                { "maxBsonObjectSize", 16777216 }, { "maxMessageSizeBytes", 48000000 }, { "maxWriteBatchSize", 100000 },
+                                { "localTime", DateTime.UtcNow }, { "minWireVersion", 0 }, { "maxWireVersion", 17 }, { "readOnly", false }, { "connectionId", conn }, { "ok", 1.0 } };
+                        case "find":
+                            BsonArray found = new BsonArray();
                             foreach (BsonDocument d in coll(db + "." + cmd[0].AsString))
                             {
-                                if (!match(d, u["q"].AsBsonDocument)) continue;
-                                n++;
-                                foreach (BsonElement set in u["u"].AsBsonDocument.GetValue("$set", new BsonDocument()).AsBsonDocument)
-                                {
-                                    if (setPath(d, set.Name, set.Value)) nMod++;
-                                }
-                                if (!u.GetValue("multi", false).ToBoolean()) break;
+                                if (match(d, cmd.GetValue("filter", new BsonDocument()).AsBsonDocument)) found.Add(d);
                             }
-                        }
-                        return new BsonDocument { { "n", n }, { "nModified", nMod }, { "ok", 1.0 } };
-                    case "delete":
-                        int nDel = 0;
-                        foreach (BsonDocument del in cmd["deletes"].AsBsonArray)
-                        {
-                            List<BsonDocument> c = coll(db + "." + cmd[0].AsString);
-                            for (int i = 0; i < c.Count; i++)
+                            return new BsonDocument { { "cursor", new BsonDocument { { "firstBatch", found }, { "id", 0L }, { "ns", db + "." + cmd[0].AsString } } }, { "ok", 1.0 } };
+                        case "insert":
+                            return new BsonDocument { { "n", insert(db + "." + cmd[0].AsString, cmd["documents"].AsBsonArray) }, { "ok", 1.0 } };
+                        case "update":
+                            int n = 0, nMod = 0;
+                            foreach (BsonDocument u in cmd["updates"].AsBsonArray)
                             {
-                                if (!match(c[i], del["q"].AsBsonDocument)) continue;
-                                c.RemoveAt(i--);
-                                nDel++;
-                                if (del.GetValue("limit", 0).ToInt32() == 1) break;
+                                foreach (BsonDocument d in coll(db + "." + cmd[0].AsString))
+                                {
+                                    if (!match(d, u["q"].AsBsonDocument)) continue;
+                                    n++;
+                                    foreach (BsonElement set in u["u"].AsBsonDocument.GetValue("$set", new BsonDocument()).AsBsonDocument)
+                                    {
+                                        if (setPath(d, set.Name, set.Value)) nMod++;
+                                    }
+                                    if (!u.GetValue("multi", false).ToBoolean()) break;
+                                }
                             }
-                        }
-                        return new BsonDocument { { "n", nDel }, { "ok", 1.0 } };
+                            return new BsonDocument { { "n", n }, { "nModified", nMod }, { "ok", 1.0 } };
+                        case "delete":
+                            int nDel = 0;
+                            foreach (BsonDocument del in cmd["deletes"].AsBsonArray)
+                            {
+                                List<BsonDocument> c = coll(db + "." + cmd[0].AsString);
+                                for (int i = 0; i < c.Count; i++)
+                                {
+                                    if (!match(c[i], del["q"].AsBsonDocument)) continue;
+                                    c.RemoveAt(i--);
+                                    nDel++;
+                                    if (del.GetValue("limit", 0).ToInt32() == 1) break;
+                                }
+                            }
+                            return new BsonDocument { { "n", nDel }, { "ok", 1.0 } };
+                    }
+                }
+                catch (ArgumentException e)
+                {
+                    return new BsonDocument { { "ok", 0.0 }, { "errmsg", e.Message }, { "code", 2 } };
                 }
             }
             return new BsonDocument { { "ok", 0.0 }, { "errmsg", "command not served by the stand-in: " + name }, { "code", 59 } };
@@ -356,7 +363,8 @@ namespace MongoServer
                 case "$gt": return c > 0;
                 case "$gte": return c >= 0;
             }
-            throw new NotSupportedException("operator not served by the stand-in: " + op);
+            // as a server does: the command fails with BadValue (code 2)
+            throw new ArgumentException("unknown operator: " + op);
         }
     }
 }
