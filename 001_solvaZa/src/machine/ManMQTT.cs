@@ -1191,6 +1191,8 @@ namespace solvaZa.machine
                 // current iteration.
                 end_thr = false;
                 kilTCP();
+                // the socket reconnects by itself until it is killed too
+                socketClient.killer();
             }
             catch (Exception)
             {

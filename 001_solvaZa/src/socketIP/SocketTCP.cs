@@ -681,7 +681,14 @@ namespace solvaZa.socketIP
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void killer()
         {
-            skTcpClose();
+            // a socket that is not connected throws on Shutdown: the workers are stopped anyway
+            try
+            {
+                skTcpClose();
+            }
+            catch (Exception)
+            {
+            }
             if (capture != null)
             {
                 capture.killer();
