@@ -117,7 +117,7 @@ namespace tests
         {
             using (new TestDir())
             {
-                File.WriteAllText("ttsparm.txt", "M;1;T;3\nM;1;D;press line\nM;1;P;0;127.000.000.074\nS;1;2;T;1\n");
+                File.WriteAllText("ttsparm.txt", "M;1;T;3\nM;1;D;press line\nM;1;P;0;127.000.000.074\nS;1;2;T;1\nM;3;T;3\nM;3;D;dock\nM;3;P;0;127.000.000.001\n");
                 File.WriteAllText("second.txt", "M;4;T;3\nM;4;D;paint shop\nM;4;P;0;127.000.000.074\n");
                 StrTTS s = start(new StrTTS(), false);
                 Ttsman man = s.getTtsManInst();
@@ -125,6 +125,9 @@ namespace tests
                 Assert.Equal("press line", man.A_parm.p4_letd(1));
                 Assert.Equal("S01", man.A_parm.p5_conv(1, 2));
                 Assert.NotNull(man.IPTTS[1]);
+                // the masters, with their slaves, are listed for the web bundle as from the database
+                Assert.Equal(new List<string> { "press line", "dock" }, s.listObject.ConvertAll(m => m.desc));
+                Assert.Equal("S01", ((StructSlave)Assert.Single(s.listObject[0].slaveA)).type);
 
                 s = new StrTTS();
                 s.setVConfigFile("second.txt");

@@ -124,21 +124,30 @@ namespace tests
             using (new TestDir())
             {
                 int port = TestDir.freePort();
-                // unit 1: speed -2, count 2 + 1 * 65536 (low word first), name "ABC"; unit 2: speed 7
-                File.WriteAllText("regs.txt", "1 10 0xFFFE\n1 11 2\n1 12 1\n1 13 0x4142\n1 14 0x4300\n2 10 7\n2 11 0\n2 12 0\n2 13 0\n2 14 0\n");
+                // unit 1: speed -2, count 2 + 1 * 65536 (low word first), name "ABC", flag bits 0 and 2,
+                // level 0x1234, total 1 + 2 * 2^16 + 3 * 2^32 (low word first), tail 42; unit 2: speed 7
+                string regs = "1 10 0xFFFE\n1 11 2\n1 12 1\n1 13 0x4142\n1 14 0x4300\n1 15 5\n1 16 0x1234\n1 17 1\n1 18 2\n1 19 3\n1 20 0\n1 21 0x2A\n2 10 7\n";
+                for (int r = 11; r < 22; r++) regs += "2 " + r + " 0\n";
+                File.WriteAllText("regs.txt", regs);
                 Process plc = EngineTest.startStub("ModbusServer", port + " \"" + Path.GetFullPath("regs.txt") + "\"");
                 StrTTS tts = null;
                 try
                 {
                     Assert.True(EngineTest.waitFor(() => EngineTest.outOf(plc).Contains("Modbus server")));
                     tts = start(mach("P1", "PLC", "127.0.0.1:" + port, add: "0", user: "AUTO", cadenza: "5") +
-                        tab("P1", "start!!10|Short|0", "speed|Short|2", "count|Integer|4", "name|String|4"));
+                        tab("P1", "start!!10|Short|0", "speed|Short|2", "count|Integer|4", "name|String|4", "flag|Boolean|1", "level|Short|2", "total|Long|8", "tail|Byte|1"));
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("P1");
                     Assert.True(waitRow(tts, "name = speed value = -2"));
                     Assert.True(waitRow(tts, "name = count value = 65538"));
                     Assert.True(waitRow(tts, "name = name value = ABC"));
+                    // one-byte types take one register, Long four
+                    Assert.True(waitRow(tts, "name = flag value = 10100000"));
+                    Assert.True(waitRow(tts, "name = level value = 4660"));
+                    Assert.True(waitRow(tts, "name = total value = 12885032961"));
+                    Assert.True(waitRow(tts, "name = tail value = 42"));
                     m.managerPLC.setSwap(false);
                     Assert.True(waitRow(tts, "name = count value = 131073"));
+                    Assert.True(waitRow(tts, "name = total value = 281483566841856"));
                     m.managerPLC.setStation(2);
                     Assert.Equal(2, m.managerPLC.getStationAct());
                     Assert.True(waitRow(tts, "name = speed value = 7"));
@@ -190,14 +199,16 @@ namespace tests
             using (new TestDir())
             {
                 // mosquitto on 127.0.0.1:1883; one machine publishes, the other subscribes
-                StrTTS tts = start(mach("MP", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MP", "plant/#|Publish|Write") +
-                    mach("MS", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MS", "plant/+/temp|Subscribe|Read", "plant/+/state|Subscribe|Read"));
+                StrTTS tts = start(mach("MP", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MP", "plant/#|Publish|Write", "cmd/+|Publish|Write") +
+                    mach("MS", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MS", "cmd/#|Subscribe|Read", "plant/+/temp|Subscribe|Read", "plant/+/state|Subscribe|Read"));
                 try
                 {
                     Ttsman man = tts.getTtsManInst();
-                    Assert.True(man.getMachine("MS").selectDB(new List<string> { "plant/l1/temp" }, ""));
+                    Assert.True(man.getMachine("MS").selectDB(new List<string> { "plant/l1/temp", "cmd/a", "cmd/a/b" }, ""));
                     Assert.True(EngineTest.waitFor(() => man.getStateMachine("MP") == 0 && man.getStateMachine("MS") == 0));
                     List<FieldColumn> values = put("plant/l1/state", "RUN");
+                    values.AddRange(put("cmd/a/b", "OFF"));
+                    values.AddRange(put("cmd/a", "ON"));
                     values.AddRange(put("plant/l1/temp", "21.5"));
                     // published again until the subscriber, whose subscription nobody reports, gets it
                     bool got = false;
@@ -208,6 +219,11 @@ namespace tests
                     }
                     Assert.Contains(rows, r => r.Contains("name = plant/l1/temp value = 21.5"));
                     Assert.DoesNotContain(rows, r => r.Contains("plant/l1/state"));
+                    // once more with "cmd/#" (subscribed first) standing: "cmd/+" publishes one level only
+                    rows.Clear();
+                    Assert.True(man.getMachine("MP").putMachine("", values));
+                    Assert.True(waitRow(tts, "name = cmd/a value = ON"));
+                    Assert.DoesNotContain(rows, r => r.Contains("cmd/a/b"));
                 }
                 finally
                 {

@@ -7,7 +7,8 @@
 // (its WriteBuf gets the replies) and tabOPC (items with item, varType, access).
 // Item table: an item "start!!N" starts a block of registers at address N (0 before the first
 // one); each following item takes the registers ManPLC decodes for it: a String ceil(access/2),
-// Short, UnsignedShort and WordBoolean 1, every other type 2 (word order swapped when setSwap).
+// Short, UnsignedShort, WordBoolean, Boolean, Byte and UnsignedByte 1 (a one-byte type in the low
+// byte), Long and Double 4, every other type 2 (word order reversed when setSwap).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -248,7 +249,11 @@ namespace PLCManager
             {
                 return (size + 1) / 2;
             }
-            return t.Contains("SHORT") || t.Contains("WORDBOOLEAN") ? 1 : 2;
+            if (t.Equals("LONG") || t.Equals("DOUBLE"))
+            {
+                return 4;
+            }
+            return t.Contains("SHORT") || t.Contains("BOOLEAN") || t.Contains("BYTE") ? 1 : 2;
         }
 
         // value -> registers, so that ManPLC decodes the same value when it reads them back
@@ -265,7 +270,7 @@ namespace PLCManager
                 }
                 return reg;
             }
-            uint v = 0;
+            ulong v = 0;
             if (varType.Contains("Boolean"))
             {
                 // bit string, first character = bit 0
@@ -274,26 +279,23 @@ namespace PLCManager
                     v |= value[k] == '1' ? 1u << k : 0;
                 }
             }
-            else if (varType.Equals("Float") || varType.Equals("Double"))
+            else if (varType.Equals("Float"))
             {
                 v = BitConverter.ToUInt32(BitConverter.GetBytes(float.Parse(value, CultureInfo.InvariantCulture)), 0);
             }
+            else if (varType.Equals("Double"))
+            {
+                v = (ulong)BitConverter.DoubleToInt64Bits(double.Parse(value, CultureInfo.InvariantCulture));
+            }
             else
             {
-                v = (uint)Convert.ToInt64(value, CultureInfo.InvariantCulture);
+                v = (ulong)Convert.ToInt64(value, CultureInfo.InvariantCulture);
             }
-            if (regs == 1)
+            // words most significant first, least significant first when swapped
+            for (int i = 0; i < regs; i++)
             {
-                reg[0] = (ushort)v;
-                return reg;
+                reg[isSwap ? i : regs - 1 - i] = (ushort)(v >> (16 * i));
             }
-            // a one-byte type is the first byte of its two registers
-            if (varType.Equals("Boolean") || varType.Contains("Byte"))
-            {
-                v <<= 24;
-            }
-            reg[0] = (ushort)(isSwap ? v : v >> 16);
-            reg[1] = (ushort)(isSwap ? v >> 16 : v);
             return reg;
         }
 

@@ -576,9 +576,7 @@ namespace solvaZa.machine
                     int cont = topicRef.Length;
                     for (int k = 0; k < cont; k++)
                     {
-                        // A '+' accepts any single level. The pattern's length is not checked
-                        // against the topic here, so a topic with more levels than the pattern
-                        // still matches.
+                        // A '+' accepts any single level. The depth is compared after the loop.
                         if (topicRef[k].Equals("+"))
                         {
                             continue;
@@ -601,6 +599,11 @@ namespace solvaZa.machine
                                 break;
                             }
                         }
+                    }
+                    // A pattern that does not end in '#' takes exactly as many levels as it has.
+                    if (flPub && !topicRef[cont - 1].Equals("#") && topicPub.Length != cont)
+                    {
+                        flPub = false;
                     }
                     if (flPub)
                     {

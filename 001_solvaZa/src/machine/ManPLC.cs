@@ -322,24 +322,25 @@ namespace solvaZa.machine
 								modbusStr += strPLC.Substring(sp, 4);
 								sp += 4;
 							}
+							else if (jPLC.ToUpper().IndexOf("BYTE") != -1 || jPLC.ToUpper().Equals("BOOLEAN"))
+							{
+								// One-byte types take one register, their value in its low byte.
+								modbusStr += strPLC.Substring(sp + 2, 2);
+								sp += 4;
+							}
 							else
 							{
                                 try
                                 {
-                                    // Wider types span two registers. When isSwapModbus is set,
-                                    // the two words are exchanged. For example "AAAABBBB" becomes
-                                    // "BBBBAAAA".
-                                    if (isSwapModbus)
+                                    // Wider types span two registers, Long and Double four. When
+                                    // isSwapModbus is set, the words come lowest first and are
+                                    // reversed. For example "AAAABBBB" becomes "BBBBAAAA".
+                                    int nw = (jPLC.Equals("Long") || jPLC.Equals("Double")) ? 4 : 2;
+                                    for (int w = 0; w < nw; w++)
                                     {
-                                        modbusStr += strPLC.Substring(sp + 4, 4);
-                                        modbusStr += strPLC.Substring(sp, 4);
+                                        modbusStr += strPLC.Substring(sp + 4 * (isSwapModbus ? nw - 1 - w : w), 4);
                                     }
-                                    else
-                                    {
-                                        modbusStr += strPLC.Substring(sp, 4);
-                                        modbusStr += strPLC.Substring(sp + 4, 4);
-                                    }
-                                    sp += 8;
+                                    sp += nw * 4;
                                 }
                                 catch (Exception)
                                 {

@@ -510,7 +510,7 @@ namespace solvaZa.objectTTS {
 
                   stm.slaveA.Add(sts);
              }
-         
+             strTTS.listObject.Add(stm);
          }
          }
          catch(Exception)

@@ -94,6 +94,7 @@ namespace solvaZa.socketIP
 
                     buFUDP = new Collection<Object>();
                     hbufUDP = new HandBuffer(buFUDP, capacityQue);
+                    endthr = true;
                     readUDP = new WorkerRead(this);
                     thReadUDP = new Thread(new ThreadStart(readUDP.runRead));
                     thReadUDP.Name = "Sochet UDP " + ipUDP + "_" + portUDPDest;
@@ -103,9 +104,6 @@ namespace solvaZa.socketIP
                     thTimerUDP.Name = "Timer socket UDP";
                     thTimerUDP.Start();
 
-                    // endthr is set after the threads start; a worker that checks it first and
-                    // finds false exits after one pass.
-                    endthr = true;
                     stateUDP = 0;
                     return true;
                 }
