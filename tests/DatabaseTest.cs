@@ -8,6 +8,7 @@ using System.Threading;
 using MongoServer;
 using Newtonsoft.Json;
 using solvaZa.machine;
+using solvaZa.machine.connMachine;
 using solvaZa.objectTTS;
 using solvaZa.objectTTS.DB;
 using solvaZa.objectTTS.DB.Extern;
@@ -120,20 +121,24 @@ namespace tests
             using (new TestDir())
             {
                 Server srv = new Server("127.0.0.27", 27017);
-                foreach (string doc in new[] { "{code: 'A1', qty: 1}", "{code: 'B2', qty: 2}", "{code: 'C3', qty: 3}", "{code: 'D4', qty: 4, items: [{pos: 7}]}" })
+                foreach (string doc in new[] { "{code: 'A1', qty: 1}", "{code: 'B2', qty: 2, tags: ['x', 'y']}", "{code: 'C3', qty: 3}", "{code: 'D4', qty: 4, items: [{pos: 7}]}" })
                     srv.load("plant.parts " + doc);
+                srv.load("plant.tools {code: 'T1'}");
                 srv.start();
                 StrTTS tts = start("MongoDB", "127.0.0.27", "plant.parts", "");
                 try
                 {
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("M1");
-                    Assert.True(m.selectDB(new List<string> { "code", "qty", "items" }, new List<FieldColumn> { fc("qty", 2, "$gte"), fc("code", "D9", "$ne") }));
+                    // a second machine on another collection, built after M1
+                    ManMongoDB tools = new ManMongoDB(new ConnMachine<DataBaseParm> { conn = new DataBaseParm { eURL = "127.0.0.27", tabDB = "plant.tools" } });
+                    Assert.True(m.selectDB(new List<string> { "code", "qty", "items", "tags" }, new List<FieldColumn> { fc("qty", 2, "$gte"), fc("code", "D9", "$ne") }));
                     Assert.True(m.delMachine("code=C3"));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", new List<FieldColumn> { fc("code", "N1"), fc("qty", 7), fc("items", new List<FieldColumn> { fc("pos", 5) }) }));
-                    Assert.True(waitRead(tts, "name = code value = B2", r => r.StartsWith("\nrow = 1 name = qty value = 9\n")
-                        && r.Contains("name = items_pos value = 7\nrow = 1 name = code value = D4") && r.Contains("value = N1\n")
+                    Assert.True(waitRead(tts, "name = code value = B2", r => r.StartsWith("\nrow = 1 name = qty value = 9\nrow = 1 name = tags value = [x, y]\n")
+                        && r.Contains("row = 2 name = items_pos value = 7\nrow = 2 name = code value = D4") && r.Contains("row = 3 name = code value = N1\n")
                         && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("C3") && !r.Contains("A1")));
+                    Assert.Equal("T1", ((FieldColumn)((ArrayList)Assert.Single(tools.letDataMongoDB("code", null)))[0]).objField);
                 }
                 finally
                 {

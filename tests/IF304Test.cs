@@ -144,7 +144,7 @@ namespace tests
                 {
                     TextBox setIP = ctl<TextBox>(f, "textBox_SetIP");
                     string conf = File.ReadAllText("confObjectTTS.xml");
-                    foreach (string bad in new[] { "abc", "1.2.3" })
+                    foreach (string bad in new[] { "abc", "1.2.3", "999.1.1.1", "1.2.3.300" })
                     {
                         setIP.Text = bad;
                         ctl<Button>(f, "setIP").PerformClick();

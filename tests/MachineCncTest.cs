@@ -161,11 +161,11 @@ namespace tests
                 helper("OpenCRead", "OPConnect/OPC32");
                 helper("FPCRead", "FPConnect/FPC32");
                 File.WriteAllText("fagor_vars.txt", "FAGSPEED=250\n");
-                File.WriteAllText("opconnect_vars.txt", "31\n");
+                File.WriteAllText("opconnect_vars.txt", "31\n2\n");
                 File.WriteAllText("fpconnect_vars.txt", "DB1.W0=17\n");
                 File.WriteAllText("prog.nc", "O1\n");
                 StrTTS tts = startMachines(mach("FG", "FAGOR_client", "127.0.0.1", "", "", "", "") +
-                    mach("OC", "OpenConnect", "127.0.0.1", "", "", "", "") + opc("OC", "OCCOUNT:WORD_MW") +
+                    mach("OC", "OpenConnect", "127.0.0.1", "", "", "", "") + opc("OC", "OCCOUNT:WORD_MW", "OCSTATUS:DWORD_MD") +
                     mach("FP", "FPConnect", "127.0.0.1", "", "AUTO", "DB1.W0,DB1.W2", "") + opc("FP", "FPTEMP:WORD", "FPLEVEL:WORD"),
                     "FG", "OC", "FP");
                 try
@@ -185,6 +185,13 @@ namespace tests
                     w[0].row = "100:WORD_MW";
                     Assert.True(man.getMachine("OC").putMachine("prog.nc|5", w));
                     Assert.Contains("20:100, 0 7, prog.nc 5", File.ReadAllText("opconnect_writes.txt"));
+                    // the second write sends its own value only, and the reads after it read the whole table
+                    w = col("OCSTATUS", "9");
+                    w[0].row = "101:DWORD_MD";
+                    Assert.True(man.getMachine("OC").putMachine("prog.nc|5", w));
+                    Assert.EndsWith(" 40:101, 0 9, prog.nc 5", File.ReadAllLines("opconnect_writes.txt")[1]);
+                    File.WriteAllText("opconnect_vars.txt", "32\n3\n");
+                    Assert.True(frame(tts, seen, "name = OCSTATUS value = 3"));
                 }
                 finally { stop(tts); }
             }

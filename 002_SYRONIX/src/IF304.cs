@@ -398,7 +398,7 @@ namespace SYRONIX
 
         }
         /// <summary>
-        /// Requires exactly three dots before the last part, and every part must parse as an Int32.
+        /// Requires exactly three dots before the last part, and every part must be a number from 0 to 255.
         /// Fewer dots return false.
         /// </summary>
         private bool ipVerify(string ips)
@@ -415,7 +415,7 @@ namespace SYRONIX
                     if (p != -1)
                     {
                         last = Convert.ToInt32(ips.Substring(st, p - st));
-                        ipN[i] = (byte)last;
+                        ipN[i] = Convert.ToByte(last);
                         st = p + 1;
                     }
                     else
@@ -426,7 +426,7 @@ namespace SYRONIX
                     }
                 }
                 last = Convert.ToInt32(ips.Substring(st));
-                ipN[3] = (byte)last;
+                ipN[3] = Convert.ToByte(last);
             }
             catch (Exception)
             {

@@ -15,10 +15,9 @@ namespace solvaZa.machine
     {
 
         /// <summary>
-        /// This is static, so every instance shares it and the last constructor that found a dot
-        /// decides which collection putMongoDB and upMongoDB reopen by name.
+        /// Collection of this machine, which putMongoDB, upMongoDB and delMongoDB reopen by name.
         /// </summary>
-        private static String colMongoDB = "";
+        private String colMongoDB = "";
 
         private const int and = 0;
         private const int or = 1;
@@ -210,16 +209,14 @@ namespace solvaZa.machine
                 {
                     list = collection.FindSync(filtro);
                 }
-                // row is raised once per cursor batch, not once per document, so every document in
-                // the same batch carries the same row number.
                 int row = 0;
                 while (list.MoveNext())
                 {
                     var batch = list.Current;
                     String key = "";
-                    row++;
                     foreach (var document in batch)
                     {
+                        row++;
                         scanBsDocument(document, key, row);
                     }
                 }
@@ -247,9 +244,10 @@ namespace solvaZa.machine
             foreach (var doc in document)
             {
                 key1 = keyPre + doc.Name;
-                // Only arrays are flattened. A nested document that is not in an array falls to
-                // the else branch and is written whole as its ToString text.
-                if (doc.Value.IsBsonArray)
+                // Only arrays of documents are flattened. An array of plain values, and a nested
+                // document that is not in an array, fall to the else branch and are written whole
+                // as their ToString text.
+                if (doc.Value.IsBsonArray && doc.Value.AsBsonArray.All(v => v.IsBsonDocument))
                 {
                     BsonArray array = doc.Value.AsBsonArray;
                     foreach (BsonDocument item in array)
@@ -310,7 +308,7 @@ namespace solvaZa.machine
             bool res = false;
             try
             {
-                // The collection is looked up again by the static name on each call.
+                // The collection is looked up again by name on each call.
                 collection = database.GetCollection<BsonDocument>(colMongoDB);
                 document = new BsonDocument();
                 putDocument(document, outMach);

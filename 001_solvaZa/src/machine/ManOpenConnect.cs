@@ -124,6 +124,8 @@ namespace solvaZa.machine
         [MethodImpl(MethodImplOptions.Synchronized)]
         public bool putOPConnect(String url, List<FieldColumn> outMach)
         {
+            String dataDBR = structOPC.dataDB;
+            structOPC.writeDB = "";
             if (outMach.Count > 0)
             {
                 String mark = "0";
@@ -157,13 +159,16 @@ namespace solvaZa.machine
                         dataDBW += SC_CODE + ":" + mark + "|" + ((String)fm.objField).Length.ToString() + ",";
                     }
                     // The value is appended to writeDB even when its type is not recognised, so
-                    // values and descriptors can differ in count. writeDB is never cleared here.
+                    // values and descriptors can differ in count.
                     structOPC.writeDB += (String)fm.objField + ",";
                 }
                 structOPC.dataDB = dataDBW;
             }
-            // Runs even with an empty outMach, reusing the existing dataDB.
-            return (dllOPC.writeOPConnect(url));
+            // Runs even with an empty outMach, reusing the existing dataDB. The read descriptor
+            // is put back afterwards, so the next reads read the whole table again.
+            bool res = dllOPC.writeOPConnect(url);
+            structOPC.dataDB = dataDBR;
+            return res;
         }
         [MethodImpl(MethodImplOptions.Synchronized)]
         public int stateOPConnect()
