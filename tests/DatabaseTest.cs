@@ -82,7 +82,7 @@ namespace tests
         [Theory]
         [InlineData("PostgreSQL", 9, "tts", "tts.pieces", "tts")]
         [InlineData("SQlite", 8, "plant.db", "pieces", "")]
-        public void SqlMachineReadsFilteredRowsAndPutsUpdatesDeletes(string typeCon, int typeDB, string db, string tabFile, string user)
+        public void SqlMachineReadsFilteredRowsAndPutsUpdates(string typeCon, int typeDB, string db, string tabFile, string user)
         {
             using (new TestDir())
             {
@@ -100,11 +100,10 @@ namespace tests
                     tts = start(typeCon, typeDB == 9 ? "127.0.0.1" : db, tabFile, user);
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("M1");
                     Assert.True(m.selectDB(new List<string> { "code", "qty", "temp" }, "WHERE qty >= 2"));
-                    Assert.True(m.delMachine("code=C3"));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", piece("N1", 7, 21.5)));
                     Assert.True(waitRead(tts, "row = 0 name = code", r => r.Contains("value = N1\n") && r.Contains("value = 21.5")
-                        && Regex.IsMatch(r, "value = B2\nrow = \\d+ name = qty value = 9\n") && !r.Contains("C3") && !r.Contains("A1") && !r.Contains("name = id")));
+                        && Regex.IsMatch(r, "value = B2\nrow = \\d+ name = qty value = 9\n") && !r.Contains("A1") && !r.Contains("name = id")));
                 }
                 finally
                 {
@@ -115,7 +114,7 @@ namespace tests
         }
 
         [Fact]
-        public void MongoMachineReadsFilteredFlattenedDocumentsAndPutsUpdatesDeletes()
+        public void MongoMachineReadsFilteredFlattenedDocumentsAndPutsUpdates()
         {
             using (new TestDir())
             {
@@ -128,12 +127,11 @@ namespace tests
                 {
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("M1");
                     Assert.True(m.selectDB(new List<string> { "code", "qty", "items" }, new List<FieldColumn> { fc("qty", 2, "$gte"), fc("code", "D9", "$ne") }));
-                    Assert.True(m.delMachine("code=C3"));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", new List<FieldColumn> { fc("code", "N1"), fc("qty", 7), fc("items", new List<FieldColumn> { fc("pos", 5) }) }));
                     Assert.True(waitRead(tts, "name = code value = B2", r => r.StartsWith("\nrow = 1 name = qty value = 9\n")
                         && r.Contains("name = items_pos value = 7\nrow = 1 name = code value = D4") && r.Contains("value = N1\n")
-                        && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("C3") && !r.Contains("A1")));
+                        && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("A1")));
                 }
                 finally
                 {

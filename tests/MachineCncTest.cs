@@ -31,19 +31,22 @@ namespace tests
         {
             using (new TestDir())
             {
-                File.WriteAllText("focas_vars.txt", "FOCMACRO100=12.5\n");
-                File.WriteAllText("heidenhain_vars.txt", "HEIFEED=300\n");
+                File.WriteAllText("focas_vars.txt", "MACRO100=12.5\nMACRO103=1\nDATA201=4\nCOUNT300=77\nCOUNT301=5\n");
+                File.WriteAllText("heidenhain_vars.txt", "HEIFEED=300\nHEIRPM=5\n");
                 File.WriteAllText("mitsubishi_vars.txt", "MITSPINDLE=1200\n");
                 File.WriteAllText("prog.nc", "O100\nG0 X0\nM30\n");
                 StrTTS tts = startMachines(mach("FC", "Focas_client", "127.0.0.1", "300:1|WORD", "", "100:102", "200:2|LONG") +
-                    mach("HH", "Heidenhain_client", "", "", "TNC640", "DATA", "") +
+                    mach("HH", "Heidenhain_client", "", "", "TNC640", "HEIFEED,HEITOOL", "") +
                     mach("MI", "Mitsubishi_client", "127.0.0.1", "", "AUTO", "1", ""), "FC", "HH", "MI");
                 try
                 {
                     List<string> seen = new List<string>();
-                    Assert.True(frame(tts, seen, "name = FOCMACRO100 value = 12.5"));
+                    Assert.True(frame(tts, seen, "name = MACRO100 value = 12.5"));
+                    Assert.True(frame(tts, seen, "name = DATA201 value = 4"));
+                    Assert.True(frame(tts, seen, "name = COUNT300 value = 77"));
                     Assert.True(frame(tts, seen, "name = HEIFEED value = 300"));
                     Assert.True(frame(tts, seen, "name = MITSPINDLE value = 1200"));
+                    Assert.DoesNotContain(seen, f => f.Contains("MACRO101") || f.Contains("MACRO103") || f.Contains("COUNT301") || f.Contains("HEIRPM") || f.Contains("HEITOOL"));
                     solvaZa.Ttsman man = tts.getTtsManInst();
                     Assert.True(man.getMachine("FC").putMachine("prog.nc", col("part", "7")));
                     Assert.False(man.getMachine("FC").putMachine("missing.nc", col("part", "7")));
@@ -77,6 +80,10 @@ namespace tests
                     Assert.True(frame(tts, seen, "name = varMTC value = ENDMTCONNECT"));
                     Assert.Contains(seen, f => f.Contains("name = varMTC value = ") && f.EndsWith("|Xpos|Xpos|12.5"));
                     Assert.DoesNotContain(seen, f => f.Contains("Spindle"));
+                    solvaZa.Ttsman man = tts.getTtsManInst();
+                    Assert.True(EngineTest.waitFor(() => man.getStateMachine("MA") == 0));
+                    for (int i = 0; i < 40; i++, System.Threading.Thread.Sleep(100))
+                        Assert.Equal(0, man.getStateMachine("MA"));
 
                     TcpClient dev = adapter.AcceptTcpClient();
                     StreamReader rd = new StreamReader(dev.GetStream());
@@ -85,12 +92,15 @@ namespace tests
                     Assert.True(frame(tts, seen, "value = 2024-05-01T10:00:00Z|Xpos|7.25"));
                     Assert.Equal("* PING", rd.ReadLine());
                     dev.Close();
+                    agent.Kill();
+                    agent.WaitForExit();
+                    Assert.True(EngineTest.waitFor(() => man.getStateMachine("MA") == 1));
                 }
                 finally
                 {
                     if (tts != null) stop(tts);
                     adapter.Stop();
-                    agent.Kill();
+                    if (!agent.HasExited) agent.Kill();
                 }
             }
         }
@@ -179,8 +189,9 @@ namespace tests
                     Assert.True(man.getMachine("FG").putMachine("prog.nc", col("FAGSPEED", "300")));
                     Assert.False(man.getMachine("FG").putMachine("prog.nc", col("NOSUCH", "1")));
                     Assert.True(frame(tts, seen, "name = FAGSPEED value = 300"));
-                    Assert.True(man.getMachine("FP").putMachine("", col("FPTEMP", "21")));
-                    Assert.True(frame(tts, seen, "name = FPTEMP value = 21"));
+                    Assert.True(man.getMachine("FP").putMachine("", col("FPLEVEL", "55")));
+                    Assert.True(frame(tts, seen, "name = FPLEVEL value = 55"));
+                    Assert.Contains("DB1.W0=17", File.ReadAllLines("fpconnect_vars.txt"));
                     List<FieldColumn> w = col("OCCOUNT", "7");
                     w[0].row = "100:WORD_MW";
                     Assert.True(man.getMachine("OC").putMachine("prog.nc|5", w));
@@ -213,6 +224,9 @@ namespace tests
                     Assert.Equal("0A0B0C0D", ClientBioReader.listTemplate[0]);
                     Assert.True(m.putMachine("DownloadPerson|13", new List<FieldColumn>()));
                     Assert.Contains("6C000FC1F2000000000D0B0001000A0B0C0D", EngineTest.outOf(term));
+                    Assert.True(m.putMachine("DeletePerson|12", new List<FieldColumn>()));
+                    Assert.True(m.putMachine("UploadPerson|12", new List<FieldColumn>()));
+                    Assert.Empty(ClientBioReader.listTemplate);
                 }
                 finally
                 {

@@ -15,7 +15,6 @@ namespace solvaZa
         public int STS = 1;
         private int i_mast;
         private int i_slv;
-        private int timeCmd;
         private bool[,] eTconf_lu;
         private Hwobject[] lunit = new Hwobject[DefConst.n_lu];
         private Ttsman.Assign A_parm;
@@ -24,7 +23,6 @@ namespace solvaZa
         {
             i_slv = isl;
             i_mast = imast;
-            timeCmd = ittmax;
             A_parm = A_p;
             this.eTconf_lu = eTconf_lu;
             for (int k = 0; k < DefConst.n_lu; k++)

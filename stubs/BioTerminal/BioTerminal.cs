@@ -5,9 +5,9 @@
 // (2 bytes), data, CRC-16 (init FFFF, reflected poly 8408, low byte first). Replies carry the
 // command + 0x80 and an ack byte 00. It answers: 3C status (six 3-byte counters, the last the new
 // records), 40 read new records (14 bytes each: user 5, seconds since 2000-01-02 4, backup 1,
-// type 1, work 3), 4E acknowledge (clears the new records; also clear all), 4C delete user,
-// 73 write user, 6C C1F1 read template and 6C C1F2 write template. Every frame received is printed
-// in hex. A person types:
+// type 1, work 3), 4E acknowledge (clears the new records; also clear all), 4C delete user (its
+// records and template), 73 write user, 6C C1F1 read template and 6C C1F2 write template. Every
+// frame received is printed in hex. A person types:
 //   punch <user> [type]     a new attendance record of the user, now
 //   template <user> <hex>   the fingerprint template the terminal holds for the user
 using System;
@@ -100,8 +100,15 @@ namespace BioTerminal
                         records.RemoveRange(0, data.StartsWith("02") ? n : records.Count);
                         reply = "";
                     }
-                    else if (cmd == 0x4C || cmd == 0x73)
-                        reply = cmd == 0x73 ? "0FFF" : "";
+                    else if (cmd == 0x4C)
+                    {
+                        long user = Convert.ToInt64(data.Substring(0, 10), 16);
+                        records.RemoveAll(r => r.StartsWith(data.Substring(0, 10)));
+                        templates.Remove(user);
+                        reply = "";
+                    }
+                    else if (cmd == 0x73)
+                        reply = "0FFF";
                     else if (cmd == 0x6C && data.StartsWith("C1F1"))
                     {
                         long user = Convert.ToInt64(data.Substring(4, 10), 16);

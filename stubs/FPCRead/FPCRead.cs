@@ -5,7 +5,8 @@
 // Read:  FPCRead.exe <ipPLC> <ipLocal> <item1,item2,...> 1          prints one value per item, in
 //        the descriptor's order (0 for an item not in the file), exit 0
 // Write: FPCRead.exe <ipPLC> <ipLocal> <item1,item2,...> 1 <v1,v2,>  sets the items to the values
-//        in fpconnect_vars.txt, exit 0. What is received is printed to stderr.
+//        sent (each ended by a comma), in order, in fpconnect_vars.txt, exit 0. What is received is
+//        printed to stderr.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,7 +35,7 @@ namespace FPCRead
             string[] items = args[2].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (args.Length > 4)
             {
-                string[] values = args[4].Split(',');
+                string[] values = (args[4].EndsWith(",") ? args[4].Remove(args[4].Length - 1) : args[4]).Split(',');
                 for (int i = 0; i < items.Length && i < values.Length; i++)
                 {
                     if (!vars.ContainsKey(items[i])) order.Add(items[i]);

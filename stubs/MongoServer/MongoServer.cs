@@ -4,7 +4,7 @@
 // Listens on a loopback address only and answers, in BSON through MongoDB.Bson, only what the
 // driver sends for the calls ManMongoDB makes: the handshake and monitoring (isMaster/hello, as
 // OP_QUERY or OP_MSG), find with a filter (field: value, $eq $ne $lt $lte $gt $gte, $and, dotted
-// names), insert, update with $set, delete; any other command is answered "not served".
+// names), insert, update with $set; any other command is answered "not served".
 // Documents are kept in memory per "database.collection". Each line of the data file and each line
 // typed on stdin is "<database>.<collection> <document as JSON>" and is inserted; blank lines and
 // lines starting with # are skipped. Prints every command it receives.
@@ -250,20 +250,6 @@ namespace MongoServer
                                 }
                             }
                             return new BsonDocument { { "n", n }, { "nModified", nMod }, { "ok", 1.0 } };
-                        case "delete":
-                            int nDel = 0;
-                            foreach (BsonDocument del in cmd["deletes"].AsBsonArray)
-                            {
-                                List<BsonDocument> c = coll(db + "." + cmd[0].AsString);
-                                for (int i = 0; i < c.Count; i++)
-                                {
-                                    if (!match(c[i], del["q"].AsBsonDocument)) continue;
-                                    c.RemoveAt(i--);
-                                    nDel++;
-                                    if (del.GetValue("limit", 0).ToInt32() == 1) break;
-                                }
-                            }
-                            return new BsonDocument { { "n", nDel }, { "ok", 1.0 } };
                     }
                 }
                 catch (ArgumentException e)

@@ -1,7 +1,8 @@
 // Stand-in for the maker's Heidenhain client library clientHeidenhain64 (Heidenhain CNC). Not the
-// real library: every cadenza milliseconds it takes the lines "name=value" of heidenhain_vars.txt in
-// the working directory, which a person edits, and hands them to the caller's delegate as
-// "name|value" (an empty list while the file is missing). What is written to it is printed.
+// real library: every cadenza milliseconds it looks the items of the data selection (a comma list
+// of item names) up in the lines "name=value" of heidenhain_vars.txt in the working directory,
+// which a person edits, and hands those found to the caller's delegate as "name|value". What is
+// written to it is printed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,7 @@ namespace clientHeidenhain64
 
         private string connRequest = "";
         private Delegate dataHeid = null;
+        private string[] items = null;
         private bool isPrint = false;
         private int cadenza = 20000;
         private bool end_thr = true;
@@ -25,6 +27,7 @@ namespace clientHeidenhain64
             dataHeid = edataHeid;
             isPrint = eisPrint;
             cadenza = ecadenza;
+            items = dataSelection.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Console.Out.WriteLine("Heidenhain stand-in: " + connRequest + " data " + dataSelection + " every " + cadenza + " ms, values from " + fileVars);
             Thread thRead = new Thread(runRead);
             thRead.Name = "Heidenhain stand-in " + connRequest;
@@ -36,7 +39,7 @@ namespace clientHeidenhain64
         {
             do
             {
-                List<string> data = letVars();
+                List<string> data = letVars(items);
                 if (isPrint)
                 {
                     Console.Out.WriteLine("Heidenhain stand-in: " + connRequest + " read " + string.Join(" ", data));
@@ -63,9 +66,10 @@ namespace clientHeidenhain64
             end_thr = false;
         }
 
-        private static List<string> letVars()
+        // the items found in the file, in the order asked
+        private static List<string> letVars(string[] items)
         {
-            List<string> data = new List<string>();
+            Dictionary<string, string> vars = new Dictionary<string, string>();
             if (File.Exists(fileVars))
             {
                 foreach (string line in File.ReadAllLines(fileVars))
@@ -73,9 +77,14 @@ namespace clientHeidenhain64
                     int eq = line.IndexOf('=');
                     if (eq > 0)
                     {
-                        data.Add(line.Substring(0, eq).Trim() + "|" + line.Substring(eq + 1).Trim());
+                        vars[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
                     }
                 }
+            }
+            List<string> data = new List<string>();
+            foreach (string it in items)
+            {
+                if (vars.ContainsKey(it)) data.Add(it + "|" + vars[it]);
             }
             return data;
         }

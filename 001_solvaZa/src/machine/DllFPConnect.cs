@@ -123,7 +123,7 @@ namespace solvaZa.machine
                 string argument = "";
                 argument = structFPC.ipPLC + " ";
                 argument = argument + structFPC.ipLocal + " ";
-                argument = argument + structFPC.dataDB + " ";
+                argument = argument + dataDB + " ";
                 argument += "1 ";
                 argument += structFPC.writeDB;
                 startInfo.FileName = filePath;

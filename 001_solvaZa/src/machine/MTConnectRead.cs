@@ -13,10 +13,11 @@ namespace solvaZa.machine
         private DataMTConnect dataCon = null;
         public connMachine.StructMTC structMTC = null;
         /// <summary>
-        /// Link state read by getStatCon: 0 after data arrives, 1 from the check after the buffer
-        /// is found empty, 2 until either has happened.
+        /// Link state read by getStatCon: 0 after data arrives, 1 once no data has arrived for 20 s
+        /// (two reads of the client), 2 until either has happened.
         /// </summary>
         private int stateCon = 2;
+        private DateTime lastData = DateTime.Now;
 
         public MTConnectRead()
         {
@@ -50,9 +51,10 @@ namespace solvaZa.machine
             
             if (data != null && data.Count > 0)
             {
-                // Any non-empty batch marks the link healthy again, even after an empty-buffer
+                // Any non-empty batch marks the link healthy again, even after an offline
                 // report.
                 stateCon = 0;
+                lastData = DateTime.Now;
                 for (i = 0; i < data.Count; i++)
                 {
                     structMTC.hbufMtc.WriteBuf(data[i]);
@@ -62,15 +64,12 @@ namespace solvaZa.machine
 
         public int getStatCon()
         {
-            // Requires StartRead to have set structMTC; the state stands for this check (extractMTC
-            // has just drained the buffer), and an empty buffer makes the next check report 1
-            // unless new data arrives before it.
-            int state = stateCon;
-            if (structMTC.hbufMtc.isEmpty())
+            // The client reads the agent every 10 s: the link is down once two reads brought nothing.
+            if (DateTime.Now > lastData.AddMilliseconds(20000))
             {
                 stateCon = 1;
             }
-            return state;
+            return stateCon;
         }
 
      

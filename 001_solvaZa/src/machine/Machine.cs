@@ -982,15 +982,6 @@ namespace solvaZa.machine
 					bool resul = manPartProgram.abortUpLoad();
 					return resul;
 				}
-				else if (conn.typeCon.Equals("PostgreSQL") || conn.typeCon.Equals("SQlite") || conn.typeCon.Equals("MongoDB"))
-				{
-					// url is "field=value": the rows whose field holds value (as text) are deleted
-					int ip = url.IndexOf("=");
-					string idField = url.Substring(0, ip).Trim(), value = url.Substring(ip + 1).Trim();
-					if (conn.typeCon.Equals("PostgreSQL")) return manPostgreSQL.delPostgreSQL(idField, value);
-					if (conn.typeCon.Equals("SQlite")) return manSQlite.delSQlite(idField, value);
-					return manMongoDB.delMongoDB(idField, value);
-				}
 			}
 			catch (Exception) { }
 			return false;

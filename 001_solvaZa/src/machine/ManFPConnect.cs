@@ -78,20 +78,27 @@ namespace solvaZa.machine
             return arrM;
         }
         /// <summary>
-        /// Writes the values of outMach, comma separated, through the reader over the same descriptor.
+        /// Writes the values of outMach, comma separated, through the reader over the descriptor
+        /// entries of their items (entry i of the descriptor is item i of the OPC table).
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
         public bool putFPConnect(List<FieldColumn> outMach)
         {
             lock (objLock)
             {
-                string dataW = "";
+                string dataW = "", dataD = "";
+                string[] desc = structFPC.dataDB.Split(',');
                 foreach (FieldColumn fm in outMach)
                 {
-                    dataW += fm.objField + ",";
+                    for (int i = 0; i < desc.Length && i < tabVar.Count; i++)
+                        if (((FieldOPC)tabVar[i]).item.Equals(fm.nameField))
+                        {
+                            dataD += (dataD.Length > 0 ? "," : "") + desc[i];
+                            dataW += fm.objField + ",";
+                        }
                 }
                 structFPC.writeDB = dataW;
-                return dllFPC.writeFPConnect(structFPC.dataDB);
+                return dllFPC.writeFPConnect(dataD);
             }
         }
         [MethodImpl(MethodImplOptions.Synchronized)]

@@ -385,23 +385,6 @@ namespace solvaZa.machine
             Builders<BsonDocument>.Update.Set(field.FirstOrDefault().Name, field.FirstOrDefault().Value));
         }
 
-        /// <summary>
-        /// Deletes every document whose field key holds value.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
-        public bool delMongoDB(String key, Object value)
-        {
-            bool res = false;
-            try
-            {
-                collection = database.GetCollection<BsonDocument>(colMongoDB);
-                collection.DeleteMany(Builders<BsonDocument>.Filter.Eq(key, value));
-                res = true;
-            }
-            catch (Exception) { }
-            return res;
-        }
-
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void killer()
         {

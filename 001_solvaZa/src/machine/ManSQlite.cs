@@ -126,25 +126,5 @@ namespace solvaZa.machine
 			catch (Exception)  { }
 			return flUp;
 		}
-
-		/// <summary>
-		/// Deletes the rows whose field idField holds value, opening and closing its own connection.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.Synchronized)]
-		public Boolean delSQlite(String idField, Object value)
-		{
-			Boolean flDel = false;
-			try
-			{
-				if (objectDB.conDB())
-				{
-					flDel = objectDB.deleteRowDB(idField, value);
-
-					objectDB.cloDB();
-				}
-			}
-			catch (Exception) { }
-			return flDel;
-		}
 	}
 }

@@ -173,7 +173,7 @@ namespace solvaZa.objectTTS.Util
             if (!isField(fieldList, topic)) return false;
             foreach (FieldOPC f in tabOPC)
             {
-                string pat = "^" + Regex.Escape(f.item).Replace("\\+", "[^/]*").Replace("\\#", ".*").Replace("\\*", ".*") + "$";
+                string pat = "^" + Regex.Escape(f.item).Replace("\\+", "[^/]*").Replace("\\#", ".*") + "$";
                 if (f.item.Equals("#") || Regex.IsMatch(topic, pat)) return true;
             }
             return false;
