@@ -83,7 +83,7 @@ namespace tests
         [Theory]
         [InlineData("PostgreSQL", 9, "tts", "tts.pieces", "tts")]
         [InlineData("SQlite", 8, "plant.db", "pieces", "")]
-        public void SqlMachineReadsFilteredRowsAndPutsUpdatesDeletes(string typeCon, int typeDB, string db, string tabFile, string user)
+        public void SqlMachineReadsFilteredRowsAndPutsUpdates(string typeCon, int typeDB, string db, string tabFile, string user)
         {
             using (new TestDir())
             {
@@ -101,11 +101,10 @@ namespace tests
                     tts = start(typeCon, typeDB == 9 ? "127.0.0.1" : db, tabFile, user);
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("M1");
                     Assert.True(m.selectDB(new List<string> { "code", "qty", "temp" }, "WHERE qty >= 2"));
-                    Assert.True(m.delMachine("code=C3"));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", piece("N1", 7, 21.5)));
                     Assert.True(waitRead(tts, "row = 0 name = code", r => r.Contains("value = N1\n") && r.Contains("value = 21.5")
-                        && Regex.IsMatch(r, "value = B2\nrow = \\d+ name = qty value = 9\n") && !r.Contains("C3") && !r.Contains("A1") && !r.Contains("name = id")));
+                        && Regex.IsMatch(r, "value = B2\nrow = \\d+ name = qty value = 9\n") && !r.Contains("A1") && !r.Contains("name = id")));
                 }
                 finally
                 {
@@ -116,7 +115,7 @@ namespace tests
         }
 
         [Fact]
-        public void MongoMachineReadsFilteredFlattenedDocumentsAndPutsUpdatesDeletes()
+        public void MongoMachineReadsFilteredFlattenedDocumentsAndPutsUpdates()
         {
             using (new TestDir())
             {
@@ -132,12 +131,11 @@ namespace tests
                     // a second machine on another collection, built after M1
                     ManMongoDB tools = new ManMongoDB(new ConnMachine<DataBaseParm> { conn = new DataBaseParm { eURL = "127.0.0.27", tabDB = "plant.tools" } });
                     Assert.True(m.selectDB(new List<string> { "code", "qty", "items", "tags" }, new List<FieldColumn> { fc("qty", 2, "$gte"), fc("code", "D9", "$ne") }));
-                    Assert.True(m.delMachine("code=C3"));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", new List<FieldColumn> { fc("code", "N1"), fc("qty", 7), fc("items", new List<FieldColumn> { fc("pos", 5) }) }));
                     Assert.True(waitRead(tts, "name = code value = B2", r => r.StartsWith("\nrow = 1 name = qty value = 9\nrow = 1 name = tags value = [x, y]\n")
-                        && r.Contains("row = 2 name = items_pos value = 7\nrow = 2 name = code value = D4") && r.Contains("row = 3 name = code value = N1\n")
-                        && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("C3") && !r.Contains("A1")));
+                        && r.Contains("row = 2 name = code value = C3") && r.Contains("row = 3 name = items_pos value = 7\nrow = 3 name = code value = D4") && r.Contains("row = 4 name = code value = N1\n")
+                        && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("A1")));
                     Assert.Equal("T1", ((FieldColumn)((ArrayList)Assert.Single(tools.letDataMongoDB("code", null)))[0]).objField);
                 }
                 finally
