@@ -56,8 +56,10 @@ namespace tests
 
         internal static void waitFor(Func<bool> cond, string what)
         {
-            for (int i = 0; i < 300 && !cond(); i++) Thread.Sleep(100);
-            Assert.True(cond(), what);
+            // the condition is taken once a pass: a file being rewritten may pass once and fail the next read
+            bool ok = cond();
+            for (int i = 0; i < 300 && !ok; i++) { Thread.Sleep(100); ok = cond(); }
+            Assert.True(ok, what);
         }
 
         // The state files are rewritten every second: read them shared ("" or a part while one is being written)
@@ -218,8 +220,7 @@ namespace tests
                 finally
                 {
                     if (dev != null && !dev.HasExited) dev.Kill();
-                    s.globalKiller();
-                    licence(false);
+                    WebTest.stopWeb(s);
                 }
             }
         }

@@ -60,9 +60,7 @@ namespace tests
 
         private static void stop(StrTTS tts)
         {
-            tts.globalKiller();
-            TestDir.licence(false);
-            StrTTS.setLite(false);
+            WebTest.stopWeb(tts);
         }
 
         /// <summary>

@@ -32,8 +32,8 @@ namespace tests
             return ConfigTest.start(new StrTTS(), true);
         }
 
-        // The server has no stop of its own: its threads are ended here
-        private static void stopWeb(StrTTS s)
+        // The server, started by every licensed initialize, has no stop of its own: its threads are ended here
+        internal static void stopWeb(StrTTS s)
         {
             s.globalKiller();
             HTTPServer h = (HTTPServer)typeof(StrTTS).GetField("serverHTTP", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);

@@ -764,6 +764,8 @@ namespace solvaZa.machine
         {
             end_thr = false;
             stateBio = 1;
+            // the socket reconnects by itself until it is killed too
+            if (socketBio != null) socketBio.killer();
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace solvaZa.machine
     {
 
         /// <summary>
-        /// Collection of this machine, which putMongoDB, upMongoDB and delMongoDB reopen by name.
+        /// Collection of this machine, which putMongoDB and upMongoDB reopen by name.
         /// </summary>
         private String colMongoDB = "";
 

@@ -292,8 +292,9 @@ namespace solvaZa.machine
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void killer()
         {
-            // Stops the worker loop after its current pass; the socket is left open.
+            // Stops the worker loop after its current pass, and the socket, which reconnects by itself.
             end_thr = false;
+            if (socketPARP != null) socketPARP.killer();
         }
         /// <summary>
         /// Worker loop for TCP uploads: it joins socket chunks into lines and ends the upload after

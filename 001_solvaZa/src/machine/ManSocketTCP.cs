@@ -211,6 +211,7 @@ namespace solvaZa.machine
 		{
 			try
 			{
+				end_thr = false;
 				socketTCP.killer();
 			}
 			catch (Exception) { }
@@ -243,8 +244,7 @@ namespace solvaZa.machine
 						}
 					}
 					catch (Exception) { }
-					// Polls every 10 ms. end_thr is never cleared here, so the loop runs for the
-					// life of the process.
+					// Polls every 10 ms until killer clears end_thr.
 					Thread.Sleep(10);
 				} while (manSock.end_thr);
 			}

@@ -1253,14 +1253,15 @@ namespace solvaZa.machine.opcClient
         }
 
         public void killer() {
+            // the discovery and session threads stop even when no session was made or its close fails
+            endthr = false;
+            endthrD = false;
             if (sessionUA != null) {
                 try{
                     sessionUA.Close();
 
                     sessionUA = null;
                     vConnected = false;
-                    endthr = false;
-                    endthrD = false;
                     stmOPCUA = 1;//disconnected
                 }catch (Exception x) {
                     if(logSys.fl_consol){
