@@ -125,6 +125,27 @@ namespace tests
             }
         }
     
+        /// <summary>
+        /// An EUROMAP 63 machine E1 with the job that reports two parameters
+        /// </summary>
+        private static string euromap63(string tabFile, string add)
+        {
+            string rows = "";
+            int r = 0;
+            foreach (string l in new[] { "JOB 1 RESPONSE \"JOB1.LOG\";", "REPORT REP0001 REWRITE \"DATA.DAT\"", "START IMMEDIATE STOP NEVER CYCLIC SHOT 1", "PARAMETERS ActCntCyc, ActTimCyc;" })
+                rows += "<FieldOPC row=\"" + (++r) + "\" item=\"" + l.Replace("\"", "&quot;") + "\" varType=\"String\" access=\"Read\" comment=\"\" />";
+            return mach("E1", "EUROMAP63", "", tabFile, "", add, "") + "<TabOPC typeMach=\"E1\"><tabOPC>" + rows + "</tabOPC></TabOPC>";
+        }
+
+        private static void euromap63Row(StrTTS tts, System.Diagnostics.Process machine)
+        {
+            List<string> seen = new List<string>();
+            Assert.True(frame(tts, seen, "name = EuromapData value = "));
+            Assert.Contains(seen, f => f.StartsWith("row = 0 name = EuromapData value = ") && f.EndsWith(",4711,12.5"));
+            Assert.Contains("received SESS0000.REQ: REQ_0001 EXECUTE \"REQTTS.JOB\";", EngineTest.outOf(machine));
+            Assert.True(EngineTest.waitFor(() => !File.Exists("sess/DATA.DAT") && !File.Exists("sess/SESS0000.RSP")));
+        }
+
         [Fact]
         public void Euromap63JobRunsAndDataLinesBecomeRowsThenTheFileGoes()
         {
@@ -133,24 +154,63 @@ namespace tests
                 Directory.CreateDirectory("sess");
                 File.WriteAllText("euromap63.txt", "ActCntCyc=4711\nActTimCyc=12.5\n");
                 System.Diagnostics.Process machine = EngineTest.startStub("Euromap63Machine", "sess");
-                string rows = "";
-                int r = 0;
-                foreach (string l in new[] { "JOB 1 RESPONSE \"JOB1.LOG\";", "REPORT REP0001 REWRITE \"DATA.DAT\"", "START IMMEDIATE STOP NEVER CYCLIC SHOT 1", "PARAMETERS ActCntCyc, ActTimCyc;" })
-                    rows += "<FieldOPC row=\"" + (++r) + "\" item=\"" + l.Replace("\"", "&quot;") + "\" varType=\"String\" access=\"Read\" comment=\"\" />";
-                StrTTS tts = startMachines(mach("E1", "EUROMAP63", "", d.dir + "/sess", "", "1", "") +
-                    "<TabOPC typeMach=\"E1\"><tabOPC>" + rows + "</tabOPC></TabOPC>", "E1");
+                StrTTS tts = startMachines(euromap63(d.dir + "/sess", "1"), "E1");
                 try
                 {
-                    List<string> seen = new List<string>();
-                    Assert.True(frame(tts, seen, "name = EuromapData value = "));
-                    Assert.Contains(seen, f => f.StartsWith("row = 0 name = EuromapData value = ") && f.EndsWith(",4711,12.5"));
-                    Assert.Contains("received SESS0000.REQ: REQ_0001 EXECUTE \"REQTTS.JOB\";", EngineTest.outOf(machine));
-                    Assert.True(EngineTest.waitFor(() => !File.Exists("sess/DATA.DAT")));
+                    euromap63Row(tts, machine);
                 }
                 finally
                 {
                     stop(tts);
                     machine.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void Euromap63OverTheMachinesFtpServerInPassiveMode()
+        {
+            using (TestDir d = new TestDir())
+            {
+                Directory.CreateDirectory("sess");
+                File.WriteAllText("euromap63.txt", "ActCntCyc=4711\nActTimCyc=12.5\n");
+                System.Diagnostics.Process machine = EngineTest.startStub("Euromap63Machine", "sess");
+                // the machine's own FTP server (it offers PASV), serving the folder that holds the session folder
+                System.Diagnostics.ProcessStartInfo pi = new System.Diagnostics.ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p 21 -w -u user -P pw -d \"" + d.dir + "\"");
+                pi.UseShellExecute = false;
+                pi.RedirectStandardError = true;
+                System.Diagnostics.Process ftp = System.Diagnostics.Process.Start(pi);
+                string log = "";
+                ftp.ErrorDataReceived += (s, e) => { lock (pi) log += e.Data + "\n"; };
+                ftp.BeginErrorReadLine();
+                string conf = euromap63("\\\\127.0.0.1\\sess|user", "0");
+                StrTTS tts = null;
+                try
+                {
+                    Assert.True(EngineTest.waitFor(() => { lock (pi) return log.Contains("starting FTP server"); }));
+                    // a wrong password: every login is refused and nothing is written
+                    tts = startMachines(conf.Replace("password=\"\"", "password=\"bad\""), "E1");
+                    Assert.True(EngineTest.waitFor(() => { lock (pi) return System.Text.RegularExpressions.Regex.Matches(log, "failed login").Count >= 2; }));
+                    EvStrTTS ev;
+                    while ((ev = tts.readQueCOM()) != null) Assert.False(ev.evTTS == "MACHINE" && ev.frame.Contains("EuromapData"));
+                    Assert.Empty(Directory.GetFiles("sess"));
+                    stop(tts);
+                    tts = startMachines(conf.Replace("password=\"\"", "password=\"pw\""), "E1");
+                    euromap63Row(tts, machine);
+                    // the library's client in passive mode reads the listing and the files too
+                    solvaZa.machine.manFile.FTPclient cl = new solvaZa.machine.manFile.FTPclient("127.0.0.1", "", "user", "pw");
+                    cl.setPassive(true);
+                    List<string> names = new List<string>();
+                    for (IEnumerator n = cl.listFileFtp(); n != null && n.MoveNext(); ) names.Add((string)n.Current);
+                    Assert.Contains("euromap63.txt", names);
+                    Assert.Equal(new List<string> { "ActCntCyc=4711", "ActTimCyc=12.5" }, cl.getFtp("euromap63.txt"));
+                    cl.closeFTP();
+                }
+                finally
+                {
+                    if (tts != null) stop(tts);
+                    machine.Kill();
+                    ftp.Kill();
                 }
             }
         }

@@ -230,6 +230,30 @@ namespace tests
             return String.Join("", (string[])r.replyRecord.ToArray(typeof(string)));
         }
 
+        /// <summary>
+        /// What a plain active-mode client receives on the data link of a LIST or RETR
+        /// </summary>
+        private static string plain(StreamReader r, StreamWriter w, string cmd)
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int p = ((IPEndPoint)l.LocalEndpoint).Port;
+            w.Write("PORT 127,0,0,1," + (p / 256) + "," + (p % 256) + "\r\n");
+            Assert.StartsWith("200", r.ReadLine());
+            w.Write(cmd + "\r\n");
+            Assert.StartsWith("125", r.ReadLine());
+            Assert.True(l.Server.Poll(60000000, SelectMode.SelectRead));
+            string s;
+            using (TcpClient d = l.AcceptTcpClient())
+            {
+                d.ReceiveTimeout = 60000;
+                s = new StreamReader(d.GetStream()).ReadToEnd();
+            }
+            l.Stop();
+            Assert.Matches("^2[25][06] ", r.ReadLine());
+            return s;
+        }
+
         private static FTPServer ftpServer()
         {
             ArrayList users = new ArrayList();
@@ -279,6 +303,29 @@ namespace tests
                     Assert.True((bool)run(cl, 6, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
                     Assert.False(File.Exists("a.txt"));
                     Assert.False((bool)run(cl, 7, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
+
+                    // a plain active-mode client gets every byte of every transfer, one after another
+                    string big = "";
+                    for (int i = 0; big.Length < 31890; i++) big += "record " + i + "\r\n";
+                    File.WriteAllText("big.txt", big);
+                    Directory.CreateDirectory("many");
+                    for (int i = 0; i < 41; i++) File.WriteAllText("many/f" + i + ".txt", "x");
+                    using (TcpClient c = new TcpClient("127.0.0.1", 21))
+                    {
+                        c.ReceiveTimeout = 60000;
+                        StreamReader r = new StreamReader(c.GetStream());
+                        StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true };
+                        r.ReadLine();
+                        w.Write("USER tts\r\n");
+                        r.ReadLine();
+                        w.Write("PASS secret\r\n");
+                        Assert.StartsWith("230", r.ReadLine());
+                        for (int i = 0; i < 200; i++)
+                        {
+                            Assert.Equal(big, plain(r, w, "RETR " + dir + "big.txt"));
+                            Assert.Equal(41, plain(r, w, "LIST " + dir + "many\\").Split('\n').Length - 1);
+                        }
+                    }
                 }
                 finally
                 {

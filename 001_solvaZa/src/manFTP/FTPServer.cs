@@ -509,10 +509,9 @@ public class FTPServer
 			}
 		}
 		handleSTORE.setFunctionDATA(request, sFileDir, pathFile, isFull);
-		// la connessione dati parte dopo la richiesta: conSock la legge appena connesso
-		client.initialize(handleSTORE.getClientIP(), handleSTORE.getClientPort(), name, this);
-		client.startTimeout(timeDataSlow);
+		// la connessione dati parte dopo la richiesta e il client: conSock e WorkerHand li leggono appena connesso
 		handleSTORE.setClientDATA(client);
+		client.initialize(handleSTORE.getClientIP(), handleSTORE.getClientPort(), name, this);
 	}
 	private void dataAnalizer(HandleSTORE handleSTORE, SocketTCP<FTPServer> clientTCP, string record)
 	{
@@ -603,6 +602,8 @@ public class FTPServer
 						HandleSTORE handleSTORE = (HandleSTORE) listSTORE[jCountSTORE];
 						if (id == handleSTORE.getHandID())
 						{
+							// il timeout lento parte alla connessione, prima del trasferimento che lo accorcia
+							handleSTORE.getClientDATA().startTimeout(timeDataSlow);
 							switch (handleSTORE.getFunctionDATA())
 							{
 								case getList: 

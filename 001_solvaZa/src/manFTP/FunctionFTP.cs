@@ -382,11 +382,16 @@ public class FunctionFTP {
                 }
                 break ;
             // After the transfer starts, 226 or 250 means it is done and the session is closed
-            // with QUIT. 221 confirms QUIT, and only then is a PUT reported as successful.
+            // with QUIT; in passive mode the data link then closes once its data is read (about
+            // 2 s), which ends LIST and RETR. 221 confirms QUIT, and only then is a PUT reported
+            // as successful.
             case logIN :
                 if (record.StartsWith("226") ||
                     record.StartsWith("250")) {
                     clientTCP.txSocket("QUIT\r\n") ;
+                    if (ftpClient.getPassive()) {
+                        clientTCPPasv.startTimeout(2000) ;
+                    }
                 }
                 else if (record.StartsWith("221")) {
                     if (funFTP == funPut) {
@@ -441,6 +446,9 @@ public class FunctionFTP {
                 }
                 else if (name.IndexOf("clientPasv") != -1) { 
                     clientTCPPasv.killer() ;
+                    if (funFTP != funPut) {
+                        stateFUN = endFun ;
+                    }
                 }
             }
         }
@@ -633,8 +641,12 @@ public class FunctionFTP {
             do {
                 try {
                     string txRX = clientFTP.clientTCP.getSocket() ;
-                    if (txRX.Length > 0) {
-                        clientFTP.cntlAnalizer(txRX) ;
+                    // A chunk can hold several replies, such as "125 ..." and "226 ...": each one, up to
+                    // its last line "nnn text", is analysed by itself.
+                    foreach (string reply in System.Text.RegularExpressions.Regex.Split(txRX, "(?<=(?:^|\n)\\d{3} [^\n]*\n)")) {
+                        if (reply.Length > 0) {
+                            clientFTP.cntlAnalizer(reply) ;
+                        }
                     }
                 }
                 catch (System.Exception e) {}
