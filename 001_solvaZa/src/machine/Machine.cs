@@ -1714,6 +1714,8 @@ namespace solvaZa.machine
 				mach.manAccess = null;
 				mach.manSqlServer = null;
 				mach.manPostgreSQL = null;
+				// a put or delete after the last read leaves its FTP client running
+				try { if (mach.manFtp != null) mach.manFtp.closeFTP(); } catch (Exception) { }
 				mach.manFtp = null;
 				//
 				mach.manFile = null;
