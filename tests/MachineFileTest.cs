@@ -205,12 +205,27 @@ namespace tests
                     Assert.Contains("euromap63.txt", names);
                     Assert.Equal(new List<string> { "ActCntCyc=4711", "ActTimCyc=12.5" }, cl.getFtp("euromap63.txt"));
                     cl.closeFTP();
+                    // a function the server refuses stops its passive data link too
+                    FTPClient fc = new FTPClient("127.0.0.1", "user", "pw", "127.0.0.1");
+                    fc.setPassive(true);
+                    FunctionFTP f = new FunctionFTP(fc, 1, FunctionFTP.funGet, "missing.txt", "A");
+                    Assert.True(EngineTest.waitFor(() => !fc.getFunFTP().Contains(f)));
+                    fc.killer();
+                    BindingFlags priv = BindingFlags.NonPublic | BindingFlags.Instance;
+                    object pasv = typeof(FunctionFTP).GetField("clientTCPPasv", priv).GetValue(f);
+                    Assert.False((bool)pasv.GetType().GetField("endthr", priv).GetValue(pasv));
+                    // the machine's worker closes its FTP client after its last pass (licensed), the server is stopped only then
+                    object mf = typeof(ManEuromap63).GetField("manFile", priv).GetValue(typeof(Machine<StructMachine, object>).GetField("manEuromap63", priv).GetValue(tts.getTtsManInst().getMachine("E1")));
+                    tts.globalKiller();
+                    Assert.True(EngineTest.waitFor(() => typeof(solvaZa.machine.manFile.FTPclient).GetField("client", priv).GetValue(mf) == null));
                 }
                 finally
                 {
                     if (tts != null) stop(tts);
                     machine.Kill();
                     ftp.Kill();
+                    // the next test's server takes port 21
+                    ftp.WaitForExit();
                 }
             }
         }

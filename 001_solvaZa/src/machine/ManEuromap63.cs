@@ -874,6 +874,8 @@ public class ManEuromap63
 
                 Thread.Sleep(200);
             } while (mainEuro.endthr);
+            // the FTP client runs its own threads until it is closed
+            mainEuro.manFile.closeFTP();
         }
     }
 
@@ -915,7 +917,8 @@ public class ManEuromap63
                 {
                 }
 
-                Thread.Sleep(90000);
+                // a pass every 90 s; killer ends the wait
+                for (int s = 0; s < 900 && mainEuro.endthr; s++) Thread.Sleep(100);
             } while (mainEuro.endthr);
         }
     }

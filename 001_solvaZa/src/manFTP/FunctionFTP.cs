@@ -564,6 +564,10 @@ public class FunctionFTP {
             serverDATAsec.killer() ;
         }
         serverDATAsec = null ;
+        // the passive data link runs on until it is killed too
+        if (clientTCPPasv != null) {
+            clientTCPPasv.killer() ;
+        }
         // initFun is 200, so this pauses 200 ms between closing the data servers and closing the
         // control socket.
         Thread.Sleep(initFun) ;
