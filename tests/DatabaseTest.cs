@@ -137,6 +137,7 @@ namespace tests
                         && r.Contains("row = 2 name = code value = C3") && r.Contains("row = 3 name = items_pos value = 7\nrow = 3 name = code value = D4") && r.Contains("row = 4 name = code value = N1\n")
                         && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("A1")));
                     Assert.Equal("T1", ((FieldColumn)((ArrayList)Assert.Single(tools.letDataMongoDB("code", null)))[0]).objField);
+                    tools.killer();
                 }
                 finally
                 {

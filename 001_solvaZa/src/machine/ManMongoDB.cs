@@ -386,7 +386,8 @@ namespace solvaZa.machine
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void killer()
         {
-            try { } catch (Exception) { }
+            // the client keeps its connections and their monitors until its cluster is disposed
+            try { client.Cluster.Dispose(); } catch (Exception) { }
 
         }
 
