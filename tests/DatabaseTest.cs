@@ -46,18 +46,21 @@ namespace tests
         }
 
         /// <summary>
-        /// The engine on a confObjectTTS.xml holding machine M1, built again behind the licence
+        /// The engine on a confObjectTTS.xml holding machine M1 (and M2 of the same kind on tabFile2),
+        /// built again behind the licence
         /// </summary>
-        private static StrTTS start(string typeCon, string eUrl, string tabFile, string user)
+        private static StrTTS start(string typeCon, string eUrl, string tabFile, string user, string tabFile2 = null)
         {
-            File.WriteAllText("confObjectTTS.xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Configurazioni><Machine type=\"M1\" typeCon=\"" + typeCon +
-                "\" eUrl=\"" + eUrl + "\" tabFile=\"" + tabFile + "\" user=\"" + user + "\" password=\"" + user + "\" cadenza=\"1\" log=\"0\" /></Configurazioni>");
+            string m = "<Machine type=\"{0}\" typeCon=\"" + typeCon + "\" eUrl=\"" + eUrl + "\" tabFile=\"{1}\" user=\"" + user + "\" password=\"" + user + "\" cadenza=\"1\" log=\"0\" />";
+            File.WriteAllText("confObjectTTS.xml", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Configurazioni>" + string.Format(m, "M1", tabFile) +
+                (tabFile2 == null ? "" : string.Format(m, "M2", tabFile2)) + "</Configurazioni>");
             StrTTS tts = new StrTTS();
             tts.setFl_extpar(true);
             tts.setFl_COM(true);
             tts.initialize();
             TestDir.licence(true);
             tts.getTtsManInst().restartMachine("M1");
+            if (tabFile2 != null) tts.getTtsManInst().restartMachine("M2");
             return tts;
         }
 
@@ -124,20 +127,24 @@ namespace tests
                     srv.load("plant.parts " + doc);
                 srv.load("plant.tools {code: 'T1'}");
                 srv.start();
-                StrTTS tts = start("MongoDB", "127.0.0.27", "plant.parts", "");
+                // a second machine on another collection of the same server, built after M1
+                StrTTS tts = start("MongoDB", "127.0.0.27", "plant.parts", "", "plant.tools");
                 try
                 {
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("M1");
-                    // a second machine on another collection, built after M1
-                    ManMongoDB tools = new ManMongoDB(new ConnMachine<DataBaseParm> { conn = new DataBaseParm { eURL = "127.0.0.27", tabDB = "plant.tools" } });
                     Assert.True(m.selectDB(new List<string> { "code", "qty", "items", "tags" }, new List<FieldColumn> { fc("qty", 2, "$gte"), fc("code", "D9", "$ne") }));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", new List<FieldColumn> { fc("code", "N1"), fc("qty", 7), fc("items", new List<FieldColumn> { fc("pos", 5) }) }));
                     Assert.True(waitRead(tts, "name = code value = B2", r => r.StartsWith("\nrow = 1 name = qty value = 9\nrow = 1 name = tags value = [x, y]\n")
                         && r.Contains("row = 2 name = code value = C3") && r.Contains("row = 3 name = items_pos value = 7\nrow = 3 name = code value = D4") && r.Contains("row = 4 name = code value = N1\n")
                         && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("A1")));
-                    Assert.Equal("T1", ((FieldColumn)((ArrayList)Assert.Single(tools.letDataMongoDB("code", null)))[0]).objField);
-                    tools.killer();
+                    Assert.True(waitRead(tts, "name = code value = T1", r => true));
+                    // the web configurator's restart of M2: both machines share the driver's cluster and go on reading
+                    tts.getTtsManInst().restartMachine("M2");
+                    srv.load("plant.tools {code: 'T2'}");
+                    srv.load("plant.parts {code: 'P5', qty: 5}");
+                    Assert.True(waitRead(tts, "name = code value = T2", r => r.Contains("name = code value = T1")));
+                    Assert.True(waitRead(tts, "name = code value = B2", r => r.Contains("name = code value = P5")));
                 }
                 finally
                 {

@@ -123,9 +123,11 @@ namespace tests
             {
                 int port = TestDir.freePort();
                 // unit 1: speed -2, count 2 + 1 * 65536 (low word first), name "ABC", flag bits 0 and 2,
-                // level 0x1234, total 1 + 2 * 2^16 + 3 * 2^32 (low word first), tail 42; unit 2: speed 7
-                string regs = "1 10 0xFFFE\n1 11 2\n1 12 1\n1 13 0x4142\n1 14 0x4300\n1 15 5\n1 16 0x1234\n1 17 1\n1 18 2\n1 19 3\n1 20 0\n1 21 0x2A\n2 10 7\n";
-                for (int r = 11; r < 22; r++) regs += "2 " + r + " 0\n";
+                // level 0x1234, total 1 + 2 * 2^16 + 3 * 2^32 (low word first), tail 42, code "XYZ" (its last
+                // register's spare byte "Q"), after 99; unit 2: speed 7
+                string regs = "1 10 0xFFFE\n1 11 2\n1 12 1\n1 13 0x4142\n1 14 0x4300\n1 15 5\n1 16 0x1234\n1 17 1\n1 18 2\n1 19 3\n1 20 0\n1 21 0x2A\n" +
+                    "1 22 0x5859\n1 23 0x5A51\n1 24 99\n2 10 7\n";
+                for (int r = 11; r < 25; r++) regs += "2 " + r + " 0\n";
                 File.WriteAllText("regs.txt", regs);
                 Process plc = EngineTest.startStub("ModbusServer", port + " \"" + Path.GetFullPath("regs.txt") + "\"");
                 StrTTS tts = null;
@@ -133,7 +135,7 @@ namespace tests
                 {
                     Assert.True(EngineTest.waitFor(() => EngineTest.outOf(plc).Contains("Modbus server")));
                     tts = start(mach("P1", "PLC", "127.0.0.1:" + port, add: "0", user: "AUTO", cadenza: "5") +
-                        tab("P1", "start!!10|Short|0", "speed|Short|2", "count|Integer|4", "name|String|4", "flag|Boolean|1", "level|Short|2", "total|Long|8", "tail|Byte|1"));
+                        tab("P1", "start!!10|Short|0", "speed|Short|2", "count|Integer|4", "name|String|4", "flag|Boolean|1", "level|Short|2", "total|Long|8", "tail|Byte|1", "code|String|3", "after|Short|2"));
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("P1");
                     Assert.True(waitRow(tts, "name = speed value = -2"));
                     Assert.True(waitRow(tts, "name = count value = 65538"));
@@ -143,6 +145,9 @@ namespace tests
                     Assert.True(waitRow(tts, "name = level value = 4660"));
                     Assert.True(waitRow(tts, "name = total value = 12885032961"));
                     Assert.True(waitRow(tts, "name = tail value = 42"));
+                    // an odd-length String consumes its last register whole, and copies only its length
+                    Assert.True(waitRow(tts, "name = code value = XYZ"));
+                    Assert.True(waitRow(tts, "name = after value = 99"));
                     m.managerPLC.setSwap(false);
                     Assert.True(waitRow(tts, "name = count value = 131073"));
                     Assert.True(waitRow(tts, "name = total value = 281483566841856"));

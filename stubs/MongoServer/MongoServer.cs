@@ -41,6 +41,8 @@ namespace MongoServer
         private TcpListener listener;
         private Dictionary<string, List<BsonDocument>> store = new Dictionary<string, List<BsonDocument>>();
         private int idReply = 0, idConn = 0;
+        private List<TcpClient> clients = new List<TcpClient>();
+        private bool stopped = false;
 
         public Server(string address, int port)
         {
@@ -60,7 +62,18 @@ namespace MongoServer
                     while (true)
                     {
                         TcpClient cl = listener.AcceptTcpClient();
-                        Thread tc = new Thread(() => serve(cl));
+                        string from;
+                        lock (clients)
+                        {
+                            if (stopped)
+                            {
+                                cl.Close();
+                                break;
+                            }
+                            clients.Add(cl);
+                            from = cl.Client.RemoteEndPoint.ToString();
+                        }
+                        Thread tc = new Thread(() => serve(cl, from));
                         tc.IsBackground = true;
                         tc.Start();
                     }
@@ -71,9 +84,17 @@ namespace MongoServer
             th.Start();
         }
 
+        /// <summary>
+        /// Stops listening and closes the connections, so that their readers end
+        /// </summary>
         public void stop()
         {
             listener.Stop();
+            lock (clients)
+            {
+                stopped = true;
+                foreach (TcpClient cl in clients) cl.Close();
+            }
         }
 
         /// <summary>
@@ -96,9 +117,8 @@ namespace MongoServer
             }
         }
 
-        private void serve(TcpClient cl)
+        private void serve(TcpClient cl, string from)
         {
-            string from = cl.Client.RemoteEndPoint.ToString();
             int conn = Interlocked.Increment(ref idConn);
             try
             {
@@ -166,6 +186,7 @@ namespace MongoServer
                 Console.WriteLine(from + " " + e.Message);
             }
             cl.Close();
+            lock (clients) clients.Remove(cl);
         }
 
         private static byte[] readAll(Stream s, int n)

@@ -1715,8 +1715,11 @@ namespace solvaZa.machine
 				mach.manSqlServer = null;
 				mach.manPostgreSQL = null;
 				// a put or delete after the last read leaves its FTP client running
-				try { if (mach.manFtp != null) mach.manFtp.closeFTP(); } catch (Exception) { }
-				mach.manFtp = null;
+				if (mach.manFtp != null)
+				{
+					mach.manFtp.closeFTP();
+					mach.manFtp = null;
+				}
 				//
 				mach.manFile = null;
 				//

@@ -386,8 +386,7 @@ namespace solvaZa.machine
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void killer()
         {
-            // the client keeps its connections and their monitors until its cluster is disposed
-            try { client.Cluster.Dispose(); } catch (Exception) { }
+            try { } catch (Exception) { }
 
         }
 

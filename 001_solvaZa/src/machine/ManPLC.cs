@@ -291,8 +291,8 @@ namespace solvaZa.machine
 							if (jPLC.ToUpper().IndexOf("STRING") != -1)
 							{
 								// String bytes are taken one register at a time, so an odd length
-								// still consumes a whole register. NUL bytes ("00") are replaced
-								// with spaces ("20").
+								// still consumes a whole register; its spare byte is dropped. NUL
+								// bytes ("00") are replaced with spaces ("20").
 								for (int k = 0; k < kLeight; k += 2)
 								{
 									String str1 = strPLC.Substring(sp, 2);
@@ -316,6 +316,7 @@ namespace solvaZa.machine
 									}
 									sp += 4;
 								}
+								if (kLeight % 2 == 1) modbusStr = modbusStr.Substring(0, modbusStr.Length - 2);
 							}
 							else if (jPLC.ToUpper().IndexOf("SHORT") != -1 || jPLC.ToUpper().IndexOf("WORDBOOLEAN") != -1)
 							{

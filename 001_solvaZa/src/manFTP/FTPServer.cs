@@ -438,20 +438,20 @@ public class FTPServer
 			else if (record.StartsWith("LIST") || record.StartsWith("NLST"))
 			{
 				string leftovers = record.Substring(4).TrimEnd(crlf).Trim();
-				connectDATA(handleSTORE, getList, leftovers, record.StartsWith("LIST"));
 				sesCTRL.txSocket("125 List started\r\n");
+				connectDATA(handleSTORE, getList, leftovers, record.StartsWith("LIST"));
 			}
 			else if (record.StartsWith("RETR "))
 			{
 				string leftovers = record.Substring(5).TrimEnd(crlf).Trim();
-				connectDATA(handleSTORE, getFile, leftovers, true);
 				sesCTRL.txSocket("125 Get started\r\n");
+				connectDATA(handleSTORE, getFile, leftovers, true);
 			}
 			else if (record.StartsWith("STOR "))
 			{
 				string leftovers = record.Substring(5).TrimEnd(crlf).Trim();
-				connectDATA(handleSTORE, putFile, leftovers, true);
 				sesCTRL.txSocket("125 Put started\r\n");
+				connectDATA(handleSTORE, putFile, leftovers, true);
 			}
 			else if (record.StartsWith("TYPE "))
 			{
