@@ -70,6 +70,10 @@ public class FunctionFTP {
         // The function registers itself with the client at once. killer removes it again.
         ftpClient.getFunFTP().Add(this) ;
         sniffer = ftpClient.getSnifferIP() ;
+        // Activar el time out de conexiones, before the replies that restart it can arrive
+        tiConnection = new TimeOut() ;
+        // While no traffic restarts it, this timeout makes the timer thread call killer.
+        tiConnection.strTime(connTi) ;
         // Activar la conexion al Servidor de Control
         clientTCP = new SocketTCP<FunctionFTP>() ;
         clientTCP.setExLocalHost(ftpClient.getExLocalHost()) ;
@@ -81,10 +85,6 @@ public class FunctionFTP {
         thTimerClient = new Thread(new ThreadStart(timerClient.runTimer)) ;
         thTimerClient.Name = "FTP_Client timer " + funFTP.ToString() ;
         thTimerClient.Start() ;
-        // Activar el time out de conexiones
-        tiConnection = new TimeOut() ;
-        // While no traffic restarts it, this timeout makes the timer thread call killer.
-        tiConnection.strTime(connTi) ;
     }
 
 	/// <summary>
