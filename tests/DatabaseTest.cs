@@ -8,7 +8,6 @@ using System.Threading;
 using MongoServer;
 using Newtonsoft.Json;
 using solvaZa.machine;
-using solvaZa.machine.connMachine;
 using solvaZa.objectTTS;
 using solvaZa.objectTTS.DB;
 using solvaZa.objectTTS.DB.Extern;

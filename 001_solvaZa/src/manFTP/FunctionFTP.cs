@@ -70,9 +70,10 @@ public class FunctionFTP {
         // The function registers itself with the client at once. killer removes it again.
         ftpClient.getFunFTP().Add(this) ;
         sniffer = ftpClient.getSnifferIP() ;
-        // Activar el time out de conexiones, before the replies that restart it can arrive
+        // Activar el time out de conexiones
         tiConnection = new TimeOut() ;
-        // While no traffic restarts it, this timeout makes the timer thread call killer.
+        // It exists before the control link starts, since every reply restarts it. While no
+        // traffic restarts it, this timeout makes the timer thread call killer.
         tiConnection.strTime(connTi) ;
         // Activar la conexion al Servidor de Control
         clientTCP = new SocketTCP<FunctionFTP>() ;
