@@ -21,6 +21,9 @@ namespace tests
                 Assert.True(c.updateIP("127.0.0.2"));
                 Assert.Equal("opc.tcp://127.0.0.2:4840", new ConfIP().getIp());
                 Assert.Contains("opc.tcp://127.0.0.9:4840", File.ReadAllText("confObjectTTS.xml"));
+                // a file locked against writing: the read goes on, the update is refused
+                using (new FileStream("confObjectTTS.xml", FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.False(c.updateIP("127.0.0.3"));
             }
         }
 

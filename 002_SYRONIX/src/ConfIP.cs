@@ -38,8 +38,7 @@ namespace SYRONIX
                     String valueEurl = itemAtt5.Value.Trim();
                     itemAtt5.Value = "opc.tcp://" + ipText + ":4840"; //imposta l'url
 
-                    writeDocument();
-                    return true;
+                    return writeDocument();
                 }
             }
             catch (Exception)
