@@ -638,7 +638,7 @@ namespace solvaZa
 				String str = Convert.ToString(exp, 2);
 				stv = sin + zeroBit(11 - str.Length) + str + s;
 				ldig = convLong(stv, 64);
-				ldig = numNeg(ldig, 11);
+				ldig = numNeg(ldig, 16);
 			}
 			else {
 				ldig = 0;
@@ -908,7 +908,8 @@ namespace solvaZa
 		/// <returns>Decimal value</returns>
 		private long numNeg(long valtemp, int nbyte) {
 			// nbyte is a count of hex digits here, so the modulus is 256^(nbyte/2). For example,
-			// with 8 digits, -1 becomes 4294967295.
+			// with 8 digits, -1 becomes 4294967295. With 16 digits the modulus wraps to 0 and the
+			// value stays as it is; convA reads it as unsigned.
 			if (valtemp < 0) {
 				long accm = 1;
 				for (int n = 0; n < nbyte / 2; n++) {
@@ -1051,13 +1052,14 @@ namespace solvaZa
 		/// <param name="nval">Lenght in bytes</param>
 		/// <returns>ASCII value</returns>
 		private String convA(long val, int nval) {
-			long temp = val;
+			ulong temp = (ulong)val;
 			String out_ren = "";
 			// Emits exactly nval uppercase hex digits, lowest first then prepended. Higher digits
-			// are dropped. For example, convA(255,2) is "FF" and convA(256,2) is "00".
+			// are dropped. For example, convA(255,2) is "FF" and convA(256,2) is "00". The value
+			// is taken as unsigned 64 bits, so a negative Long or Double pattern gives its 16 digits.
 			for (int i = 0; i < nval; i++) {
-				long acm = temp / 16;
-				long dif = temp - (acm * 16);
+				ulong acm = temp / 16;
+				long dif = (long)(temp - (acm * 16));
 				temp = acm;
 				dif += '0';
 				if (dif > '9') dif += 7;
