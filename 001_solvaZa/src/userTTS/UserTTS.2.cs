@@ -37,9 +37,9 @@ namespace solvaZa.userTTS
 					string appl = letsocket.Frame.Substring(2,1);
 					stsys = letsocket.Frame.Substring(3,1);
 					string index = letsocket.Frame.Substring(4,letsocket.Frame.Length - 4);
-					// The two-digit code is only taken from frames longer than six characters; for
+					// The two-digit code is only taken from frames of at least six characters; for
 					// a frame like "AB00" + "05xyz" it is "05".
-					if(letsocket.Frame.Length > 6) vacsercode = letsocket.Frame.Substring(4,2);
+					if(letsocket.Frame.Length > 5) vacsercode = letsocket.Frame.Substring(4,2);
 				}
 
 				// RECEIVING
