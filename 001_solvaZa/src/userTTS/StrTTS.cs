@@ -142,20 +142,17 @@ namespace solvaZa.userTTS
                 process.StartInfo = info;
                 process.Start();
 
+                // Standard output is read to its end before WaitForExit, so a script that writes
+                // more than the pipe buffer holds does not block before it exits.
+                string result = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 
                 flagWritten = process.ExitCode;
                 if (flagWritten == 0)
                 {
-                    // Standard output is read only after WaitForExit. A script that writes more
-                    // than the pipe buffer holds could therefore block before it exits.
-                    using (StreamReader reader = process.StandardOutput)
+                    if (fl_consol) 
                     {
-                        string result = reader.ReadToEnd();
-                        if (fl_consol) 
-                        {
-                            System.Console.Out.WriteLine(result);
-                        }
+                        System.Console.Out.WriteLine(result);
                     }
                 }
             }
@@ -696,6 +693,8 @@ namespace solvaZa.userTTS
                 fields.Add(subfield);
             }
 
+            // isCAN is set afresh for each mask, so a mask with SYN is not rebuilt with CAN.
+            isCAN = false;
             for (int j = 0; j < fields.Count; j++)
             {
                 marks.Clear();
