@@ -7,13 +7,9 @@ namespace solvaZa.userTTS
 	/// </summary>
 	public class CopyFile
 	{
-		private string parm = null;
-
 		private System.IO.FileStream inf = null;
-		private System.IO.StreamReader reader = null;
 
 		private System.IO.FileStream outf = null;
-		private System.IO.StreamWriter writer = null;
 
 		/// <summary>
 		/// copyfile
@@ -27,32 +23,24 @@ namespace solvaZa.userTTS
 				// Source is opened first, so a missing source throws before the destination is
 				// deleted and leaves the destination untouched.
 				inf = System.IO.File.OpenRead(sourcePathFile);
-				reader = new System.IO.StreamReader(inf);
 
 				// Deleting first makes OpenWrite start from an empty file; without it a shorter
 				// source would leave the old tail behind.
 				System.IO.File.Delete(destPathFile);
 				outf = System.IO.File.OpenWrite(destPathFile);
-				writer = new System.IO.StreamWriter(outf);
 
-				// Copies line by line, so every line ends with the writer's newline even if the
-				// source's last line had none.
-				while((parm = reader.ReadLine()) != null)
-				{
-					writer.WriteLine(parm);
-					writer.Flush();
-				}
+				// Copies the bytes as they are, so encoding and line ends stay the source's.
+				inf.CopyTo(outf);
 			}
 			catch(Exception )
 			{
+				// The caller learns that the destination may be missing or cut short.
+				throw;
 			}
 			finally
 			{
-				// Readers and writers are closed before their streams; fields are never reset to
-				// null, so a later call reuses them.
-				if(reader != null) reader.Close();
+				// Fields are never reset to null, so a later call closes the streams again.
 				if(inf != null) inf.Close();
-				if(writer != null) writer.Close();
 				if(outf != null) outf.Close();
 			}
 		}
