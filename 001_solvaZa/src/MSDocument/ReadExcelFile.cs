@@ -105,22 +105,33 @@ namespace solvaZa.MSDocument
                         returnList.Add(colVal);
                     }
                 }
-
-                Marshal.ReleaseComObject(oRng);
-                Marshal.ReleaseComObject(oSheet);
-
-                oWB.Close();
-                Marshal.ReleaseComObject(oWB);
-
-                oXL.Quit();
-                Marshal.ReleaseComObject(oXL);
             }
-            catch (Exception e)
+            finally
             {
+                // Excel is closed and released also when opening or reading fails, and that
+                // failure reaches the caller; a failed release does not undo a read.
+                try
+                {
+                    if (oRng != null) Marshal.ReleaseComObject(oRng);
+                    if (oSheet != null) Marshal.ReleaseComObject(oSheet);
+
+                    if (oWB != null)
+                    {
+                        oWB.Close();
+                        Marshal.ReleaseComObject(oWB);
+                    }
+
+                    if (oXL != null)
+                    {
+                        oXL.Quit();
+                        Marshal.ReleaseComObject(oXL);
+                    }
+                }
+                catch (Exception e)
+                {
+                }
             }
 
-            // Any exception ends the read and returns the records gathered so far, including an
-            // empty list when the file is missing.
             return returnList;
         }
     }

@@ -32,7 +32,8 @@ namespace solvaZa.MSDocument
             Type myType = first.GetType();
             FieldInfo[] myFieldInfo = myType.GetFields();
 
-            List<DS> fileList = readFile.getListFromExcel(first);
+            // A missing file is read as empty; a file that cannot be read stops the write here.
+            List<DS> fileList = File.Exists(FILE_PATH) ? readFile.getListFromExcel(first) : new List<DS>();
             // An empty read leaves isExist false, so the new rows are appended.
             bool isExist = true;
 
@@ -96,7 +97,8 @@ namespace solvaZa.MSDocument
                     }
                     catch (Exception e)
                     {
-
+                        // A row that cannot be compared with the filter does not match it.
+                        isExist = false;
                     }
                 }
             }
@@ -186,29 +188,43 @@ namespace solvaZa.MSDocument
             }
 
             // 해당 엑셀파일 저장
+            // The workbook is saved beside the file under a new name, which replaces the file only
+            // once saved; a failed save leaves the original as it was and reaches the caller.
+            string newPath = FILE_PATH + ".new" + Path.GetExtension(FILE_PATH);
             try
             {
-                // The old file is deleted before SaveAs to the same path; if saving fails the
-                // original is already gone.
-                if (File.Exists(FILE_PATH))
+                if (File.Exists(newPath))
                 {
-                    File.Delete(FILE_PATH);
+                    File.Delete(newPath);
                 }
-                oWB.SaveAs(FILE_PATH,
+                oWB.SaveAs(newPath,
                            Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                            Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing,
                            Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-                Marshal.ReleaseComObject(oRng);
-                Marshal.ReleaseComObject(oSheet);
-                oWB.Close(Type.Missing, Type.Missing, Type.Missing);
-                Marshal.ReleaseComObject(oWB);
-                oXL.Quit();
-                Marshal.ReleaseComObject(oXL);
             }
-            catch (Exception e)
+            finally
             {
+                // A failed release does not undo a save.
+                try
+                {
+                    Marshal.ReleaseComObject(oRng);
+                    Marshal.ReleaseComObject(oSheet);
+                    oWB.Close(Type.Missing, Type.Missing, Type.Missing);
+                    Marshal.ReleaseComObject(oWB);
+                    oXL.Quit();
+                    Marshal.ReleaseComObject(oXL);
+                }
+                catch (Exception e)
+                {
 
+                }
             }
+
+            if (File.Exists(FILE_PATH))
+            {
+                File.Delete(FILE_PATH);
+            }
+            File.Move(newPath, FILE_PATH);
         }
     }
 }
