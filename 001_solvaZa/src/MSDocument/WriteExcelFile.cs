@@ -193,6 +193,8 @@ namespace solvaZa.MSDocument
             string newPath = FILE_PATH + ".new" + Path.GetExtension(FILE_PATH);
             try
             {
+                // A new file left by an earlier failed save goes first, as Excel asks before it
+                // overwrites a file.
                 if (File.Exists(newPath))
                 {
                     File.Delete(newPath);
