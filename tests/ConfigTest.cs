@@ -120,7 +120,7 @@ namespace tests
             using (new TestDir())
             {
                 File.WriteAllText("ttsparm.txt", "M;1;T;3\nM;1;D;press line\nM;1;P;0;127.000.000.074\nS;1;2;T;1\nM;3;T;3\nM;3;D;dock\nM;3;P;0;127.000.000.001\n");
-                File.WriteAllText("second.txt", "M;4;T;3\nM;4;D;paint shop\nM;4;P;0;127.000.000.074\n");
+                File.WriteAllText("second.txt", "M;4;T;3\r\nM;4;D;paint shop\r\nM;4;P;0;127.000.000.074\r\n");
                 StrTTS s = start(new StrTTS(), false);
                 Ttsman man = s.getTtsManInst();
                 s.globalKiller();
@@ -135,6 +135,8 @@ namespace tests
                 s.setVConfigFile("second.txt");
                 man = start(s, false).getTtsManInst();
                 s.globalKiller();
+                // the configured file is copied as it is
+                Assert.Equal(File.ReadAllBytes("second.txt"), File.ReadAllBytes("ttsparm.txt"));
                 Assert.Equal("paint shop", man.A_parm.p4_letd(4));
                 Assert.NotNull(man.IPTTS[4]);
                 Assert.Null(man.IPTTS[1]);

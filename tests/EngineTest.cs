@@ -115,10 +115,16 @@ namespace tests
                     term.StandardInput.WriteLine("??0000REPLY");
                     EvStrTTS vac = waitEvent(tts, "VAC");
                     Assert.True(vac != null && vac.adVC == "00");
+                    term.StandardInput.WriteLine("??0001");
+                    vac = waitEvent(tts, "VAC");
+                    Assert.True(vac != null && vac.adVC == "01");
                     System.Collections.ArrayList vin = new System.Collections.ArrayList { (short)0 };
                     Assert.StartsWith("??0024R", m.getVSC(0).vscRead("24", 1, 2, 3, vin));
                     Assert.True(waitFor(() => outOf(term).Contains("received ??0024R")));
                     Assert.Equal((short)258, m.convFromHex(vin, m.convToHex((short)258))[0]);
+                    Assert.Equal("FFFFFFFFFFFFFFFB", m.convToHex(-5L));
+                    Assert.Equal("C004000000000000", m.convToHex(-2.5));
+                    Assert.Equal(-2.5, m.convFromHex(new System.Collections.ArrayList { 0.0 }, m.convToHex(-2.5))[0]);
 
                     man.deactMaster(1);
                     EvStrTTS off = waitEvent(tts, "isMasterOnline");
@@ -196,6 +202,7 @@ namespace tests
                 StrTTS tts = new StrTTS();
                 string mask = "\u000fNAME\u0016A1\u001b0010";
                 Assert.Equal(new System.Collections.ArrayList { "AB", "12", "CD", "" }, tts.ExstactDisplay("xAB\u001012\u000eCD"));
+                Assert.Equal("\u000fNXYE\u0019A1\u001b0010", tts.SetDesc("\u000fNAME\u0019A1\u001b0010", "XY", 0, 1));
                 Assert.Equal("\u000fNXYE\u0016A1\u001b0010", tts.SetDesc(mask, "XY", 0, 1));
                 Assert.Equal("\u000fNAME\u0016A1\u0017v\u001b0010", tts.SetVal(mask, new System.Collections.ArrayList { "v", "w" }));
                 Assert.Equal("\u000fNAME\u0016A1\u001b0A10", tts.SetOption(mask, 0, 10));

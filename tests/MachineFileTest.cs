@@ -104,6 +104,17 @@ namespace tests
                 File.WriteAllBytes("pdf/doc.pdf", b.Build());
                 new solvaZa.MSDocument.WriteExcelFile<Row, Row>(d.dir + "/xls/book.xlsx").setListFromExcel("S1",
                     new List<Row> { new Row { code = "code", qty = "qty" }, new Row { code = "A2", qty = "7" }, new Row { code = "B3", qty = "9" } }, null);
+                // a row is added when the filter cannot be compared; a workbook that cannot be
+                // read stays as it was, and the writer learns it
+                Directory.CreateDirectory("old");
+                string list = d.dir + "/old/list.xlsx";
+                solvaZa.MSDocument.WriteExcelFile<Row, Row> w = new solvaZa.MSDocument.WriteExcelFile<Row, Row>(list);
+                w.setListFromExcel("S1", new List<Row> { new Row { code = "C1", qty = "1" } }, null);
+                w.setListFromExcel("S1", new List<Row> { new Row { code = "C2", qty = "2" } }, new Row { qty = "2" });
+                Assert.Equal(new[] { "C1", "C2" }, new solvaZa.MSDocument.ReadExcelFile<Row>(list).getListFromExcel(new Row()).ConvertAll(r => r.code));
+                File.WriteAllText("old/notes.xlsx", "not a workbook");
+                Assert.ThrowsAny<Exception>(() => new solvaZa.MSDocument.WriteExcelFile<Row, Row>(d.dir + "/old/notes.xlsx").setListFromExcel("S1", new List<Row> { new Row { code = "C4" } }, null));
+                Assert.Equal("not a workbook", File.ReadAllText("old/notes.xlsx"));
                 StrTTS tts = startMachines(mach("P1", "File_RW", "", d.dir + "/pdf/doc.pdf", "US-ASCII", "", ""), "P1");
                 try
                 {
