@@ -119,7 +119,8 @@ namespace tests
         {
             using (new TestDir())
             {
-                File.WriteAllText("ttsparm.txt", "M;1;T;3\nM;1;D;press line\nM;1;P;0;127.000.000.074\nS;1;2;T;1\nM;3;T;3\nM;3;D;dock\nM;3;P;0;127.000.000.001\n");
+                File.WriteAllText("ttsparm.txt", "M;1;T;3\nM;1;D;press line\nM;1;P;0;127.000.000.074\nS;1;2;T;1\nM;3;T;3\nM;3;D;dock\nM;3;P;0;127.000.000.001\n" +
+                    "U;1;2;4;S;0;AD1D3E\nU;1;2;8;S;0;BF2F8\nU;1;2;10;S;0;A2A11B\n");
                 File.WriteAllText("second.txt", "M;4;T;3\nM;4;D;paint shop\nM;4;P;0;127.000.000.074\n");
                 StrTTS s = start(new StrTTS(), false);
                 Ttsman man = s.getTtsManInst();
@@ -130,6 +131,11 @@ namespace tests
                 // the masters, with their slaves, are listed for the web bundle as from the database
                 Assert.Equal(new List<string> { "press line", "dock" }, s.listObject.ConvertAll(m => m.desc));
                 Assert.Equal("S01", ((StructSlave)Assert.Single(s.listObject[0].slaveA)).type);
+                // the enabled letters: a channel mask after disabled parameters, a letter after a mask, channels 10 to 12
+                ArrayList hwo = ((StructSlave)s.listObject[0].slaveA[0]).hwoA;
+                Assert.Equal("1 0 0 1010 1 0", string.Join(" ", ((StructHwo)hwo[4]).checkHwo.GetRange(0, 6).ToArray()));
+                Assert.Equal("0 1 0 0 0 01000001 0", string.Join(" ", ((StructHwo)hwo[8]).checkHwo.GetRange(0, 7).ToArray()));
+                Assert.Equal("010000000010 1 0", string.Join(" ", ((StructHwo)hwo[10]).checkHwo.GetRange(0, 3).ToArray()));
 
                 s = new StrTTS();
                 s.setVConfigFile("second.txt");
@@ -198,6 +204,19 @@ namespace tests
                 int port = TestDir.freePort();
                 File.WriteAllText("confObjectTTS.xml", conf("press line", "M1", "opc.tcp://127.0.0.1:" + port, "TTS_VAC", ""));
                 licence(true);
+                // an unreadable state file, or a missing machine file, gives the default states and takes new ones
+                File.WriteAllText("stateObjectTTS.xml", "<Configurazioni>");
+                CommState cs = new CommState(false, null);
+                Assert.Equal(4, cs.sendState(true, 1, 1));
+                File.WriteAllText("stateObjectTTS.xml", "<Configurazioni>");
+                cs.receiveState(1, 2, 0);
+                Assert.Equal(0, cs.sendState(false, 1, 2));
+                Assert.Equal(2, cs.sendStateMach("M1"));
+                File.Delete("stateMachine.xml");
+                cs.receiveStateMach("M1", 0);
+                Assert.Equal(0, cs.sendStateMach("M1"));
+                File.Delete("stateObjectTTS.xml");
+                File.Delete("stateMachine.xml");
                 OnlineTTS s = new OnlineTTS();
                 Process dev = null;
                 try

@@ -97,12 +97,14 @@ namespace solvaZa.objectTTS
             }
             finally
             {
-                // An unreadable or rootless file is replaced by the empty header, so any saved
-                // states in it are lost.
+                // An unreadable or rootless file is replaced by the empty header and read again,
+                // so any saved states in it are lost.
                 if (!flOk)
                 {
                     File.Delete(fileState);
                     util.writeFile(solvaZa.Properties.Resources.header, fileState);
+                    readDocument(fileState);
+                    conFElem = (XmlElement)conFDocum.SelectSingleNode("//Configurazioni");
                 }
             }
             // Values are read from attributes named imast, islv and state, and the first matching
@@ -145,6 +147,8 @@ namespace solvaZa.objectTTS
                 {
                     File.Delete(fileState);
                     util.writeFile(solvaZa.Properties.Resources.header, fileState);
+                    readDocument(fileState);
+                    conFElem = (XmlElement)conFDocum.SelectSingleNode("//Configurazioni");
                 }
             }
             XmlNodeList nodeList = conFElem.SelectNodes("//StateTTS");
@@ -204,6 +208,8 @@ namespace solvaZa.objectTTS
                 {
                     File.Delete(fileStMach);
                     util.writeFile(solvaZa.Properties.Resources.header, fileStMach);
+                    readDocument(fileStMach);
+                    conFElem = (XmlElement)conFDocum.SelectSingleNode("//Configurazioni");
                 }
             }
             XmlNodeList nodeList = conFElem.SelectNodes("//StateMachine");
@@ -242,6 +248,8 @@ namespace solvaZa.objectTTS
                 {
                     File.Delete(fileStMach);
                     util.writeFile(solvaZa.Properties.Resources.header, fileStMach);
+                    readDocument(fileStMach);
+                    conFElem = (XmlElement)conFDocum.SelectSingleNode("//Configurazioni");
                 }
             }
             XmlNodeList nodeList = conFElem.SelectNodes("//StateMachine");
@@ -291,7 +299,7 @@ namespace solvaZa.objectTTS
             }
             finally
             {
-                xReader.Close();
+                xReader?.Close();
             }
             return status;
         }
@@ -314,7 +322,7 @@ namespace solvaZa.objectTTS
             }
             finally
             {
-                xWriter.Close();
+                xWriter?.Close();
             }
             return status;
         }

@@ -390,7 +390,7 @@ namespace solvaZa.objectTTS {
 
                       // check lists the enabled parameters as letters, where 'A'+j enables
                       // parameter j. For objects 4, 8 and 10, a letter ('D', 'F', 'A') followed by
-                      // a digit sets one channel in a 4-, 8- or 12-character mask.
+                      // a channel number sets one channel in a 4-, 8- or 12-character mask.
                       string check = tF.p7_let1(add, pos, k2, 0);
 
                       ArrayList parmHwo = new ArrayList();
@@ -415,9 +415,9 @@ namespace solvaZa.objectTTS {
                               {
                                   case 4:
                                       {
-                                          // The loop assumes the rest of check is letter-digit
-                                          // pairs. Example: "D1D3" turns "0000" into "1010".
-                                          if ((check.ToCharArray(nint, 1)[0]) == ('D'))
+                                          // The loop takes the letter-digit pairs up to the last
+                                          // 'D'. Example: "D1D3" turns "0000" into "1010".
+                                          if (ins == j && (check.ToCharArray(nint, 1)[0]) == ('D'))
                                           {
                                               tempCheck.Insert(j, "0000");
                                               c2 = (string)tempCheck[j];
@@ -436,7 +436,7 @@ namespace solvaZa.objectTTS {
 
                                   case 8:
                                       {
-                                          if ((check.ToCharArray(nint, 1)[0]) == ('F'))
+                                          if (ins == j && (check.ToCharArray(nint, 1)[0]) == ('F'))
                                           {
                                               tempCheck.Insert(j, "00000000");
                                               c2 = (string)tempCheck[j];
@@ -464,6 +464,8 @@ namespace solvaZa.objectTTS {
                                                   c2 = checkNum(check, c2, nint);
 
                                                   nint = nint + 1;/*num*/
+                                                  if (nint < check.Length && char.IsDigit(check[nint]))
+                                                      nint = nint + 1;/*second digit of 10..12*/
 
 
                                               }
@@ -481,13 +483,13 @@ namespace solvaZa.objectTTS {
                               }
 
                               // When the current letter names parameter j, its value or mask is
-                              // stored and the letter is consumed. An exception, such as nint
-                              // running past the end of check, is swallowed, so the remaining
-                              // parameters keep "0".
+                              // stored and the letter is consumed (a mask's letter-digit pairs were
+                              // consumed by its loop). An exception, such as nint running past the
+                              // end of check, is swallowed, so the remaining parameters keep "0".
                               if (ins == j)
                               {
                                   tempCheck.Insert(ins, c2);
-                                  nint = nint + 1;
+                                  if (c2.Length == 1) nint = nint + 1;
                               }
                           }
                           catch (Exception)
@@ -520,13 +522,14 @@ namespace solvaZa.objectTTS {
        
 
      /// <summary>
-     /// Returns chktrue with index (digit-1) set to '1', where the digit is check[pos]. The digit
-     /// must be between 1 and the length; 0 makes Substring throw. Example: "0000" with digit 3
-     /// gives "0010".
+     /// Returns chktrue with index (number-1) set to '1', where the number is the one or two digits
+     /// at check[pos]. It must be between 1 and the length; 0 makes Substring throw. Example:
+     /// "0000" with digit 3 gives "0010".
      /// </summary>
      private string checkNum(string check, string chktrue, int pos)
      {
          int ci = (check.ToCharArray(pos, 1)[0]) - 48;
+         if (pos + 1 < check.Length && char.IsDigit(check[pos + 1])) ci = ci * 10 + check[pos + 1] - 48;
 
          string s1 = chktrue.Substring(0, ci);
          string s2 = chktrue.Substring(ci);
