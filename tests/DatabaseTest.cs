@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -167,6 +168,7 @@ namespace tests
             using (new TestDir())
             {
                 TestDir.licence(true);
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
                 try
                 {
                     ObjectDB o = stock(typeDB, typeDB == 8 ? "store.db" : "tts", "stock");
@@ -174,17 +176,29 @@ namespace tests
                     o.dropTableDB();
                     Assert.True(o.insertDB(piece("A1", 1, 20.5), false));
                     Assert.True(o.insertDB(piece("B2", 2, 21.25), false));
+                    // under a decimal comma the filter still finds the row and the update writes the number
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
                     Assert.True(o.insertDB(piece("B2", 2, 21.25), true));
+                    Assert.True(o.updateDB(fc("temp", 20.75), fc("code", "A1")));
+                    Thread.CurrentThread.CurrentCulture = culture;
                     Assert.Equal(2, o.letTable(null, "").Count);
                     Assert.True(o.updateDB(fc("qty", 5), fc("code", "A1")));
                     Assert.True(o.deleteRowDB("code", "B2"));
                     List<ArrayList> t = o.letTable(new List<string> { "code", "qty", "temp" }, "WHERE qty > 1");
                     Assert.Single(t);
-                    Assert.Equal("A1 5 20.5", ((FieldColumn)t[0][1]).objField + " " + ((FieldColumn)t[0][2]).objField + " " + Convert.ToDouble(((FieldColumn)t[0][3]).objField));
+                    Assert.Equal("A1 5 20.75", ((FieldColumn)t[0][1]).objField + " " + ((FieldColumn)t[0][2]).objField + " " + Convert.ToDouble(((FieldColumn)t[0][3]).objField));
                     Assert.True(o.cloDB());
+                    // a row of none of the filtered kinds (a date in a text column) is inserted too
+                    ObjectDB days = new ObjectDB(typeDB, typeDB == 8 ? "store.db" : "tts", "days", new List<FieldColumn> { fc("id", 0), fc("day", "") }, "127.0.0.1", "tts", "tts", new Precision());
+                    Assert.True(days.conDB());
+                    days.dropTableDB();
+                    Assert.True(days.insertDB(new List<FieldColumn> { fc("day", new DateTime(2026, 12, 14)) }, false));
+                    Assert.Single(days.letTable(null, ""));
+                    Assert.True(days.cloDB());
                 }
                 finally
                 {
+                    Thread.CurrentThread.CurrentCulture = culture;
                     TestDir.licence(false);
                 }
             }
@@ -245,6 +259,23 @@ namespace tests
                 tts.externDB.setParmUser(new ArrayList { new ArrayList { fc("turno", "A"), fc("linea", "2") } });
                 Assert.Equal(JsonConvert.SerializeObject(conf), JsonConvert.SerializeObject(tts.getAllConf()));
                 Assert.Equal("[[{\"nameField\":\"turno\",\"objField\":\"A\",\"row\":\"\"},{\"nameField\":\"linea\",\"objField\":\"2\",\"row\":\"\"}]]", JsonConvert.SerializeObject(tts.parmUser));
+                // a master without its parameter row gives no configuration, not a shortened one
+                ObjectDB parm = new ObjectDB(typeDB, "tts", "conf_parmaster", new List<FieldColumn>(), "127.0.0.1", "tts", "tts", new Precision());
+                Assert.True(parm.conDB());
+                Assert.True(parm.deleteRowDB("parmaster_addM", "1"));
+                parm.cloDB();
+                Assert.Null(tts.getAllConf());
+                // a slave without its hardware objects stops the writing of the masters, and this is told
+                TextWriter old = Console.Out;
+                StringWriter con = new StringWriter();
+                Console.SetOut(TextWriter.Synchronized(con));
+                try
+                {
+                    slv.hwoA.Clear();
+                    tts.setAllConf(conf);
+                }
+                finally { Console.SetOut(old); }
+                Assert.Contains("Scrittura DB Fail", con.ToString());
             }
             finally
             {

@@ -210,8 +210,8 @@ namespace solvaZa.objectTTS.DB
                     else if (t.IndexOf("Double") != -1)
                     {
                         nfi.NumberDecimalSeparator = ".";
-                        double d = Convert.ToDouble(Convert.ToDecimal(field[rcol].objField).ToString(df, nfi));
-                        filter += field[rcol].nameField + " = " + d + " AND ";
+                        double d = Convert.ToDouble(Convert.ToDecimal(field[rcol].objField).ToString(df, nfi), nfi);
+                        filter += field[rcol].nameField + " = " + d.ToString(nfi) + " AND ";
                     }
                     else if (t.IndexOf("Int32") != -1)
                     {
@@ -219,7 +219,7 @@ namespace solvaZa.objectTTS.DB
                     }
                     else if (t.IndexOf("Timestamp") != -1)
                     {
-                        filter += field[rcol].nameField + " = " + field[rcol].objField?.ToString() + " AND ";
+                        filter += field[rcol].nameField + " = '" + field[rcol].objField?.ToString()?.Replace("'", "''") + "' AND ";
                     }
                     // Gestione del filtro WHERE (fine aggiunta)
                 }
@@ -231,7 +231,7 @@ namespace solvaZa.objectTTS.DB
 
                     // Gestione del filtro WHERE (inizio aggiunta)
                     int lastAnd = filter.LastIndexOf(" AND ");
-                    filter = filter.Substring(0, lastAnd);
+                    if (lastAnd != -1) filter = filter.Substring(0, lastAnd);
                     // Gestione del filtro WHERE (fine aggiunta)
                 }
             }
@@ -267,7 +267,7 @@ namespace solvaZa.objectTTS.DB
             }
             else
             {
-                str2 = field.objField?.ToString() ?? "";
+                str2 = Convert.ToString(field.objField, CultureInfo.InvariantCulture);
             }
 
             string t1 = key.objField.GetType().ToString();
@@ -277,7 +277,7 @@ namespace solvaZa.objectTTS.DB
             }
             else
             {
-                str = key.objField?.ToString() ?? "";
+                str = Convert.ToString(key.objField, CultureInfo.InvariantCulture);
             }
 
 
@@ -356,7 +356,7 @@ namespace solvaZa.objectTTS.DB
             }
             else
             {
-                where = value?.ToString() ?? "";
+                where = Convert.ToString(value, CultureInfo.InvariantCulture);
             }
 
             string query = "DELETE FROM " + tableDB + " WHERE " + idField + " = " + where;

@@ -377,8 +377,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                         }
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception eks)
+                { Console.Out.WriteLine("Scrittura DB Fail = " + eks.Message); }
                 //-------------------------------------------
                 //-------------------------------------------
                 ArrayList eTList = (ArrayList)confTTS[1];
@@ -403,8 +403,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                         displayDB.insertDB(fieldRow,false);
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception eks)
+                { Console.Out.WriteLine("Scrittura DB Fail = " + eks.Message); }
                 //-------------------------------------------
                 //-------------------------------------------
                 ArrayList machList = (ArrayList)confTTS[2];
@@ -467,8 +467,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                         machineDB.insertDB(fieldRow,false);
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception eks)
+                { Console.Out.WriteLine("Scrittura DB Fail = " + eks.Message); }
                 ArrayList hostList = (ArrayList)confTTS[3];
                 try
                 {
@@ -564,8 +564,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                         }
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception eks)
+                { Console.Out.WriteLine("Scrittura DB Fail = " + eks.Message); }
                 //-------------------------------------------
                 //-------------------------------------------
                 ArrayList beListT = (ArrayList)confTTS[4];
@@ -614,8 +614,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                         }
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception eks)
+                { Console.Out.WriteLine("Scrittura DB Fail = " + eks.Message); }
                 masterDB.cloDB(); parmMasterDB.cloDB();   slaveDB.cloDB(); hwoDB.cloDB();   parmHwoDB.cloDB();
                 checkHwoDB.cloDB(); displayDB.cloDB(); machineDB.cloDB();
                 if (StrTTS.listType.hostCon)
@@ -918,7 +918,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 beList.Add(bundL);
             }
             catch (Exception)
-            { }
+            { beList = null; }
             try
             {
                 List<ArrayList> listT = userParm.letTable(null, "");
