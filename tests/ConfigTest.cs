@@ -207,6 +207,7 @@ namespace tests
                 // an unreadable state file, or a missing machine file, gives the default states and takes new ones
                 File.WriteAllText("stateObjectTTS.xml", "<Configurazioni>");
                 CommState cs = new CommState(false, null);
+                Assert.False(cs.readDocument("absent.xml"));
                 Assert.Equal(4, cs.sendState(true, 1, 1));
                 File.WriteAllText("stateObjectTTS.xml", "<Configurazioni>");
                 cs.receiveState(1, 2, 0);
