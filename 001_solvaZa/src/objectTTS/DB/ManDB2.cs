@@ -112,6 +112,8 @@ namespace solvaZa.objectTTS.DB
         /// </summary>
         private void defTab()
         {
+            // Senza precisione del dato valgono quelle di default
+            Precision precision = this.precision ?? new Precision();
             tableDB2 = "CREATE TABLE " + schemaDB2 + "." + tableDB + " (";
             // Fino a che non scopriamo qual'è la colonna primeria del database
             // eseguiamo la scansione di tutte le colonne
@@ -260,7 +262,7 @@ namespace solvaZa.objectTTS.DB
                             {
                                 nfi.NumberDecimalSeparator = ".";
                                 // Convertiamo il valore double
-                                double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi));
+                                double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi), nfi);
                                 this.commandDB.Parameters.Add(AddWithValue("@Parm" + i.ToString(), par));
                             }
                             else if (tipoCol.IndexOf("Timestamp") != -1)
@@ -320,7 +322,7 @@ namespace solvaZa.objectTTS.DB
         /// </summary>
         /// <param name="fields">nome delle colonne interessante per il query</param>
         /// <param name="filter">Filtri selezioni per la query</param>
-        /// <returns>Il risulato della querry sotto forma di tablle in memoria</returns>
+        /// <returns>Il risulato della querry sotto forma di tablle in memoria, null se la query fallisce</returns>
         public List<ArrayList> letTable(String fields, string filter)
         {
             int iCol = -1;
@@ -337,8 +339,7 @@ namespace solvaZa.objectTTS.DB
             {
                 char[] delimiterChars = { ',' };
                 String nCol = columnTab[0].nameField;
-                fields = fields.Replace(nCol + ",", "");
-                fields = fields.Replace(nCol, "").Trim(delimiterChars);
+                fields = String.Join(",", Array.FindAll(fields.Split(delimiterChars), f => f.Trim() != nCol));
                 fields = nCol + "," + fields;
             }
             try
@@ -407,6 +408,8 @@ namespace solvaZa.objectTTS.DB
             }
             catch (Exception err)
             {
+                // Una query fallita non torna una tabella vuota
+                return null;
             }
             return values;
         }

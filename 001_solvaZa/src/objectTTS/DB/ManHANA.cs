@@ -120,6 +120,8 @@ namespace solvaZa.objectTTS.DB
         /// </summary>
         private void defTab()
         {
+            // Senza precisione del dato valgono quelle di default
+            Precision precision = this.precision ?? new Precision();
             tableHANA = "CREATE COLUMN TABLE " + schemaHANA + tableDB + " (";
             // Fino a che non scopriamo qual'è la colonna primeria del database
             // eseguiamo la scansione di tutte le colonne
@@ -308,7 +310,7 @@ namespace solvaZa.objectTTS.DB
                             {
                                 nfi.NumberDecimalSeparator = ".";
                                 // Convertiamo il valore double
-                                Double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi));
+                                Double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi), nfi);
                                 this.commandDB.Parameters.AddWithValue(colMiss[i], par);
                             }
                             else if (tipoCol.IndexOf("Timestamp") != -1)
@@ -365,7 +367,7 @@ namespace solvaZa.objectTTS.DB
         /// </summary>
         /// <param name="fields">nome delle colonne interessante per il query</param>
         /// <param name="filter">Filtri selezioni per la query</param>
-        /// <returns>Il risulato della querry sotto forma di tablle in memoria</returns>
+        /// <returns>Il risulato della querry sotto forma di tablle in memoria, null se la query fallisce</returns>
         public List<ArrayList> letTable(String fields, string filter)
         {
             int iCol = -1;
@@ -386,8 +388,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     char[] delimiterChars = { ',' };
                     String nCol = columnTab[0].nameField;
-                    fields = fields.Replace(nCol + ",", "");
-                    fields = fields.Replace(nCol, "").Trim(delimiterChars);
+                    fields = String.Join(",", Array.FindAll(fields.Split(delimiterChars), f => f.Trim() != nCol));
                     fields = nCol + "," + fields;
                 }
                 catch(Exception errx)
@@ -459,6 +460,8 @@ namespace solvaZa.objectTTS.DB
             }
             catch (Exception err)
             {
+                // Una query fallita non torna una tabella vuota
+                return null;
             }
             return values;
         }

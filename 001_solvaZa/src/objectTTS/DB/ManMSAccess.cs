@@ -92,6 +92,8 @@ namespace solvaZa.objectTTS.DB
         /// </summary>
         private void defTab()
         {
+            // Senza precisione del dato valgono quelle di default
+            Precision precision = this.precision ?? new Precision();
             // Fino a che non scopriamo qual'è la colonna primeria del database
             // eseguiamo la scansione di tutte le colonne
             String primKey = "";
@@ -240,7 +242,7 @@ namespace solvaZa.objectTTS.DB
                             {
                                 nfi.NumberDecimalSeparator = ".";
                                 // Convertiamo il valore double
-                                Double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi));
+                                Double par = Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df, nfi), nfi);
                                 this.commandDB.Parameters.AddWithValue("@Parm" + i.ToString(), par);
                             }
                             else if (tipoCol.IndexOf("Timestamp") != -1)
@@ -319,8 +321,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     char[] delimiterChars = { ',' };
                     String nCol = columnTab[0].nameField;
-                    fields = fields.Replace(nCol + ",", "");
-                    fields = fields.Replace(nCol, "").Trim(delimiterChars);
+                    fields = String.Join(",", Array.FindAll(fields.Split(delimiterChars), f => f.Trim() != nCol));
                     fields = nCol + "," + fields;
                 }
                 catch (Exception errx)

@@ -54,6 +54,7 @@ namespace solvaZa.objectTTS.DB
 
         private void defTab()
         {
+            Precision precision = this.precision ?? new Precision();
             string key = "";
             tableMySql = "CREATE TABLE IF NOT EXISTS " + tableDB + " ( ";
             for (int c = 0; c < columnTab.Count; c++)
@@ -83,7 +84,7 @@ namespace solvaZa.objectTTS.DB
                     }
                     else if (cl.IndexOf("Timestamp") != -1)
                     {
-                        tableMySql += "TIMESTAMP CURRENT_TIMESTAMP,";
+                        tableMySql += "TIMESTAMP DEFAULT CURRENT_TIMESTAMP,";
                     }
                     else
                     {
@@ -181,7 +182,7 @@ namespace solvaZa.objectTTS.DB
                             else if (sType.IndexOf("Double") != -1)
                             {
                                 nfi.NumberDecimalSeparator = ".";
-                                double dValue = Convert.ToDouble(Convert.ToDecimal(value[index]).ToString(df, nfi));
+                                double dValue = Convert.ToDouble(Convert.ToDecimal(value[index]).ToString(df, nfi), nfi);
                                 commandDB.Parameters.AddWithValue("@Parm" + index.ToString(), dValue);
                             }
                             else if (sType.IndexOf("Timestamp") != -1)
@@ -246,9 +247,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     char[] trimChar = { ',' };
                     string pKey = columnTab[0].nameField;
-                    fields = fields.Replace(pKey + ",", "");
-                    fields = fields.Replace(pKey, "");
-                    fields = fields.Trim(trimChar);
+                    fields = String.Join(",", Array.FindAll(fields.Split(trimChar), f => f.Trim() != pKey));
                     fields = pKey + "," + fields;
                 }
                 catch (Exception)
@@ -312,6 +311,7 @@ namespace solvaZa.objectTTS.DB
             }
             catch (Exception)
             {
+                return null;
             }
             return contT;
         }

@@ -61,6 +61,7 @@ namespace solvaZa.objectTTS.DB
 
         private void defTab()
         {
+            Precision precision = this.precision ?? new Precision();
             tableOracle = "CREATE TABLE " + tableDB + " (";
             for (int c = 0; c < columnTab.Count; c++)
             {
@@ -204,7 +205,7 @@ namespace solvaZa.objectTTS.DB
                             else if (sType.IndexOf("Double") != -1)
                             {
                                 nfi.NumberDecimalSeparator = ".";
-                                double dValue = Convert.ToDouble(Convert.ToDecimal(value[index]).ToString(df, nfi));
+                                double dValue = Convert.ToDouble(Convert.ToDecimal(value[index]).ToString(df, nfi), nfi);
                                 commandDB.Parameters.Add(AddWithValue("Parm" + index.ToString(), dValue));
                             }
                             else if (sType.IndexOf("Timestamp") != -1)
@@ -269,9 +270,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     char[] trimChar = { ',' };
                     string pKey = columnTab[0].nameField;
-                    fields = fields.Replace(pKey + ",", "");
-                    fields = fields.Replace(pKey, "");
-                    fields = fields.Trim(trimChar);
+                    fields = String.Join(",", Array.FindAll(fields.Split(trimChar), f => f.Trim() != pKey));
                     fields = pKey + "," + fields;
                 }
                 catch (Exception)
@@ -334,6 +333,7 @@ namespace solvaZa.objectTTS.DB
             }
             catch (Exception)
             {
+                return null;
             }
             return contT;
         }

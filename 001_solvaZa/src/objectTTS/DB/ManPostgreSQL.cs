@@ -43,6 +43,7 @@ namespace solvaZa.objectTTS.DB
             defTab();
         }
         private void defTab(){
+            Precision precision = this.precision ?? new Precision();
             string chk = "";
             tablePostgreSQL = "CREATE TABLE IF NOT EXISTS " + tableDB + " ( ";
             for(int i=0;i < columnTab.Count;i++){
@@ -65,7 +66,7 @@ namespace solvaZa.objectTTS.DB
                         }else if(typ.IndexOf("Double") != -1)
                         {
                             tablePostgreSQL = tablePostgreSQL + "NUMERIC(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
-                        }else if(typ.IndexOf("Timestamp") != -1)
+                        }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tablePostgreSQL = tablePostgreSQL + "TIMESTAMP DEFAULT NULL,";
                         }
@@ -146,7 +147,7 @@ namespace solvaZa.objectTTS.DB
                                 commandDB.Parameters.AddWithValue("@Parm" + i,(int)value[i]);
                             }else if(tp.IndexOf("Double") != -1){
                                 nfi.NumberDecimalSeparator = ".";
-                                double douValue = System.Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df,nfi));
+                                double douValue = System.Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df,nfi), nfi);
                                commandDB.Parameters.AddWithValue("@Parm" + i,douValue);
                             }else if(tp.IndexOf("Timestamp") != -1){
                                 commandDB.Parameters.AddWithValue("@Parm" + i,value[i]);
@@ -190,8 +191,7 @@ namespace solvaZa.objectTTS.DB
                 try{
                     char[] charsToTrim = {','};
                     String primary = columnTab[0].nameField;
-                    fields = fields.Replace(primary + ",","");
-                    fields = fields.Replace(primary,"").Trim(charsToTrim); 
+                    fields = String.Join(",", Array.FindAll(fields.Split(charsToTrim), f => f.Trim() != primary));
                     fields = primary + "," + fields;
                 }catch(System.Exception qe){
 

@@ -52,6 +52,7 @@ namespace solvaZa.objectTTS.DB
 
         private void defTab()
         {
+            Precision precision = this.precision ?? new Precision();
             tableSqlite = "CREATE TABLE " + tableDB + " (";
             for (int i = 0; i < columnTab.Count; i++)
             {
@@ -180,7 +181,7 @@ namespace solvaZa.objectTTS.DB
                             else if (t.IndexOf("Double") != -1)
                             {
                                 nfi.NumberDecimalSeparator = ".";
-                                double x = Convert.ToDouble(Convert.ToDecimal(value[rcol]).ToString(df, nfi));
+                                double x = Convert.ToDouble(Convert.ToDecimal(value[rcol]).ToString(df, nfi), nfi);
                                 commandDB.Parameters.AddWithValue("@Parm" + rcol.ToString(), x);
                             }
                             else if (t.IndexOf("Timestamp") != -1)
@@ -246,9 +247,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     char[] Charsc = { ',' };
                     string idFild = (columnTab[0]).nameField;
-                    fields = fields.Replace(idFild + ",", "");
-                    fields = fields.Replace(idFild, "");
-                    fields = fields.Trim(Charsc);
+                    fields = String.Join(",", Array.FindAll(fields.Split(Charsc), f => f.Trim() != idFild));
                     fields = idFild + "," + fields;
                 }
                 catch (Exception) { }

@@ -44,6 +44,7 @@ namespace solvaZa.objectTTS.DB
             defTab();
         }
         private void defTab(){
+            Precision precision = this.precision ?? new Precision();
             tableSybase = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
                 FieldColumn f = (FieldColumn)columnTab[i];
@@ -65,7 +66,7 @@ namespace solvaZa.objectTTS.DB
                         }else if(typ.IndexOf("Double") != -1)
                         {
                             tableSybase = tableSybase + "DECIMAL(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
-                        }else if(typ.IndexOf("Timestamp") != -1)
+                        }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tableSybase = tableSybase + "TIMESTAMP DEFAULT CURRENT_TIMESTAMP,";
                         }
@@ -150,7 +151,7 @@ namespace solvaZa.objectTTS.DB
                                 commandDB.Parameters.AddWithValue(fields[i],(int)value[i]);
                             }else if(tp.IndexOf("Double") != -1){
                                 nfi.NumberDecimalSeparator = ".";
-                                double douValue = System.Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df,nfi));
+                                double douValue = System.Convert.ToDouble(Convert.ToDecimal(value[i]).ToString(df,nfi), nfi);
                                 commandDB.Parameters.AddWithValue(fields[i],douValue);
                             }else if(tp.IndexOf("Timestamp") != -1){
                                 commandDB.Parameters.AddWithValue(fields[i],value[i]);
@@ -193,8 +194,7 @@ namespace solvaZa.objectTTS.DB
                 try{
                     char[] charsToTrim = {','};
                     String primary = columnTab[0].nameField;
-                    fields = fields.Replace(primary + ",","");
-                    fields = fields.Replace(primary,"").Trim(charsToTrim); 
+                    fields = String.Join(",", Array.FindAll(fields.Split(charsToTrim), f => f.Trim() != primary));
                     fields = primary + "," + fields;
                 }catch(System.Exception qe){
 
@@ -243,6 +243,7 @@ namespace solvaZa.objectTTS.DB
                 da.Dispose();
                 dt.Dispose();
             }catch(System.Exception e){
+                return null;
             }
            return rows; 
         }
