@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -154,37 +155,51 @@ namespace tests
             }
         }
 
+        /// <summary>A timestamp column's sample object: the managers know the column by its type's name</summary>
+        private class Timestamp { }
+
         [Theory]
-        [InlineData(0)]
-        [InlineData(9)]
-        [InlineData(8)]
-        [InlineData(4)]
-        [InlineData(2)]
-        [InlineData(10)]
-        [InlineData(6)]
-        public void StorageKindCreatesInsertsUpdatesSelectsDeletes(int typeDB)
+        [InlineData(0, false)]
+        [InlineData(9, true)]
+        [InlineData(8, false)]
+        [InlineData(4, false)]
+        [InlineData(2, false)]
+        [InlineData(10, false)]
+        [InlineData(6, true)]
+        public void StorageKindCreatesInsertsUpdatesSelectsDeletes(int typeDB, bool dateTime)
         {
             using (new TestDir())
             {
                 TestDir.licence(true);
+                CultureInfo culture = CultureInfo.CurrentCulture;
                 try
                 {
-                    ObjectDB o = stock(typeDB, typeDB == 8 ? "store.db" : "tts", "stock");
+                    // no precision (the default sizes) and a timestamp column the database fills, whose name holds the key's
+                    List<FieldColumn> cols = new List<FieldColumn> { fc("id", 0) };
+                    cols.AddRange(piece("", 0, 0.0));
+                    cols.Add(fc("valid_from", dateTime ? (object)DateTime.Now : new Timestamp()));
+                    ObjectDB o = new ObjectDB(typeDB, typeDB == 8 ? "store.db" : "tts", "stock", cols, "127.0.0.1", "tts", "tts", null);
                     Assert.True(o.conDB());
                     o.dropTableDB();
+                    CultureInfo.CurrentCulture = new CultureInfo("it-IT");
                     Assert.True(o.insertDB(piece("A1", 1, 20.5), false));
+                    CultureInfo.CurrentCulture = culture;
                     Assert.True(o.insertDB(piece("B2", 2, 21.25), false));
                     Assert.True(o.insertDB(piece("B2", 2, 21.25), true));
                     Assert.Equal(2, o.letTable(null, "").Count);
                     Assert.True(o.updateDB(fc("qty", 5), fc("code", "A1")));
                     Assert.True(o.deleteRowDB("code", "B2"));
-                    List<ArrayList> t = o.letTable(new List<string> { "code", "qty", "temp" }, "WHERE qty > 1");
+                    List<ArrayList> t = o.letTable(new List<string> { "code", "qty", "temp", "valid_from" }, "WHERE qty > 1");
                     Assert.Single(t);
                     Assert.Equal("A1 5 20.5", ((FieldColumn)t[0][1]).objField + " " + ((FieldColumn)t[0][2]).objField + " " + Convert.ToDouble(((FieldColumn)t[0][3]).objField));
+                    // a failed query gives null, but on the kinds whose machines read its list as it comes
+                    List<ArrayList> bad = o.letTable(null, "WHERE nocol = 1");
+                    Assert.True(typeDB == 9 || typeDB == 8 ? bad.Count == 0 : bad == null);
                     Assert.True(o.cloDB());
                 }
                 finally
                 {
+                    CultureInfo.CurrentCulture = culture;
                     TestDir.licence(false);
                 }
             }
