@@ -155,15 +155,18 @@ namespace tests
             }
         }
 
+        /// <summary>A timestamp column's sample object: the managers know the column by its type's name</summary>
+        private class Timestamp { }
+
         [Theory]
-        [InlineData(0)]
-        [InlineData(9)]
-        [InlineData(8)]
-        [InlineData(4)]
-        [InlineData(2)]
-        [InlineData(10)]
-        [InlineData(6)]
-        public void StorageKindCreatesInsertsUpdatesSelectsDeletes(int typeDB)
+        [InlineData(0, false)]
+        [InlineData(9, true)]
+        [InlineData(8, false)]
+        [InlineData(4, false)]
+        [InlineData(2, false)]
+        [InlineData(10, false)]
+        [InlineData(6, true)]
+        public void StorageKindCreatesInsertsUpdatesSelectsDeletes(int typeDB, bool dateTime)
         {
             using (new TestDir())
             {
@@ -171,10 +174,16 @@ namespace tests
                 CultureInfo culture = Thread.CurrentThread.CurrentCulture;
                 try
                 {
-                    ObjectDB o = stock(typeDB, typeDB == 8 ? "store.db" : "tts", "stock");
+                    // no precision (the default sizes) and a timestamp column the database fills, whose name holds the key's
+                    List<FieldColumn> cols = new List<FieldColumn> { fc("id", 0) };
+                    cols.AddRange(piece("", 0, 0.0));
+                    cols.Add(fc("valid_from", dateTime ? (object)DateTime.Now : new Timestamp()));
+                    ObjectDB o = new ObjectDB(typeDB, typeDB == 8 ? "store.db" : "tts", "stock", cols, "127.0.0.1", "tts", "tts", null);
                     Assert.True(o.conDB());
                     o.dropTableDB();
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
                     Assert.True(o.insertDB(piece("A1", 1, 20.5), false));
+                    Thread.CurrentThread.CurrentCulture = culture;
                     Assert.True(o.insertDB(piece("B2", 2, 21.25), false));
                     // under a decimal comma the filter still finds the row and the update writes the number
                     Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
@@ -184,9 +193,12 @@ namespace tests
                     Assert.Equal(2, o.letTable(null, "").Count);
                     Assert.True(o.updateDB(fc("qty", 5), fc("code", "A1")));
                     Assert.True(o.deleteRowDB("code", "B2"));
-                    List<ArrayList> t = o.letTable(new List<string> { "code", "qty", "temp" }, "WHERE qty > 1");
+                    List<ArrayList> t = o.letTable(new List<string> { "code", "qty", "temp", "valid_from" }, "WHERE qty > 1");
                     Assert.Single(t);
                     Assert.Equal("A1 5 20.75", ((FieldColumn)t[0][1]).objField + " " + ((FieldColumn)t[0][2]).objField + " " + Convert.ToDouble(((FieldColumn)t[0][3]).objField));
+                    // a failed query gives null, but on the kinds whose machines read its list as it comes
+                    List<ArrayList> bad = o.letTable(null, "WHERE nocol = 1");
+                    Assert.True(typeDB == 9 || typeDB == 8 ? bad.Count == 0 : bad == null);
                     Assert.True(o.cloDB());
                     // a row of none of the filtered kinds (a date in a text column) is inserted too
                     ObjectDB days = new ObjectDB(typeDB, typeDB == 8 ? "store.db" : "tts", "days", new List<FieldColumn> { fc("id", 0), fc("day", "") }, "127.0.0.1", "tts", "tts", new Precision());
