@@ -92,22 +92,40 @@ namespace tests
         {
             using (new TestDir())
             {
-                File.WriteAllText("opcda_items.txt", "Random.Int4=17\nBucket.Flag=False\nPLC1.DB1.speed=250\nPLC1.DB1.setp=0\n");
-                string tag = "<tag><name>{0}</name><comment>c</comment><databyte>0</databyte><datatype>VT_I2</datatype><datablock>1</datablock><accessrights>{1}</accessrights></tag>";
-                File.WriteAllText("s7vars.xml", "<PLC name=\"PLC1\"><DB1>" + string.Format(tag, "speed", "READ") + string.Format(tag, "setp", "WRITE") + "</DB1></PLC>");
-                StrTTS tts = start(mach("DA", "OPC_client", "127.0.0.1", "Sim.OPC.Server") + tab("DA", "Random.Int4|VT_I4 (Long)|Read", "Bucket.Flag|VT_BOOL (Boolean)|ReadWrite") +
-                    mach("S7", "OPC_client", "127.0.0.1", "Fast.TcpIpS7EmulatedOPCServerDA", "File Esterno", Path.GetFullPath("s7vars")));
+                File.WriteAllText("opcda_items.txt", "Random.Int4=17\nBucket.Flag=False\nPLC1.DB1.speed=250\nPLC1.DB1.setp=0\nCh1.Dev1.count=4\n");
+                string tag = "<tag><name>{0}</name><comment>{2}</comment><databyte>0</databyte><datatype>{3}</datatype><datablock>1</datablock><accessrights>{1}</accessrights></tag>";
+                File.WriteAllText("s7vars.xml", "<PLC name=\"PLC1\"><DB1>" + string.Format(tag, "speed", "READ", "c", "VT_I2") + string.Format(tag, "mode", "WRITE", "c", "INT") +
+                    string.Format(tag, "setp", "WRITE", "", "VT_I2") + "</DB1></PLC>");
+                // KEPServerEX export: a Double tag (no translation) before a Short tag with an empty description
+                string ktag = "<servermain:Tag><servermain:Name>{0}</servermain:Name><servermain:DataType>{1}</servermain:DataType><servermain:ReadWriteAccess>Read/Write</servermain:ReadWriteAccess><servermain:Description>{2}</servermain:Description></servermain:Tag>";
+                File.WriteAllText("kvars.xml", "<servermain:Project xmlns:servermain=\"urn:servermain\"><servermain:ChannelList><servermain:Channel><servermain:Name>Ch1</servermain:Name><servermain:DeviceList><servermain:Device><servermain:Name>Dev1</servermain:Name><servermain:TagList>" +
+                    string.Format(ktag, "temp", "Double", "oven") + string.Format(ktag, "count", "Short", "") + "</servermain:TagList></servermain:Device></servermain:DeviceList></servermain:Channel></servermain:ChannelList></servermain:Project>");
+                // Random.Missing has no value; VT_I1 has no " (Char)"; X's server has no export parser
+                StrTTS tts = start(mach("DA", "OPC_client", "127.0.0.1", "Sim.OPC.Server") + tab("DA", "Random.Int4|VT_I4 (Long)|Read", "Random.Missing|VT_I4 (Long)|Read",
+                    "Small.I1|VT_I1|Write", "Bucket.Flag|VT_BOOL (Boolean)|ReadWrite", "Word.U2|VT_UI2 (Word)|Write", "Dword.U4|VT_UI4 (DWord)|Write", "Real.R8|VT_R8 (Double)|Write") +
+                    mach("S7", "OPC_client", "127.0.0.1", "Fast.TcpIpS7EmulatedOPCServerDA", "File Esterno", Path.GetFullPath("s7vars")) +
+                    mach("K", "OPC_client", "127.0.0.1", "KEPware.KEPServerEx.V5", "File Esterno", Path.GetFullPath("kvars")) +
+                    mach("X", "OPC_client", "127.0.0.1", "Other.OPC.Server", "File Esterno", Path.GetFullPath("kvars")));
                 try
                 {
                     Ttsman man = tts.getTtsManInst();
                     Assert.True(waitRow(tts, "name = Random.Int4 value = 17"));
                     Assert.True(waitRow(tts, "name = PLC1.DB1.speed value = 250"));
+                    Assert.True(waitRow(tts, "name = Ch1.Dev1.count value = 4"));
                     Assert.Equal(0, man.getStateMachine("DA"));
                     // VT_BOOL takes the first character only: "10" is true
                     Assert.True(man.getMachine("DA").putMachine("", put("Bucket.Flag", "10")));
                     Assert.True(waitRow(tts, "name = Bucket.Flag value = True"));
                     Assert.True(man.getMachine("S7").putMachine("", put("PLC1.DB1.setp", "-3")));
-                    Assert.Contains("PLC1.DB1.setp=-3", File.ReadAllText("opcda_items.txt"));
+                    Assert.True(man.getMachine("K").putMachine("", put("Ch1.Dev1.count", "-7")));
+                    foreach (string[] w in new[] { new[] { "Small.I1", "-5" }, new[] { "Word.U2", "40000" }, new[] { "Dword.U4", "3000000000" }, new[] { "Real.R8", "2.5" } })
+                        Assert.True(man.getMachine("DA").putMachine("", put(w[0], w[1])));
+                    string items = File.ReadAllText("opcda_items.txt");
+                    foreach (string w in new[] { "PLC1.DB1.setp=-3", "Ch1.Dev1.count=-7", "Small.I1=-5", "Word.U2=40000", "Dword.U4=3000000000", "Real.R8=2.5" })
+                        Assert.Contains(w, items);
+                    // X failing at each connect leaves the other machines reading
+                    OPCAutomation.OPCServer.putItem("Random.Int4", "18");
+                    Assert.True(waitRow(tts, "name = Random.Int4 value = 18"));
                 }
                 finally
                 {

@@ -112,11 +112,10 @@ namespace solvaZa.machine.opcClient
     public class OPCClient
     {
         /// <summary>
-        /// Static, so it is shared by every OPCClient in the process. startClient sets it once a
-        /// read group has items; the watchdog clears it on any error, which stops letOpc for all
-        /// clients.
+        /// One per client: startClient sets it once a read group has items; the watchdog clears it
+        /// on any error of this client, which stops its letOpc until it connects again.
         /// </summary>
-        public static bool endRead;
+        public bool endRead;
         /// <summary>
         /// Starts at 1 and only becomes 0 after a successful cache read. The watchdog and killer
         /// also write it from other threads.
@@ -247,8 +246,8 @@ namespace solvaZa.machine.opcClient
 
                     }
                 }
-                // Opens reading for all clients only when at least one read item was added.
-                // Otherwise endRead keeps its current value.
+                // Opens reading only when at least one read item was added. Otherwise endRead
+                // keeps its current value.
                 endRead = true;
             }
             else
@@ -509,10 +508,15 @@ namespace solvaZa.machine.opcClient
                     catch (Exception exth)
                     {
                         // se hai perso la connessione riparti da zero
-                        opcTTS.Disconnect();
+                        try
+                        {
+                            opcTTS.Disconnect();
+                        }
+                        catch (Exception)
+                        { }
                         statCon = 0;                            // ricerca connessione
                         opcClient.stmOPC = 1;                   // stato lettura errata 
-                        OPCClient.endRead = false;
+                        opcClient.endRead = false;
                         recordLog = ManOpc.vocabOP[19] + " " + opcClient.nameClient + " " + exth.StackTrace;
                         if (opcClient.flLog)
                         {
@@ -629,8 +633,8 @@ namespace solvaZa.machine.opcClient
                 if (mach.conn.typeStr.Equals("File Esterno"))
                 {
                     // The export file is varFile plus ".xml". A server name with no parser matched
-                    // leaves groupOPC empty, and OPCClient's indexing of it then throws inside
-                    // this try.
+                    // leaves groupOPC empty, and the watchdog's startClient then fails at each
+                    // connect, so this machine reads nothing.
                     if (opcServer.Equals("Fast.TcpIpS7EmulatedOPCServerDA"))
                     {
                         extraction.FastS7 filefOSS = new extraction.FastS7(varFile + ".xml");
@@ -672,11 +676,15 @@ namespace solvaZa.machine.opcClient
                             string fT = fpT_.varType;
                             int sO = 0;
                             // Only the part before " (" is kept as the type name. For example,
-                            // "VT_I2 (Short)" gives "VT_I2". A type with no " (" adds no entry for
-                            // that item.
+                            // "VT_I2 (Short)" gives "VT_I2". A type with no " (" is kept whole, so
+                            // each write item has its type.
                             if ((sO = fT.IndexOf(" (")) != -1)
                             {
                                 paOTyp.Add(fT.Substring(0, sO));
+                            }
+                            else
+                            {
+                                paOTyp.Add(fT);
                             }
                         }
                     }
@@ -694,7 +702,21 @@ namespace solvaZa.machine.opcClient
                 opcClient = new OPCClient(opc2TTS, "Client TTS", logSys, mach.conn.log);
             }
             catch (Exception eoo)
-            { }
+            {
+                // without its client the machine reads nothing and its writes fail: say why
+                string recordLog = ManOpc.vocabOP[19] + " " + name + " " + eoo.Message;
+                if (mach.conn.log.Equals("1"))
+                {
+                    logSys.writelog(recordLog);
+                }
+                else
+                {
+                    if (logSys.fl_consol)
+                    {
+                        Console.Out.WriteLine(logSys.letDate() + recordLog);
+                    }
+                }
+            }
         }
         // from machine to Ttsman
         public ArrayList extractOPC()
@@ -717,8 +739,8 @@ namespace solvaZa.machine.opcClient
                     objectTTS.DB.FieldColumn fC = new objectTTS.DB.FieldColumn();
                     fC.row = row + "";
                     fC.nameField = (oOPC.ItemID);
-                    // Throws if an item has no value yet; that exception is not caught here.
-                    fC.objField = (oOPC.Value).ToString();
+                    // An item with no value yet (bad quality) gives an empty value.
+                    fC.objField = Convert.ToString(oOPC.Value);
                     toMap.Add(fC);
                 }
                 vMap.Add(toMap);
@@ -777,25 +799,28 @@ namespace solvaZa.machine.opcClient
                                     switch ((int)array.GetValue(j))
                                     {
                                         case (16):                                    //System.Runtime.InteropServices.VarEnum.VT_I1:
-                                            // Convert.ToChar on a string needs exactly one
-                                            // character, otherwise it throws.
-                                            value = Convert.ToChar(objValue);
+                                            value = Convert.ToSByte(objValue);
                                             break;
                                         case (17):                                    //System.Runtime.InteropServices.VarEnum.VT_UI1:
                                             value = Convert.ToByte(objValue);
                                             break;
                                         case (2):                                     //System.Runtime.InteropServices.VarEnum.VT_I2:
-                                        case (18):                                    //System.Runtime.InteropServices.VarEnum.VT_UI2:
                                             value = Convert.ToInt16(objValue);
                                             break;
+                                        case (18):                                    //System.Runtime.InteropServices.VarEnum.VT_UI2:
+                                            value = Convert.ToUInt16(objValue);
+                                            break;
                                         case (3):                               //System.Runtime.InteropServices.VarEnum.VT_I4:
-                                        case (19):                                    //System.Runtime.InteropServices.VarEnum.VT_UI4:
                                             value = Convert.ToInt32(objValue);
+                                            break;
+                                        case (19):                                    //System.Runtime.InteropServices.VarEnum.VT_UI4:
+                                            value = Convert.ToUInt32(objValue);
                                             break;
                                         case 4:                                     //System.Runtime.InteropServices.VarEnum.VT_R4:
                                             value = float.Parse(objValue);
                                             break;
-                                        case 5:
+                                        case 5:                                     //System.Runtime.InteropServices.VarEnum.VT_R8:
+                                            value = double.Parse(objValue);
                                             break;
                                         case 6:
                                             break;

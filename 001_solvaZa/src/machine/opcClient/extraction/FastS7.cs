@@ -62,14 +62,20 @@ namespace solvaZa.machine.opcClient.extraction
                         if ((ii = tagV.datatype.IndexOf("VT_")) !=-1)
                         {
                             // Strips the parent prefix. For example, "DB1.VT_I2" gives "VT_I2". A
-                            // write tag without "VT_" adds no type.
+                            // write tag without "VT_" keeps its type as it is.
                             typeItem.Add(tagV.datatype.Substring(ii));
+                        }
+                        else
+                        {
+                            typeItem.Add(tagV.datatype);
                         }
                     }
                 }
             }
             catch (Exception exOPC)
-            { }
+            {
+                Console.Out.WriteLine(exOPC);
+            }
             ArrayList wrap = new ArrayList();
             wrap.Clear();
             wrap.Add(inItem);
@@ -85,7 +91,7 @@ namespace solvaZa.machine.opcClient.extraction
             string parent = conFElem.ParentNode.Name;
             tag.name = parent + "." + (conFElem.GetElementsByTagName("name")[0]).FirstChild.InnerText.Trim();
             // comment
-            tag.comment = parent + "."  + (conFElem.GetElementsByTagName("comment")[0]).FirstChild.InnerText.Trim();
+            tag.comment = parent + "."  + (conFElem.GetElementsByTagName("comment")[0]).InnerText.Trim();
             // databyte
             tag.databyte = parent + "."  + (conFElem.GetElementsByTagName("databyte")[0]).FirstChild.InnerText.Trim();
             // datatype

@@ -67,11 +67,15 @@ namespace solvaZa.machine.opcClient.extraction
                     {
                         outItem.Add(name1 + "." + name2 + "." + tagV.name);
                         int ii = 0;
-                        // Only types that extTag translated contain "VT_". Any other type adds no
-                        // entry, so this write item has no type.
+                        // Only types that extTag translated contain "VT_". Any other type is kept
+                        // as it is, so each write item has its own type.
                         if ((ii = tagV.datatype.IndexOf("VT_")) != -1)
                         {
                             typeItem.Add(tagV.datatype.Substring(ii));
+                        }
+                        else
+                        {
+                            typeItem.Add(tagV.datatype);
                         }
                     }
                 }
@@ -134,7 +138,7 @@ namespace solvaZa.machine.opcClient.extraction
             // access
             tag.readwriteaccess = (conFElem.GetElementsByTagName("servermain:ReadWriteAccess")[0]).FirstChild.InnerText.Trim().ToUpper();
             // description
-            tag.description = (conFElem.GetElementsByTagName("servermain:Description")[0]).FirstChild.InnerText.Trim();
+            tag.description = (conFElem.GetElementsByTagName("servermain:Description")[0]).InnerText.Trim();
 
 
             return tag;
