@@ -170,7 +170,7 @@ namespace solvaZa.machine.opcClient
             //preparation to connectio
             endpointURI = new Uri(urlServer);
             confSecurityUA = new SecurityConfiguration{
-                AutoAcceptUntrustedCertificates = true,
+                AutoAcceptUntrustedCertificates = false,
                 NonceLength = 32,
                 ApplicationCertificate = new CertificateIdentifier{
                     StoreType = @"X509Store",
@@ -398,10 +398,13 @@ namespace solvaZa.machine.opcClient
                                 clientOpc.taskConnUA = clientOpc.CreateClient();
                                 clientOpc.taskConnUA.Wait();
 
-                                clientOpc.wrReadUA = new WorkerRead(clientOpc);
-                                clientOpc.thReadUA = new Thread(clientOpc.wrReadUA.runRead);
-                                clientOpc.thReadUA.Name = "Read Server nodes";
-                                clientOpc.thReadUA.Start();
+                                // one read thread serves every session: it reads the current one
+                                if (clientOpc.thReadUA == null){
+                                    clientOpc.wrReadUA = new WorkerRead(clientOpc);
+                                    clientOpc.thReadUA = new Thread(clientOpc.wrReadUA.runRead);
+                                    clientOpc.thReadUA.Name = "Read Server nodes";
+                                    clientOpc.thReadUA.Start();
+                                }
                             }
 
                         }catch (Exception exc){
@@ -1151,7 +1154,7 @@ namespace solvaZa.machine.opcClient
                     varEx = new Variant(Convert.ToInt32(value));
                 }
             }
-            else if (typeout.Equals("Double")){
+            else if (typeout.IndexOf("Double") != -1){
                 if (isArray && size > 0){
                     double[] value2 = new double[size];
 
