@@ -70,13 +70,25 @@ namespace tests
             {
                 Directory.CreateDirectory("in");
                 File.WriteAllText("in/data.txt", "first line\r\nsecond line\n");
-                StrTTS tts = startMachines(mach("F1", "File_RW", "", d.dir + "/in/data.txt", "US-ASCII", "", ""), "F1");
+                // a first line with a tab after a short field, in UTF-8
+                File.WriteAllText("in/tab.txt", "A\tB\nC\n");
+                // a file that cannot be read beside one that can
+                Directory.CreateDirectory("links");
+                File.WriteAllText("links/a.txt", "kept\n");
+                System.Diagnostics.Process.Start("ln", "-s missing links/lost.txt").WaitForExit();
+                StrTTS tts = startMachines(mach("F1", "File_RW", "", d.dir + "/in/data.txt", "US-ASCII", "", "") + mach("F2", "File_RW", "", d.dir + "/in/tab.txt", "UTF-8", "", "") +
+                    mach("F3", "File_RW", "", d.dir + "/links/*.txt", "US-ASCII", "", ""), "F1", "F2", "F3");
                 try
                 {
                     List<string> seen = new List<string>();
-                    Assert.True(frame(tts, seen, "value = EOF"));
+                    Assert.True(frame(tts, seen, "name = data.txt value = EOF"));
                     Assert.Contains("row = 1 name = data.txt value = first line", seen);
                     Assert.Contains("row = 2 name = data.txt value = second line", seen);
+                    Assert.True(frame(tts, seen, "name = tab.txt value = EOF"));
+                    Assert.Contains("row = 1 name = tab.txt value = A\tB", seen);
+                    // the dangling link gives no end marker (a second marker of a.txt ends a whole scan)
+                    Assert.True(EngineTest.waitFor(() => frame(tts, seen, "name = a.txt value = EOF") && seen.FindAll(f => f.Contains("name = a.txt value = EOF")).Count > 1));
+                    Assert.DoesNotContain(seen, f => f.Contains("lost.txt"));
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("F1");
                     Assert.True(m.putMachine("out.txt", new List<string> { "A", "B" }));
                     Assert.Equal("A\nB\n", File.ReadAllText("out.txt").Replace("\r", ""));
@@ -102,14 +114,19 @@ namespace tests
                 pg.AddText("Order 42", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 700), font);
                 pg.AddText("Qty 7", 12, new UglyToad.PdfPig.Core.PdfPoint(50, 680), font);
                 File.WriteAllBytes("pdf/doc.pdf", b.Build());
+                File.Copy("pdf/doc.pdf", "pdf/doc2.pdf");
+                // the file listed first is not a PDF: the one after it is still read
+                string[] pdfs = Array.ConvertAll(new DirectoryInfo("pdf").GetFiles(), f => f.Name);
+                File.WriteAllText("pdf/" + pdfs[0], "not a PDF");
+                // a blank row, and an empty cell that keeps its place
                 new solvaZa.MSDocument.WriteExcelFile<Row, Row>(d.dir + "/xls/book.xlsx").setListFromExcel("S1",
-                    new List<Row> { new Row { code = "code", qty = "qty" }, new Row { code = "A2", qty = "7" }, new Row { code = "B3", qty = "9" } }, null);
-                StrTTS tts = startMachines(mach("P1", "File_RW", "", d.dir + "/pdf/doc.pdf", "US-ASCII", "", ""), "P1");
+                    new List<Row> { new Row { code = "code", qty = "qty" }, new Row { code = "A2", qty = "7" }, new Row(), new Row { code = "B3", qty = "9" }, new Row { code = "B3" } }, null);
+                StrTTS tts = startMachines(mach("P1", "File_RW", "", d.dir + "/pdf/*.pdf", "US-ASCII", "", ""), "P1");
                 try
                 {
                     List<string> seen = new List<string>();
                     Assert.True(frame(tts, seen, "value = EOF"));
-                    Assert.Contains("row = 1 name = doc.pdf value = Order 42||Qty 7||", seen);
+                    Assert.Contains("row = 1 name = " + pdfs[1] + " value = Order 42||Qty 7||", seen);
                 }
                 finally { stop(tts); }
                 tts = startMachines(mach("X1", "File_RW", "", d.dir + "/xls/book.xlsx", "US-ASCII", "", ""), "X1");
@@ -119,6 +136,7 @@ namespace tests
                     List<string> seen = new List<string>();
                     Assert.True(frame(tts, seen, "value = EOF"));
                     Assert.Contains("row = 1 name = book.xlsx value = B3||9", seen);
+                    Assert.True(EngineTest.waitFor(() => frame(tts, seen, "value = EOF") && seen.Exists(f => f.EndsWith("name = book.xlsx value = B3||"))));
                     Assert.DoesNotContain(seen, f => f.Contains("A2"));
                 }
                 finally { stop(tts); }

@@ -157,9 +157,10 @@ namespace solvaZa.machine
         // Scan the subdirectories recursively
         private void fileExtract(FileInfo[] listOfFiles, DirectoryInfo[] subDir, string dir)
         {
-            try
+            // A subfolder that cannot be listed is skipped; its siblings are still scanned.
+            foreach (DirectoryInfo dirSub in subDir)
             {
-                foreach (DirectoryInfo dirSub in subDir)
+                try
                 {
                     listOfFiles = dirSub.GetFiles("*.*");
                     string dry = dir + dirSub.Name + "/";
@@ -174,21 +175,20 @@ namespace solvaZa.machine
                         fileExtract(listOfFiles, subDirFn, dry);
                     }
                 }
-
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
+                }
             }
         }
 
         // scan directory
         private void scanFile(FileInfo[] listOfFiles, string dir)
         {
-            // An exception from any file stops the rest of this directory's list silently, because
-            // the catch wraps the whole loop.
-            try
+            // A file that cannot be read is skipped; the rest of this directory's list is still
+            // read.
+            for (int j = 0; j < listOfFiles.Length; j++)
             {
-                for (int j = 0; j < listOfFiles.Length; j++)
+                try
                 {
                     FileInfo file = listOfFiles[j];
                     string atr = file.Attributes.ToString();
@@ -198,9 +198,9 @@ namespace solvaZa.machine
                         readFile(file, dir);
                     }
                 }
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -313,9 +313,9 @@ namespace solvaZa.machine
                             try
                             {
                                 string fieldName = fieldInfo.Name;
-                                // A null field value makes ToString throw; the catch skips that
-                                // field only, without its "||".
-                                string fieldValue = objType.GetField(fieldName).GetValue(obj).ToString();
+                                // A null field value gives an empty field with its "||", so the
+                                // later columns keep their places.
+                                string fieldValue = Convert.ToString(objType.GetField(fieldName).GetValue(obj));
                                 newrec = newrec + fieldValue + "||";
                                 if (filterList != null && filterList.Length == 2)
                                 {
@@ -334,8 +334,7 @@ namespace solvaZa.machine
                             }
                         }
 
-                        // Removes the trailing "||"; a row where every field failed leaves newrec
-                        // empty and Substring throws outside any catch.
+                        // Removes the trailing "||".
                         newrec = newrec.Substring(0, newrec.Length - 2);
                         // This local shadows the field, so every spreadsheet row counts as its own
                         // group of one.
@@ -413,17 +412,17 @@ namespace solvaZa.machine
                                 }
                                 writeRow(fileDir, filter, fileIn, ttsUsr);
                             }
+
+                            // The "EOF" marker follows only a file read to its end.
+                            newrec = "EOF";
+                            row = -1;
+                            writeRow(fileKey, filter, fileIn, ttsUsr);
                         }
                         catch (Exception)
                         {
                         }
                         finally
                         {
-                            // The finally writes the "EOF" marker even when reading failed
-                            // partway.
-                            newrec = "EOF";
-                            row = -1;
-                            writeRow(fileKey, filter, fileIn, ttsUsr);
                             readerBin?.Close();
                             datRD?.Close();
                         }
@@ -431,6 +430,8 @@ namespace solvaZa.machine
                     else
                     {
                         List<string> recFile = readFileCoded(dir + fileKey, charSet);
+                        // A file not read to its end gives no rows and no "EOF" marker.
+                        if (recFile == null) return;
 
                         foreach (string record in recFile)
                         {
@@ -456,7 +457,8 @@ namespace solvaZa.machine
 
             try
             {
-                // Throws for an unknown character set name; the catch then returns an empty list.
+                // Throws for an unknown character set name; the catch then returns null, as for a
+                // file that cannot be read to its end.
                 Encoding coded = Encoding.GetEncoding(charSet);
                 datRD = File.OpenRead(pathFile);
                 reader = new StreamReader(datRD, coded);
@@ -468,9 +470,9 @@ namespace solvaZa.machine
                     if (!ch)
                     {
                         byte chrByte = 0;
-                        // Only the first line is examined: each of its first four chars whose
-                        // first UTF-8 byte is below 32 adds one to the count of chars stripped,
-                        // e.g. a BOM char followed by one control char strips two.
+                        // Only the first line is examined: up to four chars at its start whose
+                        // first UTF-8 byte is below 32 are stripped; the first other char ends
+                        // the count, e.g. "\x02\x03AB" strips two and "A\tB" none.
                         for (int j = 0; j < 4 && j < line.Length; j++)
                         {
                             chrByte = Encoding.UTF8.GetBytes(line.Substring(j, 1))[0];
@@ -479,9 +481,11 @@ namespace solvaZa.machine
                             {
                                 ind++;
                             }
+                            else
+                            {
+                                break;
+                            }
                         }
-                        // The count is cut from the start even when the control chars were not
-                        // contiguous there.
                         line = line.Substring(ind);
                         ch = true;
                     }
@@ -490,7 +494,7 @@ namespace solvaZa.machine
             }
             catch (Exception)
             {
-
+                txt = null;
             }
             finally
             {
