@@ -187,6 +187,9 @@ namespace tests
                     byte[] buf = new byte[16];
                     s.ReceiveTimeout = 30000;
                     Assert.Equal("START", Encoding.ASCII.GetString(buf, 0, s.Receive(buf)));
+                    // a field list sends its value
+                    Assert.True(tts.getTtsManInst().getMachine("S1").putMachine("", put("cmd", "STOP")));
+                    Assert.Equal("STOP", Encoding.ASCII.GetString(buf, 0, s.Receive(buf)));
                 }
                 finally
                 {

@@ -937,7 +937,8 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("SocketTCP"))
 				{
-					bool resul = manSocketTCP.putSocket(outMachIn.ToString());
+					// a field list sends its values one after the other
+					bool resul = manSocketTCP.putSocket(outMach == null ? outMachIn.ToString() : String.Concat(outMach.ConvertAll(f => f.objField)));
 					return resul;
 				}
 				else if (conn.typeCon.Equals("HTTP_client"))
@@ -1209,10 +1210,11 @@ namespace solvaZa.machine
 							mach.countStp--;
 							if (mach.countStp == 0 || mach.start)
 							{
+								// a failed connection counts down again to its next try
+								mach.countStp = mach.step;
 								if (mach.manAccess.conAccess())
 								{
 									mach.start = false;
-									mach.countStp = mach.step;
 									mach.recordDB = mach.manAccess.letDataAccess(mach.field, mach.filterSelect, mach.man.ttsUSR);
 									actDB = true;
 									mach.STM = 0;
@@ -1233,10 +1235,10 @@ namespace solvaZa.machine
 							mach.countStp--;
 							if (mach.countStp == 0 || mach.start)
 							{
+								mach.countStp = mach.step;
 								if (mach.manSqlServer.conSqlServer())
 								{
 									mach.start = false;
-									mach.countStp = mach.step;
 									mach.recordDB = mach.manSqlServer.letDataSqlServer(mach.field, mach.filterSelect, mach.man.ttsUSR);
 									actDB = true;
 									mach.STM = 0;
@@ -1255,10 +1257,10 @@ namespace solvaZa.machine
 							mach.countStp--;
 							if (mach.countStp == 0 || mach.start)
 							{
+								mach.countStp = mach.step;
 								if (mach.manPostgreSQL.conPostgreSQL())
 								{
 									mach.start = false;
-									mach.countStp = mach.step;
 									mach.recordDB = mach.manPostgreSQL.letDataPostgreSQL(mach.field, mach.filterSelect, mach.man.ttsUSR);
 									actDB = true;
 									mach.STM = 0;
@@ -1277,10 +1279,10 @@ namespace solvaZa.machine
 							mach.countStp--;
 							if (mach.countStp == 0 || mach.start)
 							{
+								mach.countStp = mach.step;
 								if (mach.manSQlite.conSQlite())
 								{
 									mach.start = false;
-									mach.countStp = mach.step;
 									mach.recordDB = mach.manSQlite.letDataSQlite(mach.field, mach.filterSelect, mach.man.ttsUSR);
 									actDB = true;
 									mach.STM = 0;
@@ -1599,9 +1601,9 @@ namespace solvaZa.machine
 								mach.start = false;
 								mach.countStp = mach.step;
 								// isStatusPLC is cleared before the read and set again once the
-								// extract call is about to run. The status thread sleeps 4 s and
-								// then marks STM invalid if the flag is still false, which flags a
-								// read that hangs.
+								// extract call returns. The status thread sleeps 4 s and then
+								// marks STM invalid if the flag is still false, which flags a read
+								// that hangs.
 								mach.isStatusPLC = false;
 								try
 								{
@@ -1614,8 +1616,8 @@ namespace solvaZa.machine
 									}
 								}
 								catch (Exception) { }
-								mach.isStatusPLC = true;
 								mach.recordDB = mach.manPLC.extractPLC(mach.fieldList);
+								mach.isStatusPLC = true;
 								actDB = true;
 								// For PLC and SocketTCP, state is updated only on ticks that read.
 								// Between reads, STM keeps its last value, or the value the status
