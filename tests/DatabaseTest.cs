@@ -84,13 +84,14 @@ namespace tests
 
         [Theory]
         [InlineData("PostgreSQL", 9, "tts", "tts.pieces", "tts")]
-        [InlineData("SQlite", 8, "plant.db", "pieces", "")]
+        [InlineData("SQlite", 8, "sub/plant.db", "pieces", "")]
         public void SqlMachineReadsFilteredRowsAndPutsUpdates(string typeCon, int typeDB, string db, string tabFile, string user)
         {
             using (new TestDir())
             {
                 TestDir.licence(true);
                 StrTTS tts = null;
+                Directory.CreateDirectory("sub");
                 try
                 {
                     ObjectDB o = stock(typeDB, db, "pieces");
@@ -107,6 +108,15 @@ namespace tests
                     Assert.True(m.putMachine("", piece("N1", 7, 21.5)));
                     Assert.True(waitRead(tts, "row = 0 name = code", r => r.Contains("value = N1\n") && r.Contains("value = 21.5")
                         && Regex.IsMatch(r, "value = B2\nrow = \\d+ name = qty value = 9\n") && !r.Contains("A1") && !r.Contains("name = id")));
+                    if (typeDB == 8)
+                    {
+                        // the file's folder is away once: the connection fails, and the machine reads again once it is back
+                        Directory.Move("sub", "away");
+                        Assert.True(EngineTest.waitFor(() => tts.getTtsManInst().getStateMachine("M1") == 1));
+                        Directory.Move("away", "sub");
+                        Assert.True(m.putMachine("", piece("P5", 5, 20.0)));
+                        Assert.True(waitRead(tts, "row = 0 name = code", r => r.Contains("value = P5\n")));
+                    }
                 }
                 finally
                 {
@@ -134,6 +144,8 @@ namespace tests
                     Assert.True(m.selectDB(new List<string> { "code", "qty", "items", "tags" }, new List<FieldColumn> { fc("qty", 2, "$gte"), fc("code", "D9", "$ne") }));
                     Assert.True(m.putMachine(fc("code", "B2"), fc("qty", 9)));
                     Assert.True(m.putMachine("", new List<FieldColumn> { fc("code", "N1"), fc("qty", 7), fc("items", new List<FieldColumn> { fc("pos", 5) }) }));
+                    // an update the server refuses
+                    Assert.False(m.putMachine(fc("code", "B2"), fc("_id", 5)));
                     Assert.True(waitRead(tts, "name = code value = B2", r => r.StartsWith("\nrow = 1 name = qty value = 9\nrow = 1 name = tags value = [x, y]\n")
                         && r.Contains("row = 2 name = code value = C3") && r.Contains("row = 3 name = items_pos value = 7\nrow = 3 name = code value = D4") && r.Contains("row = 4 name = code value = N1\n")
                         && r.Contains("name = items value = { \"pos\" : 5 }") && !r.Contains("A1")));

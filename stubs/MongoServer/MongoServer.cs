@@ -4,7 +4,8 @@
 // Listens on a loopback address only and answers, in BSON through MongoDB.Bson, only what the
 // driver sends for the calls ManMongoDB makes: the handshake and monitoring (isMaster/hello, as
 // OP_QUERY or OP_MSG), find with a filter (field: value, $eq $ne $lt $lte $gt $gte, $and, dotted
-// names), insert, update with $set; any other command is answered "not served".
+// names), insert, update with $set (refusing a change of _id, as a server does); any other command
+// is answered "not served".
 // Documents are kept in memory per "database.collection". Each line of the data file and each line
 // typed on stdin is "<database>.<collection> <document as JSON>" and is inserted; blank lines and
 // lines starting with # are skipped. Prints every command it receives.
@@ -265,6 +266,7 @@ namespace MongoServer
                                     n++;
                                     foreach (BsonElement set in u["u"].AsBsonDocument.GetValue("$set", new BsonDocument()).AsBsonDocument)
                                     {
+                                        if (set.Name == "_id" && !set.Value.Equals(d["_id"])) throw new ArgumentException("Performing an update on the path '_id' would modify the immutable field '_id'");
                                         if (setPath(d, set.Name, set.Value)) nMod++;
                                     }
                                     if (!u.GetValue("multi", false).ToBoolean()) break;

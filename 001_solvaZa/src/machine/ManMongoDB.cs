@@ -222,7 +222,11 @@ namespace solvaZa.machine
                 }
 
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // a query that fails partway gives no rows, which the machine shows as invalid
+                dbIn.Clear();
+            }
         }
 
         /// <summary>
@@ -367,19 +371,19 @@ namespace solvaZa.machine
                 prop1.Add(field.nameField, field.objField);
                 BsonDocument fieldD = new BsonDocument(prop1);
                 upDocunent(keyD, fieldD);
-                // res becomes true once the update has been started; upDocunent is not awaited, so
-                // its outcome does not reach this result.
+                // res becomes true once the server has taken the update; its error throws to the
+                // catch.
                 res = true;
             }
             catch (Exception) { }
             return res;
         }
 
-        private async void upDocunent(BsonDocument key, BsonDocument field)
+        private void upDocunent(BsonDocument key, BsonDocument field)
         {
             // UpdateOne changes only the first matching document, and Set adds the field when the
             // document does not already have it.
-            var updoneresult = await collection.UpdateOneAsync(Builders<BsonDocument>.Filter.Eq(key.FirstOrDefault().Name, key.FirstOrDefault().Value),
+            var updoneresult = collection.UpdateOne(Builders<BsonDocument>.Filter.Eq(key.FirstOrDefault().Name, key.FirstOrDefault().Value),
             Builders<BsonDocument>.Update.Set(field.FirstOrDefault().Name, field.FirstOrDefault().Value));
         }
 
