@@ -77,7 +77,7 @@ namespace tests
                 File.WriteAllText("links/a.txt", "kept\n");
                 System.Diagnostics.Process.Start("ln", "-s missing links/lost.txt").WaitForExit();
                 StrTTS tts = startMachines(mach("F1", "File_RW", "", d.dir + "/in/data.txt", "US-ASCII", "", "") + mach("F2", "File_RW", "", d.dir + "/in/tab.txt", "UTF-8", "", "") +
-                    mach("F3", "File_RW", "", d.dir + "/links/*.txt", "US-ASCII", "", ""), "F1", "F2", "F3");
+                    mach("F3", "File_RW", "", d.dir + "/links/*.txt", "US-ASCII", "", "") + mach("F4", "File_RW", "", d.dir + "/links/*.txt", "UTF-8", "", ""), "F1", "F2", "F3", "F4");
                 try
                 {
                     List<string> seen = new List<string>();
@@ -86,8 +86,8 @@ namespace tests
                     Assert.Contains("row = 2 name = data.txt value = second line", seen);
                     Assert.True(frame(tts, seen, "name = tab.txt value = EOF"));
                     Assert.Contains("row = 1 name = tab.txt value = A\tB", seen);
-                    // the dangling link gives no end marker (a second marker of a.txt ends a whole scan)
-                    Assert.True(EngineTest.waitFor(() => frame(tts, seen, "name = a.txt value = EOF") && seen.FindAll(f => f.Contains("name = a.txt value = EOF")).Count > 1));
+                    // the dangling link gives no end marker in either character set (later markers of a.txt end whole scans)
+                    Assert.True(EngineTest.waitFor(() => frame(tts, seen, "name = a.txt value = EOF") && seen.FindAll(f => f.Contains("name = a.txt value = EOF")).Count > 3));
                     Assert.DoesNotContain(seen, f => f.Contains("lost.txt"));
                     Machine<StructMachine, object> m = tts.getTtsManInst().getMachine("F1");
                     Assert.True(m.putMachine("out.txt", new List<string> { "A", "B" }));
