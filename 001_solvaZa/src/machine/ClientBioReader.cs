@@ -127,7 +127,7 @@ namespace solvaZa.machine
         "A500000001" + //---> 06 Clear_All_Users
         "4E" + //--- Cod command
         "0004" + //---- Long Trama
-        "000000000",
+        "00000000",
 
         "A500000001" + //--- > 07 Write_User
         "73" + //--- Cod_Command
@@ -605,7 +605,8 @@ namespace solvaZa.machine
                     {
                         if (isChunk)
                         {
-                            recordChunk += record;
+                            // record already starts with the data held before
+                            recordChunk = record;
                             // Caps buffered partial data at four times the slice size (409600
                             // characters), so a stream that never validates is dropped.
                             if (recordChunk.Length > (1024 * 100)*4)
@@ -679,6 +680,8 @@ namespace solvaZa.machine
                             break;
                         case "DownloadPerson"://--->Enviar plantilla al dispositivo
                             {
+                                // a non-numeric ID fails here, as in UploadPerson, and not in the polling loop
+                                Convert.ToInt32(strWrite[1]);
                                 stateTemplate = 0;
                                 indextemplate = 0;
                                 iscontinue = false;

@@ -124,7 +124,8 @@ namespace solvaZa.machine
                     isStart = false;   
                 }
             }
-            catch (Exception) { }
+            // a helper that cannot start is tried again on the next pass
+            catch (Exception) { isStart = false; }
         }
 
         private void ReadBioHandler(object sendingProcess, DataReceivedEventArgs outLine)
@@ -162,6 +163,8 @@ namespace solvaZa.machine
         public void killer()
         {
             end_thr=false;
+            // ends the helper, so the worker's WaitForExit returns
+            try { procBio.Kill(); } catch (Exception) { }
         }
 
     }
