@@ -4,7 +4,7 @@
 // the working directory, one value a line, a person edits, in the order of the OPC table's items.
 // Read:  OpenCRead.exe <url> <code:access,...> 1    prints one value per descriptor entry, exit 0
 //        (exit 1 when opconnect_vars.txt is missing: the controller does not answer)
-// Write: OpenCRead.exe [its own path] <url> <code:mark,...> 0 <v1,v2,> <path> [id]  appends the
+// Write: OpenCRead.exe <url> <code:mark,...> 0 <v1,v2,> <path> [id]  appends the
 //        call to opconnect_writes.txt, exit 0 when the program file path exists (or none is given
 //        as "-"), else 1. What is received is printed to stderr.
 using System;
@@ -21,7 +21,6 @@ namespace OpenCRead
         {
             Console.Error.WriteLine("OpenCRead stand-in: " + string.Join(" ", args));
             List<string> a = new List<string>(args);
-            if (a.Count > 0 && a[0].EndsWith("OpenCRead.exe")) a.RemoveAt(0);
             if (a.Count == 3 && a[2].Equals("1"))
             {
                 if (!File.Exists(fileVars)) return 1;

@@ -131,16 +131,14 @@ namespace solvaZa.machine
                     procOPC = new Process();
                     ProcessStartInfo startInfo = new ProcessStartInfo();
                     string argument = "";
-                    // The executable path is also placed first in the argument string, so the
-                    // reader receives it as its first argument.
-                    argument = filePath + " ";
-                    argument = argument + structOPC.netName + " ";
-                    argument = argument + structOPC.dataDB + " ";
+                    // Each value is quoted, so it stays one argument even when it is empty or holds
+                    // spaces (a string value, a program path); the id follows only when given.
+                    argument = "\"" + structOPC.netName + "\" ";
+                    argument = argument + "\"" + structOPC.dataDB + "\" ";
                     argument += "0 ";
-                    argument = argument + structOPC.writeDB + " ";
-                    // path and id are not quoted; a space in either splits into extra arguments.
-                    argument = argument + path + " ";
-                    argument += idprg;
+                    argument = argument + "\"" + structOPC.writeDB + "\" ";
+                    argument = argument + "\"" + path + "\" ";
+                    if (idprg.Length > 0) argument += "\"" + idprg + "\"";
                     startInfo.Arguments = argument;
                     startInfo.FileName = filePath;
                     startInfo.RedirectStandardOutput = true;
