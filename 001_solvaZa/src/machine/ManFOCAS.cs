@@ -69,6 +69,7 @@ namespace solvaZa.machine
             ArrayList record = new ArrayList();
             ArrayList recordGrp = new ArrayList();
             FieldColumn outMacCol = null;
+            List<string> respFOCAS = null;
             lock (objLock)
             {
                 structFOCAS.responseFOCAS.Clear();
@@ -81,9 +82,11 @@ namespace solvaZa.machine
                     Thread.Sleep(10);
                     time--;
                 }
+                // Copied while objLock is held: the monitor's next read clears and refills the list.
+                respFOCAS = new List<string>(structFOCAS.responseFOCAS);
             }
             // Zero here means no answer arrived within the wait.
-            int resp = structFOCAS.responseFOCAS.Count;
+            int resp = respFOCAS.Count;
             
             // copy relevant response and separate this in each field
             if (resp > 0)
@@ -93,7 +96,7 @@ namespace solvaZa.machine
                     for (int i = 0; i < resp; i++)
                     {
                         outMacCol = new FieldColumn();
-                        string respRec = structFOCAS.responseFOCAS[i];
+                        string respRec = respFOCAS[i];
                         // An entry without "|" throws, and the catch drops the whole read.
                         int indFld = respRec.IndexOf("|");
                         string fldVar = respRec.Substring(0, indFld);
