@@ -92,8 +92,9 @@ namespace solvaZa.machine
                             dstr = dstr.Substring(0, pos);
                         }
                         // The first value times 6000 ticks of 10 ms, so "1" gives 60 s to wait for
-                        // the first data.
+                        // the first data; kept at least 1 too, so the countdown can reach zero.
                         startUpL = (Convert.ToInt32(dstr) * 100) * 60;
+                        if (startUpL == 0) startUpL = 1;
                         socketPARP = new SocketTCP<ManPartProgram>();
                         socketPARP.setExLocalHost(localIP);
                         socketPARP.setStepCon(2000);
@@ -208,15 +209,15 @@ namespace solvaZa.machine
                                 }
                                 break;
                         }
-                        fileMan.writeFile(sReg, pathFile);
+                        bool isWritten = fileMan.writeFile(sReg, pathFile);
                         lock (objLock)
                         {
                             stateUpLoad = new FieldColumn();
                             stateUpLoad.nameField = "UpLoad";
                             stateUpLoad.objField = "Fail";
-                            // Reports Fail when no lines arrived; the status is stored for
-                            // signalPARP to pick up once.
-                            if (sReg.Length > 0) stateUpLoad.objField = "Ok";
+                            // Reports Fail when no lines arrived or the file could not be written;
+                            // the status is stored for signalPARP to pick up once.
+                            if (sReg.Length > 0 && isWritten) stateUpLoad.objField = "Ok";
                             stateUpLoad.row = (row).ToString() + "";
                             row++;
                         }
@@ -247,7 +248,7 @@ namespace solvaZa.machine
             }
             return arrM;
         }
-        [MethodImpl(MethodImplOptions.Synchronized)]
+        // Not synchronized: putPARP holds the instance for the whole upload.
         public bool abortUpLoad()
         {
             lock (abortLock)
@@ -329,21 +330,16 @@ namespace solvaZa.machine
                                 if (re.Length > 0)
                                 {
                                     re = residuo + re;
-                                    // Only the first newline of each chunk is split off and the
-                                    // rest goes to residuo, so several lines arriving in one chunk
-                                    // are added one per received chunk; lines still in residuo
-                                    // when the upload ends are not added.
-                                    if (re.Contains("\n"))
+                                    // Every complete line of the chunk is added; a last line with
+                                    // no newline yet stays in residuo for the next chunk.
+                                    while (re.Contains("\n"))
                                     {
                                         int pos = re.IndexOf("\n");
                                         string ctrl = re.Substring(0, pos);
-                                        residuo = re.Substring(pos + 1);
+                                        re = re.Substring(pos + 1);
                                         listRec.Add(ctrl.Replace("\r", "").Replace("\n", "").Trim());
                                     }
-                                    else
-                                    {
-                                        residuo = re;
-                                    }
+                                    residuo = re;
                                     // Any received data restarts the silence countdown at nWait
                                     // ticks.
                                     manPart.waitEnd = manPart.nWait;
@@ -382,6 +378,8 @@ namespace solvaZa.machine
             public void clearListRec()
             {
                 listRec.Clear();
+                // a new upload starts with no part line of the one before
+                residuo = "";
             }
         }
     }
