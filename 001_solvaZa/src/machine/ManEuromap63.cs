@@ -86,6 +86,10 @@ public class ManEuromap63
     private int numRowlog = 2;
     private bool isMonitor = false;
     private bool isAlExist = false;
+    // the job of putEuromap63 ended with every command of its log processed
+    private bool isJobOk = false;
+    // a command of the job log reported ERROR
+    private bool isLogError = false;
     private object objLock = new object();
 
     #endregion
@@ -237,20 +241,21 @@ public class ManEuromap63
         bool retWhile = true;
         var fileJob = new List<string>();
         if (efileJob != null) fileJob = efileJob;
-        // The log must contain exactly this many lines before CHECKLOG accepts it; this is one
-        // line per command, e.g. 2 for the abort job.
-        numRowlog = fileJob.Count;
         try
         {
             lock (objLock)
             {
                 // When url is given, the job lines are read from that file instead of efileJob.
                 if (url.Length > 0) fileJob = manFile.getFtp(url);
+                // The log must contain exactly this many lines before CHECKLOG accepts it; this is
+                // one line per command, e.g. 2 for the abort job.
+                numRowlog = fileJob.Count;
 
                 if (manFile.putFtp(fileJOB, fileJob))
                 {
                     timerResponse.strTime(300);
                     isDataRequest = false;
+                    isJobOk = false;
                     // Skips SESSIONPAR so the job just written is not overwritten by the standard
                     // read job. isDataRequest=false lets CHECKLOG return to WAIT when there is no
                     // report.
@@ -258,14 +263,15 @@ public class ManEuromap63
                     isJobActive = true;
                     // Blocks while holding objLock until the worker reaches WAIT, either by
                     // completing or through the 300 s response timeout in WorkerTimer. The worker
-                    // does not take objLock, so it can still advance.
+                    // does not take objLock, so it can still advance. Only a job whose log
+                    // reports every command processed counts as done.
                     do
                     {
                         if (stateEuro == WAIT)
                         {
                             timerResponse.stopTime();
                             retWhile = false;
-                            retState = true;
+                            retState = isJobOk;
                         }
                         Thread.Sleep(1000);
                     } while (retWhile);
@@ -440,6 +446,7 @@ public class ManEuromap63
                         else if (token.ToUpper().IndexOf("ERROR") != -1)
                         {
                             i = 4;
+                            isLogError = true;
                         }
                         else
                         {
@@ -725,6 +732,7 @@ public class ManEuromap63
                             bool isOK = false;
                             mainEuro.isConnect = false;
                             mainEuro.isJOBExecute = false;
+                            mainEuro.isAlExist = false;
                             // The response is trusted only once the machine has removed the .REQ
                             // file, because that marks the request as consumed; until then this
                             // state simply repeats.
@@ -778,6 +786,7 @@ public class ManEuromap63
                         case CHECKLOG:
                             bool isJob = false;
                             mainEuro.isDataReport = false;
+                            mainEuro.isLogError = false;
                             int numLine = 0;
                             mainEuro.structResp =
                                 mainEuro.manFile.getFtp(mainEuro.sessionPath + "/" + mainEuro.fileLOG);
@@ -818,6 +827,7 @@ public class ManEuromap63
                                         // report stays in CHECKLOG until a timer fires.
                                         if (!mainEuro.isDataRequest)
                                         {
+                                            mainEuro.isJobOk = isJob && !mainEuro.isLogError;
                                             mainEuro.timerSession.stopTime();
                                             mainEuro.stateEuro = WAIT;
                                         }
@@ -899,7 +909,9 @@ public class ManEuromap63
             {
                 try
                 {
-                    lock (mainEuro.objLock)
+                    // The instance first, as the callers of extractEuromap63 and putEuromap63 take
+                    // it before objLock.
+                    lock (mainEuro)
                     {
                         if (!mainEuro.isJobActive)
                         {
