@@ -275,6 +275,11 @@ namespace solvaZa.machine
         private string keystore = "";
         private int packetID = 0;
         private int broPacketID = 0;
+        /// <summary>
+        /// The state that awaited the broker's reply to our own packet when a broker PUBLISH came
+        /// in; the session returns to it once the PUBLISH is handled.
+        /// </summary>
+        private int statePend = MQTTWAIT;
         private SocketTCP<ManMQTT> socketClient = null;
         private bool isConClient = false;
         private byte[] bufSend = null;
@@ -373,10 +378,10 @@ namespace solvaZa.machine
                 bufPublish = new Collection<object>();
                 hbufPublish = new HandBuf<object>(bufPublish);
                 lockObj = new object();
-                // A socket is created only for port 1883. For any other port sockMethod stays
-                // null, and socket calls in the threads throw exceptions that their catch blocks
-                // swallow.
-                if (portMQTT == 1883)
+                // A plain socket is created for every port but 8883 (TLS). For 8883 sockMethod
+                // stays null, and socket calls in the threads throw exceptions that their catch
+                // blocks swallow.
+                if (portMQTT != 8883)
                 {
                     socketClient = new SocketTCP<ManMQTT>();
                     sockMethod = socketClient;
@@ -931,9 +936,10 @@ namespace solvaZa.machine
                     sesMQTT.pMessage = sesMQTT.response.Substring(sesMQTT.punRSP);
                     int ibQoS = (sesMQTT.stateQoS >> 1) & 3;
                     // Only QoS 1 messages are passed to the subscribe buffer and acknowledged.
-                    // Other QoS values are dropped, and the session goes back to MQTTWAIT.
+                    // Other QoS values are dropped, and the session keeps its state.
                     if (ibQoS == 1)
                     {
+                        statePend = sesMQTT.stateMQtt;
                         sesMQTT.stateMQtt = MQTTPUBACK;
                         manMQTT = 2;
                         FieldColumn fSuscri = new FieldColumn();
@@ -943,7 +949,6 @@ namespace solvaZa.machine
                     }
                     else
                     {
-                        sesMQTT.stateMQtt = MQTTWAIT;
                         manMQTT = MQTTWAIT;
                     }
                     return 1;
@@ -960,9 +965,9 @@ namespace solvaZa.machine
             frameMQTT.varHeaderMethod = "idResponse";
             buildReq();
             // The broker does not answer a PUBACK, so the reply timer started by buildReq is
-            // stopped at once.
-            sesMQTT.tiConnect.stopTime();
-            sesMQTT.stateMQtt = MQTTWAIT;
+            // stopped at once, unless a reply to our own packet is still awaited.
+            if (statePend == MQTTWAIT) sesMQTT.tiConnect.stopTime();
+            sesMQTT.stateMQtt = statePend;
         }
         /// <summary>
         /// connect and shutdown notification
