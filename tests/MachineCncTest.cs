@@ -114,12 +114,19 @@ namespace tests
                 Directory.CreateDirectory("share");
                 int port = TestDir.freePort();
                 System.Diagnostics.Process dev = EngineTest.startStub("PartProgramDevice", port.ToString());
+                // two more machines the test itself plays: PQ sends what the test writes, P0 sends nothing
+                TcpListener lq = new TcpListener(IPAddress.Loopback, 0), l0 = new TcpListener(IPAddress.Loopback, 0);
+                lq.Start();
+                l0.Start();
+                bool feed = true;
                 StrTTS tts = null;
                 try
                 {
                     Assert.True(EngineTest.waitFor(() => EngineTest.outOf(dev).Contains("Part program device")));
                     tts = startMachines(mach("PT", "PartProgram", "127.0.0.1:" + port, "1|1", "AUTO", "Generic TCP/IP", "0") +
-                        mach("PF", "PartProgram", d.dir + "/share", "", "", "Folder", "0"), "PT", "PF");
+                        mach("PF", "PartProgram", d.dir + "/share", "", "", "Folder", "0") +
+                        mach("PQ", "PartProgram", "127.0.0.1:" + ((IPEndPoint)lq.LocalEndpoint).Port, "1|1", "AUTO", "Generic TCP/IP", "0") +
+                        mach("P0", "PartProgram", "127.0.0.1:" + ((IPEndPoint)l0.LocalEndpoint).Port, "0|1", "AUTO", "Generic TCP/IP", "0"), "PT", "PF", "PQ", "P0");
                     solvaZa.Ttsman man = tts.getTtsManInst();
                     Assert.True(EngineTest.waitFor(() => man.getStateMachine("PT") == 0), "state " + man.getStateMachine("PT"));
                     man.getMachine("PT").putMachine(d.dir + "/prog.nc", "D");
@@ -138,11 +145,45 @@ namespace tests
                     List<string> seen = new List<string>();
                     Assert.True(frame(tts, seen, "name = UpLoad value = Ok"));
                     Assert.Equal("O300 G0 Z5 M30", string.Join(" ", File.ReadAllLines("back.nc")));
+
+                    // an upload whose file cannot be written reports Fail
+                    seen.Clear();
+                    man.getMachine("PF").putMachine(d.dir + "/nodir/prog.nc", "U");
+                    Assert.True(frame(tts, seen, "name = UpLoad value = Fail"));
+                    // several lines in one chunk are all kept
+                    Stream q = lq.AcceptTcpClient().GetStream();
+                    up = new System.Threading.Thread(() => man.getMachine("PQ").putMachine(d.dir + "/many.nc", "U"));
+                    up.Start();
+                    byte[] lines = System.Text.Encoding.ASCII.GetBytes("O500\r\nG2 X2\r\nM30\r\n");
+                    q.Write(lines, 0, lines.Length);
+                    seen.Clear();
+                    Assert.True(frame(tts, seen, "name = UpLoad value = Ok"));
+                    Assert.Equal("O500 G2 X2 M30", string.Join(" ", File.ReadAllLines("many.nc")));
+                    // an abort ends an upload the machine goes on sending
+                    lines = System.Text.Encoding.ASCII.GetBytes("G0 X1\r\n");
+                    new System.Threading.Thread(() => { try { while (feed) { q.Write(lines, 0, lines.Length); System.Threading.Thread.Sleep(200); } } catch (IOException) { } }).Start();
+                    up = new System.Threading.Thread(() => man.getMachine("PQ").putMachine(d.dir + "/cut.nc", "U"));
+                    up.Start();
+                    System.Reflection.BindingFlags priv = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                    object pq = typeof(Machine<StructMachine, object>).GetField("manPartProgram", priv).GetValue(man.getMachine("PQ"));
+                    Assert.True(EngineTest.waitFor(() => (bool)typeof(ManPartProgram).GetField("startUpload", priv).GetValue(pq)));
+                    System.Threading.Thread abort = new System.Threading.Thread(() => man.getMachine("PQ").delMachine(""));
+                    abort.Start();
+                    Assert.True(EngineTest.waitFor(() => !abort.IsAlive && !up.IsAlive));
+                    Assert.Contains("G0 X1", File.ReadAllLines("cut.nc"));
+                    // a start idle of 0 ends an upload the machine sends nothing to
+                    Assert.True(EngineTest.waitFor(() => man.getStateMachine("P0") == 0));
+                    up = new System.Threading.Thread(() => man.getMachine("P0").putMachine(d.dir + "/none.nc", "U"));
+                    up.Start();
+                    Assert.True(EngineTest.waitFor(() => !up.IsAlive));
                 }
                 finally
                 {
+                    feed = false;
                     if (tts != null) stop(tts);
                     dev.Kill();
+                    lq.Stop();
+                    l0.Stop();
                 }
             }
         }
@@ -201,6 +242,10 @@ namespace tests
                     w[0].row = "101:DWORD_MD";
                     Assert.True(man.getMachine("OC").putMachine("prog.nc|5", w));
                     Assert.EndsWith(" 40:101, 0 9, prog.nc 5", File.ReadAllLines("opconnect_writes.txt")[1]);
+                    // a program path with a space is one argument
+                    File.WriteAllText("my prog.nc", "O2\n");
+                    Assert.True(man.getMachine("OC").putMachine("my prog.nc|6", w));
+                    Assert.EndsWith(" 40:101, 0 9, my prog.nc 6", File.ReadAllLines("opconnect_writes.txt")[2]);
                     File.WriteAllText("opconnect_vars.txt", "32\n3\n");
                     Assert.True(frame(tts, seen, "name = OCSTATUS value = 3"));
                 }
@@ -234,6 +279,18 @@ namespace tests
                     Assert.True(m.putMachine("DeletePerson|12", new List<FieldColumn>()));
                     Assert.True(m.putMachine("UploadPerson|12", new List<FieldColumn>()));
                     Assert.Empty(ClientBioReader.listTemplate);
+                    // a template longer than one socket read comes back whole
+                    string big = new string('A', 16000);
+                    term.StandardInput.WriteLine("template 14 " + big);
+                    Assert.True(EngineTest.waitFor(() => EngineTest.outOf(term).Contains("template of 14 set")));
+                    Assert.True(m.putMachine("UploadPerson|14", new List<FieldColumn>()));
+                    Assert.Equal(big, ClientBioReader.listTemplate[0]);
+                    // an ID that is no number is refused at once, ClearAll is a whole frame, and polling goes on
+                    Assert.False(m.putMachine("DownloadPerson|abc", new List<FieldColumn>()));
+                    Assert.True(m.putMachine("ClearAll", new List<FieldColumn>()));
+                    Assert.True(EngineTest.waitFor(() => EngineTest.outOf(term).Contains("received A5000000014E000400000000")));
+                    term.StandardInput.WriteLine("punch 20 1");
+                    Assert.True(frame(tts, seen, "name = Person value = ID=20;"));
                 }
                 finally
                 {

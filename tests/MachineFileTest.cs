@@ -158,6 +158,10 @@ namespace tests
                 try
                 {
                     euromap63Row(tts, machine);
+                    // a job put from a file: its log has the file's lines
+                    File.WriteAllLines("put.job", new[] { "JOB 2 RESPONSE \"JOB1.LOG\";", "GETID;" });
+                    Assert.True(tts.getTtsManInst().getMachine("E1").putMachine(d.dir + "/put.job", new List<string>()));
+                    Assert.Contains("job REQTTS.JOB: JOB 2 RESPONSE", EngineTest.outOf(machine));
                 }
                 finally
                 {

@@ -202,11 +202,17 @@ namespace tests
             using (new TestDir())
             {
                 // mosquitto on 127.0.0.1:1883; one machine publishes, the other subscribes
+                // a second broker on another port, which MX connects to
+                int port = TestDir.freePort();
+                File.WriteAllText("mosquitto.conf", "listener " + port + " 127.0.0.1\nallow_anonymous true\nlog_dest none\n");
+                Process broker = Process.Start(new ProcessStartInfo("mosquitto", "-c " + Path.GetFullPath("mosquitto.conf")) { UseShellExecute = false });
                 StrTTS tts = start(mach("MP", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MP", "plant/#|Publish|Write", "cmd/+|Publish|Write") +
-                    mach("MS", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MS", "cmd/#|Subscribe|Read", "plant/+/temp|Subscribe|Read", "plant/+/state|Subscribe|Read"));
+                    mach("MS", "MQTT_client", "127.0.0.1:1883", cadenza: "1|SEC") + tab("MS", "cmd/#|Subscribe|Read", "plant/+/temp|Subscribe|Read", "plant/+/state|Subscribe|Read") +
+                    mach("MX", "MQTT_client", "127.0.0.1:" + port, cadenza: "1|SEC") + tab("MX", "cmd/#|Subscribe|Read"));
                 try
                 {
                     Ttsman man = tts.getTtsManInst();
+                    Assert.True(EngineTest.waitFor(() => man.getStateMachine("MX") == 0));
                     Assert.True(man.getMachine("MS").selectDB(new List<string> { "plant/l1/temp", "cmd/a", "cmd/a/b" }, ""));
                     Assert.True(EngineTest.waitFor(() => man.getStateMachine("MP") == 0 && man.getStateMachine("MS") == 0));
                     List<FieldColumn> values = put("plant/l1/state", "RUN");
@@ -231,6 +237,8 @@ namespace tests
                 finally
                 {
                     stop(tts);
+                    broker.Kill();
+                    broker.WaitForExit();
                 }
             }
         }
