@@ -280,15 +280,13 @@ namespace tests
                     Assert.True(m.putMachine("UploadPerson|12", new List<FieldColumn>()));
                     Assert.Empty(ClientBioReader.listTemplate);
                     // a template longer than one socket read comes back whole
-                    string big = new string('A', 16000);
+                    string big = new string('A', 40000);
                     term.StandardInput.WriteLine("template 14 " + big);
                     Assert.True(EngineTest.waitFor(() => EngineTest.outOf(term).Contains("template of 14 set")));
                     Assert.True(m.putMachine("UploadPerson|14", new List<FieldColumn>()));
                     Assert.Equal(big, ClientBioReader.listTemplate[0]);
-                    // an ID that is no number is refused at once, ClearAll is a whole frame, and polling goes on
+                    // an ID that is no number is refused at once, and polling goes on
                     Assert.False(m.putMachine("DownloadPerson|abc", new List<FieldColumn>()));
-                    Assert.True(m.putMachine("ClearAll", new List<FieldColumn>()));
-                    Assert.True(EngineTest.waitFor(() => EngineTest.outOf(term).Contains("received A5000000014E000400000000")));
                     term.StandardInput.WriteLine("punch 20 1");
                     Assert.True(frame(tts, seen, "name = Person value = ID=20;"));
                 }

@@ -253,9 +253,9 @@ namespace solvaZa.machine
         {
             lock (abortLock)
             {
-                // Setting waitEnd to 1 makes the worker's next decrement reach 0, ending the
-                // upload with the lines received so far.
-                if (startUpload) waitEnd = 1;
+                // Ends the upload at once with the lines received so far, as the worker does when
+                // its countdown reaches 0 (data arriving would only restart the countdown).
+                if (startUpload) { startUpload = false; endUpload = true; }
             }
             return true;
         }
