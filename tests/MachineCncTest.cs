@@ -150,16 +150,16 @@ namespace tests
                     seen.Clear();
                     man.getMachine("PF").putMachine(d.dir + "/nodir/prog.nc", "U");
                     Assert.True(frame(tts, seen, "name = UpLoad value = Fail"));
-                    // several lines in one chunk are all kept
+                    // several lines in one chunk are all kept, the last one with no newline too
                     Stream q = lq.AcceptTcpClient().GetStream();
                     up = new System.Threading.Thread(() => man.getMachine("PQ").putMachine(d.dir + "/many.nc", "U"));
                     up.Start();
-                    byte[] lines = System.Text.Encoding.ASCII.GetBytes("O500\r\nG2 X2\r\nM30\r\n");
+                    byte[] lines = System.Text.Encoding.ASCII.GetBytes("O500\r\nG2 X2\r\nM30");
                     q.Write(lines, 0, lines.Length);
                     seen.Clear();
                     Assert.True(frame(tts, seen, "name = UpLoad value = Ok"));
                     Assert.Equal("O500 G2 X2 M30", string.Join(" ", File.ReadAllLines("many.nc")));
-                    // an abort ends an upload the machine goes on sending
+                    // an abort ends an upload the machine goes on sending, which starts with nothing of the last one
                     lines = System.Text.Encoding.ASCII.GetBytes("G0 X1\r\n");
                     new System.Threading.Thread(() => { try { while (feed) { q.Write(lines, 0, lines.Length); System.Threading.Thread.Sleep(200); } } catch (IOException) { } }).Start();
                     up = new System.Threading.Thread(() => man.getMachine("PQ").putMachine(d.dir + "/cut.nc", "U"));
@@ -170,7 +170,7 @@ namespace tests
                     System.Threading.Thread abort = new System.Threading.Thread(() => man.getMachine("PQ").delMachine(""));
                     abort.Start();
                     Assert.True(EngineTest.waitFor(() => !abort.IsAlive && !up.IsAlive));
-                    Assert.Contains("G0 X1", File.ReadAllLines("cut.nc"));
+                    Assert.Equal("G0 X1", File.ReadAllLines("cut.nc")[0]);
                     // a start idle of 0 ends an upload the machine sends nothing to
                     Assert.True(EngineTest.waitFor(() => man.getStateMachine("P0") == 0));
                     up = new System.Threading.Thread(() => man.getMachine("P0").putMachine(d.dir + "/none.nc", "U"));

@@ -162,11 +162,15 @@ namespace tests
                     File.WriteAllLines("put.job", new[] { "JOB 2 RESPONSE \"JOB1.LOG\";", "GETID;" });
                     Assert.True(tts.getTtsManInst().getMachine("E1").putMachine(d.dir + "/put.job", new List<string>()));
                     Assert.Contains("job REQTTS.JOB: JOB 2 RESPONSE", EngineTest.outOf(machine));
+                    // a job the machine, now off, never answers is no success
+                    machine.Kill();
+                    machine.WaitForExit();
+                    Assert.False(tts.getTtsManInst().getMachine("E1").putMachine(d.dir + "/put.job", new List<string>()));
                 }
                 finally
                 {
                     stop(tts);
-                    machine.Kill();
+                    if (!machine.HasExited) machine.Kill();
                 }
             }
         }

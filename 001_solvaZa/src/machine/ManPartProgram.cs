@@ -331,7 +331,7 @@ namespace solvaZa.machine
                                 {
                                     re = residuo + re;
                                     // Every complete line of the chunk is added; a last line with
-                                    // no newline yet stays in residuo for the next chunk.
+                                    // no newline yet stays in residuo for the next chunk or the end.
                                     while (re.Contains("\n"))
                                     {
                                         int pos = re.IndexOf("\n");
@@ -347,6 +347,8 @@ namespace solvaZa.machine
                                 manPart.waitEnd--;
                                 if (manPart.waitEnd == 0)
                                 {
+                                    // the machine is done: a last line with no newline is kept too
+                                    if (residuo.Length > 0) listRec.Add(residuo.Replace("\r", "").Trim());
                                     manPart.startUpload = false;
                                     manPart.endUpload = true;
                                     re = "";
