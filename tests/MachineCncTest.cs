@@ -166,7 +166,9 @@ namespace tests
                     up.Start();
                     System.Reflection.BindingFlags priv = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
                     object pq = typeof(Machine<StructMachine, object>).GetField("manPartProgram", priv).GetValue(man.getMachine("PQ"));
-                    Assert.True(EngineTest.waitFor(() => (bool)typeof(ManPartProgram).GetField("startUpload", priv).GetValue(pq)));
+                    object rec = typeof(ManPartProgram).GetField("tHPARP", priv).GetValue(pq);
+                    Assert.True(EngineTest.waitFor(() => (bool)typeof(ManPartProgram).GetField("startUpload", priv).GetValue(pq) &&
+                        ((System.Collections.ArrayList)rec.GetType().GetField("listRec", priv).GetValue(rec)).Count > 0));
                     System.Threading.Thread abort = new System.Threading.Thread(() => man.getMachine("PQ").delMachine(""));
                     abort.Start();
                     Assert.True(EngineTest.waitFor(() => !abort.IsAlive && !up.IsAlive));
