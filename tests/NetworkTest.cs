@@ -54,6 +54,12 @@ namespace tests
             }
         }
 
+        private static void reset(Socket s)
+        {
+            s.LingerState = new LingerOption(true, 0);
+            s.Close();
+        }
+
         [Fact]
         public void TcpServerAndClientTextHexReconnectAndTimeout()
         {
@@ -62,11 +68,17 @@ namespace tests
             Host h = new Host();
             Host c = new Host();
             ServerTCP<Host> srv = new ServerTCP<Host>();
+            ServerTCP<Host> busy = new ServerTCP<Host>();
             SocketTCP<Host> cl = new SocketTCP<Host>();
+            solvaZa.ClientSk sk = null;
             try
             {
                 srv.setExLocalHost("127.0.0.1");
+                busy.setExLocalHost("127.0.0.1");
                 Assert.True(srv.initialize(port, "srv", h));
+                // a port in use: no server
+                Assert.False(busy.initialize(port, "busy", h));
+                cl.setStepCon(2000);
                 Assert.True(cl.initialize("127.0.0.1", port, "cli", c));
                 SessionServer<Host> ses = poll(() => h.ses);
                 Assert.NotNull(poll(() => c.has("cli True") ? "" : null));
@@ -91,10 +103,36 @@ namespace tests
                 ses2.startTimeout(2);
                 Assert.NotNull(poll(() => h.has(ses2.getName() + " False") ? "" : null));
                 Assert.Null(ses2.getSocketTcp());
+                // the client, told only by that close, connects again
+                SessionServer<Host> ses3 = poll(() => h.ses != ses2 ? h.ses : null);
+                Assert.NotNull(ses3);
+
+                // the server resets the link: the client connects again
+                reset(ses3.getSocketTcp());
+                SessionServer<Host> ses4 = poll(() => h.ses != ses3 ? h.ses : null);
+                Assert.NotNull(ses4);
+                // a peer resets its link: its session is closed and the host told
+                Socket peer = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                peer.Connect(IPAddress.Loopback, port);
+                SessionServer<Host> ses5 = poll(() => h.ses != ses4 ? h.ses : null);
+                reset(peer);
+                Assert.NotNull(poll(() => h.has(ses5.getName() + " False") ? "" : null));
+
+                // the plain client: a receive that fails after the server's reset counts no bytes
+                sk = new solvaZa.ClientSk("127.0.0.1", port);
+                SessionServer<Host> ses6 = poll(() => h.ses != ses5 ? h.ses : null);
+                ses6.txSocket("abc");
+                sk.In();
+                Assert.Equal(3, sk.numByte());
+                reset(ses6.getSocketTcp());
+                sk.In();
+                Assert.Equal(0, sk.numByte());
             }
             finally
             {
+                if (sk != null) sk.CloseSk();
                 cl.killer();
+                busy.killer();
                 srv.killer();
                 TestDir.licence(false);
             }
@@ -105,23 +143,34 @@ namespace tests
         {
             TestDir.licence(true);
             int p1 = TestDir.freePort(), p2 = TestDir.freePort();
+            int p3 = TestDir.freePort();
             SocketUDP u1 = new SocketUDP();
             SocketUDP u2 = new SocketUDP();
+            SocketUDP u3 = new SocketUDP();
             try
             {
                 u1.setExLocalHost("127.0.0.1");
                 u2.setExLocalHost("127.0.0.1");
+                u3.setExLocalHost("127.0.0.1");
                 Assert.True(u1.initialize("127.0.0.1", p2.ToString(), p1.ToString(), false, true));
                 Assert.True(u2.initialize("127.0.0.1", p1.ToString(), p2.ToString(), true, true));
                 u1.txUDP("ciao");
                 Assert.Equal("6369616F", text(u2.getUDP));
                 u2.txUDPHex(new byte[] { 0x41, 0x0A });
                 Assert.Equal("A\n", text(u1.getUDP));
+                // no destination port: a server reading at its own port from any sender
+                Assert.True(u3.initialize("127.0.0.1", "", p3.ToString(), false, false));
+                using (UdpClient any = new UdpClient())
+                {
+                    any.Send(new byte[] { 0x68, 0x69 }, 2, new IPEndPoint(IPAddress.Loopback, p3));
+                }
+                Assert.Equal("hi", text(u3.getUDP));
             }
             finally
             {
                 u1.killer();
                 u2.killer();
+                u3.killer();
                 TestDir.licence(false);
             }
         }
@@ -146,11 +195,14 @@ namespace tests
         [Fact]
         public void CaptureFlagsOnlyItsConnection()
         {
-            // on Linux the receive-all socket fails: the sniffer stays, with an empty buffer
+            // on Linux the receive-all socket fails: the sniffer stays, with an empty buffer, and
+            // its reader, which has nothing to read, ends
             SnifferIP s = new SnifferIP(IPAddress.Loopback, "test");
             Capture c = new Capture("127.0.0.1", 5000, 40000, s, "test");
             try
             {
+                Thread reader = (Thread)typeof(SnifferIP).GetField("thReaSock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(s);
+                Assert.NotNull(poll(() => reader.IsAlive ? null : ""));
                 // IPv4 + TCP from 127.0.0.1:5000 to port 40000, flags PSH ACK, then FIN ACK
                 byte[] f = new byte[40];
                 f[0] = 0x45; f[12] = 127; f[15] = 1; f[16] = 127; f[19] = 1;

@@ -333,10 +333,11 @@ namespace solvaZa
         public byte[] In()
         {
             byte[] bytesReceived = new byte[4096];
+            numbyte = 0;
             try
             {
-                // numbyte keeps its previous value if Receive throws. The returned array is always
-                // 4096 bytes, so only the first numByte() bytes are valid.
+                // numbyte stays 0 if Receive throws. The returned array is always 4096 bytes, so
+                // only the first numByte() bytes are valid.
                 numbyte = clientSocket.Receive(bytesReceived);
             }
             catch (SocketException) { }

@@ -64,7 +64,7 @@ namespace solvaZa.socketIP
 		/// </summary>
 		public ServerTCP()
 		{			
-			listSession = new ArrayList();			
+			listSession = ArrayList.Synchronized(new ArrayList());			
 			utilSock = new UtilitySock();
 		}
 		
@@ -98,8 +98,9 @@ namespace solvaZa.socketIP
 					}
 			
 					// The WorkerConnect constructor creates and binds the socket, so bind has
-					// happened before the accept thread starts. A failed bind is swallowed, and
-					// the thread then spins without listening.
+					// happened before the accept thread starts. A failed bind (port in use)
+					// closes the socket and comes to the catch below: no thread starts and
+					// false is returned.
 					conServer = new WorkerConnect(this);
 					thConServer = new Thread(new ThreadStart(conServer.runConnect));
 					thConServer.Name = portServer.ToString() + " " + name;
@@ -246,6 +247,8 @@ namespace solvaZa.socketIP
 				}
 				catch(Exception )
 				{
+					serverTCP.skTcpClose();
+					throw;
 				}
 			}
 			
@@ -269,8 +272,8 @@ namespace solvaZa.socketIP
 								
 								// creo la session TCP CONNESSA
 								SessionServer<EV> sessionServer = new SessionServer<EV>(serverTCP, socket);
-								// listSession is an ArrayList shared with the timer thread with no
-								// common lock, and any exception from that is swallowed.
+								// listSession is shared with the timer thread: its wrapper locks
+								// each Add and RemoveAt.
 								serverTCP.listSession.Add(sessionServer);
 							}
 						}

@@ -317,8 +317,15 @@ namespace solvaZa.socketIP
         {
             if (socketTcp != null)
             {
-                socketTcp.Shutdown(SocketShutdown.Both);
-                socketTcp.Disconnect(false);
+                // A link the peer reset or dropped throws on Shutdown, and is closed all the same.
+                try
+                {
+                    socketTcp.Shutdown(SocketShutdown.Both);
+                    socketTcp.Disconnect(false);
+                }
+                catch (Exception ex)
+                {
+                }
                 socketTcp.Close();
             }
             socketTcp = null;
@@ -442,6 +449,10 @@ namespace solvaZa.socketIP
                                     sessionTCP.handBuFSocket.WriteBuf(bufDat);
                                 }
                             }
+                            // Connected stays true after the peer's close: flag the lost link for
+                            // the timer's close and end this read thread, as an error does.
+                            sessionTCP.sconSock = true;
+                            break;
                         }
                     }
                     catch (Exception ex)

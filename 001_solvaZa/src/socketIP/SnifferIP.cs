@@ -45,7 +45,7 @@ namespace solvaZa.socketIP
             try
             {
                 // The reader starts before the socket exists. Until Bind succeeds, its Receive
-                // throws and is retried every millisecond.
+                // throws and is retried every millisecond; a failed setup below ends it.
                 readSock = new WorkerRead(this);
                 thReaSock = new Thread(readSock.runRead);
                 thReaSock.Name = "Socket Sniffer  " + ((localIP != null) ? localIP.ToString() : null);
@@ -63,10 +63,11 @@ namespace solvaZa.socketIP
             }
             catch (Exception ex)
             {
-                // Any failure leaves a reader that loops on exceptions until killer is called: a
-                // socket already made (root on Linux, where receive-all fails) is closed, so its
-                // Receive fails instead of blocking for good.
+                // Any failure stops the reader, which could never read: a socket already made
+                // (root on Linux, where receive-all fails) is closed, so its Receive fails instead
+                // of blocking for good.
                 if (sockCap != null) sockCap.Close();
+                endthr = false;
                 System.Console.Out.WriteLine("Sniffer Fail No Administrator");
             }
         }

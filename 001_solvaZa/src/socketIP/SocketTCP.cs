@@ -321,6 +321,10 @@ namespace solvaZa.socketIP
                                     clientTCP._handBuFSocket.WriteBuf(bufDat);
                                 }
                             }
+                            // Connected stays true after the peer's close: flag the lost link for
+                            // the timer's reset and end this read thread, as an error does.
+                            clientTCP.sconSock = true;
+                            break;
                         }
                     }
                     catch (Exception)
@@ -659,10 +663,16 @@ namespace solvaZa.socketIP
         {
             if (socketTcp != null)
             {
-                // Shutdown before Close so both directions are ended; an exception here skips the
-                // cleanup below it.
-                socketTcp.Shutdown(SocketShutdown.Both);
-                socketTcp.Disconnect(false);
+                // Shutdown before Close so both directions are ended; a link the peer reset or
+                // dropped throws here, and is closed all the same.
+                try
+                {
+                    socketTcp.Shutdown(SocketShutdown.Both);
+                    socketTcp.Disconnect(false);
+                }
+                catch (Exception)
+                {
+                }
                 socketTcp.Close();
             }
             // Setting socketTcp to null is what lets the connect loop open a new connection.

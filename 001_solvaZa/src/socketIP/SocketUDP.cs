@@ -72,10 +72,11 @@ namespace solvaZa.socketIP
                     protocolType = ProtocolType.Udp;
 
                     socketUdp = new Socket(addressFamily, socketType, protocolType);
-                    if (isVac)
+                    if (isVac || portUDPDest.Length == 0)
                     {
-                        // Binding to the local source port happens only when isVac is true;
-                        // otherwise the system picks a port on first send.
+                        // Binding to the local source port happens when isVac is true, or for a
+                        // server (no destination port), which is only reached there; otherwise
+                        // the system picks a port on first send.
                         socketUdp.Bind(new IPEndPoint(utilSock.getLocalAd(exLocalHost), Convert.ToInt32(portUDPSour)));
                     }
                     socketUdp.ReceiveBufferSize = capacityQue;
