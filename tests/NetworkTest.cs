@@ -111,10 +111,17 @@ namespace tests
                 reset(ses3.getSocketTcp());
                 SessionServer<Host> ses4 = poll(() => h.ses != ses3 ? h.ses : null);
                 Assert.NotNull(ses4);
-                // a peer resets its link: its session is closed and the host told
+                // a peer closes its link, one with no timeout running, a second resets it: each
+                // session is closed and the host told
                 Socket peer = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 peer.Connect(IPAddress.Loopback, port);
-                SessionServer<Host> ses5 = poll(() => h.ses != ses4 ? h.ses : null);
+                SessionServer<Host> sesP = poll(() => h.ses != ses4 ? h.ses : null);
+                sesP.stopTimeout();
+                peer.Close();
+                Assert.NotNull(poll(() => h.has(sesP.getName() + " False") ? "" : null));
+                peer = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                peer.Connect(IPAddress.Loopback, port);
+                SessionServer<Host> ses5 = poll(() => h.ses != sesP ? h.ses : null);
                 reset(peer);
                 Assert.NotNull(poll(() => h.has(ses5.getName() + " False") ? "" : null));
 
