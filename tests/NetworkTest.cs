@@ -76,12 +76,12 @@ namespace tests
                 srv.setExLocalHost("127.0.0.1");
                 busy.setExLocalHost("127.0.0.1");
                 Assert.True(srv.initialize(port, "srv", h));
-                // a port in use: no server
-                Assert.False(busy.initialize(port, "busy", h));
                 cl.setStepCon(2000);
                 Assert.True(cl.initialize("127.0.0.1", port, "cli", c));
                 SessionServer<Host> ses = poll(() => h.ses);
                 Assert.NotNull(poll(() => c.has("cli True") ? "" : null));
+                // a port in use: no second server
+                Assert.False(busy.initialize(port, "busy", h));
                 cl.txSocket("hello");
                 Assert.Equal("hello", text(ses.getSocket));
                 ses.txSocket("world");

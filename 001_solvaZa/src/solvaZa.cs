@@ -360,7 +360,8 @@ namespace solvaZa
                 clientSocket.Shutdown(SocketShutdown.Both);
                 clientSocket.Close();
             }
-            catch (SocketException) { }
+            // a link the peer reset throws on Shutdown, and is closed all the same
+            catch (SocketException) { clientSocket.Close(); }
             catch (ObjectDisposedException) { }
             finally
             { }
