@@ -691,7 +691,7 @@ namespace solvaZa.socketIP
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void killer()
         {
-            // a socket that is not connected throws on Shutdown: the workers are stopped anyway
+            // an error in closing the socket does not keep the workers running
             try
             {
                 skTcpClose();

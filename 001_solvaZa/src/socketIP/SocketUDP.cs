@@ -75,7 +75,7 @@ namespace solvaZa.socketIP
                     if (isVac || portUDPDest.Length == 0)
                     {
                         // Binding to the local source port happens when isVac is true, or for a
-                        // server (no destination port), which is only reached there; otherwise
+                        // server (no destination port), which senders reach only there; otherwise
                         // the system picks a port on first send.
                         socketUdp.Bind(new IPEndPoint(utilSock.getLocalAd(exLocalHost), Convert.ToInt32(portUDPSour)));
                     }
