@@ -220,6 +220,8 @@ namespace solvaZa {
 			}
 			catch (Exception)
 			{
+				// la richiesta fallita finisce in errore, non resta in corso
+				setFunction(errFun);
 				ret = false;
 			}
 
@@ -359,6 +361,16 @@ namespace solvaZa {
 		}
 
 		[MethodImplAttribute(MethodImplOptions.Synchronized)]
+		public string getUserFTP() {
+			return handObj.userFTP;
+		}
+
+		[MethodImplAttribute(MethodImplOptions.Synchronized)]
+		public void setUserFTP(string user) {
+			handObj.userFTP	= user;
+		}
+
+		[MethodImplAttribute(MethodImplOptions.Synchronized)]
 		public string getTypeFile() {
 			return handObj.typeFile;
 		}
@@ -376,6 +388,7 @@ namespace solvaZa {
 			public string curDir;
 			public bool fullInfo;
 			public string restPUT;
+			public string userFTP;
 		}
 
 		[MethodImplAttribute(MethodImplOptions.Synchronized)]
@@ -523,7 +536,7 @@ namespace solvaZa {
 					}
 				}
 				catch (Exception) {
-					
+					handleSTORE.setFunction(6);
 				}
 			}
 			private void requestGET() {
@@ -599,7 +612,9 @@ namespace solvaZa {
 						handleSTORE.writerBin = new BinaryWriter(handleSTORE.datWR);
 					}
 					catch (Exception) {
-					
+						// file non creato: errore, i dati non hanno dove andare
+						handleSTORE.setFunction(18);
+						return;
 					}
 				}
 				// file pronto: i dati arrivati intanto sulla connessione dati attendono nel buffer
@@ -643,7 +658,7 @@ namespace solvaZa {
 						}
 						catch (Exception) {
 						}
-						handleSTORE.setFunction(16);
+						handleSTORE.setFunction(18);
 					}
 				}
 			}

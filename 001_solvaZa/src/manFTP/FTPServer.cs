@@ -36,8 +36,6 @@ public class FTPServer
 	private const int timeSess = 1200;
 	private const int timeData = 500;
 	public const int timeDataSlow = 20000;
-	private string userFTP;
-	private string passFTP;
 	private ArrayList upHandle;
 	private ArrayList listHandle;
 	private HadleUp handleUp;
@@ -301,7 +299,8 @@ public class FTPServer
 								if (clientDATA != null) clientDATA.killer();
 								serverFTP.setLogged(handleSTORE, false);
 								handleSTORE.killer();
-								serverFTP.listSTORE.RemoveAt(jCountSTORE);
+								// la lista cambia solo sotto il suo lock: intanto il thread di accept vi aggiunge sessioni
+								lock (serverFTP.listSTORE) serverFTP.listSTORE.RemoveAt(jCountSTORE);
 								iCountSTORE = serverFTP.listSTORE.Count;
 								jCountSTORE = 0;
 							}
@@ -347,18 +346,19 @@ public class FTPServer
 			sesCTRL = handleSTORE.getSesCNTL();
 			if (record.StartsWith("USER "))
 			{
-				userFTP = record.Substring(5).TrimEnd(crlf).Trim();
+				// il nome utente resta nella sessione fino al suo PASS
+				handleSTORE.setUserFTP(record.Substring(5).TrimEnd(crlf).Trim());
 				setLogged(handleSTORE, false);
 				sesCTRL.txSocket("331 Password required\r\n");
 			}
 			else if (record.StartsWith("PASS "))
 			{
-				passFTP = record.Substring(5).TrimEnd(crlf).Trim();
+				string passFTP = record.Substring(5).TrimEnd(crlf).Trim();
 				bool pOk = false;
 				for (int i = 0; i < listHandle.Count; i++)
 				{
 					HadleUp pHand = (HadleUp)listHandle[i];
-					if(userFTP.Equals(pHand.handUser) && passFTP.Equals(pHand.handPass))
+					if(String.Equals(handleSTORE.getUserFTP(), pHand.handUser) && passFTP.Equals(pHand.handPass))
 					{
 						handleSTORE.setclUpHandle(pHand.handClass);
 						setLogged(handleSTORE, true);
@@ -411,9 +411,10 @@ public class FTPServer
 						break;
 					}
 				}
-				if(vt.Length == 6)
+				string cleintIP = vt[0] + "." + vt[1] + "." + vt[2] + "." + vt[3];
+				// la connessione dati va solo all'indirizzo del client di controllo (niente FTP bounce)
+				if(vt.Length == 6 && cleintIP.Equals(sesCTRL.getRemoteIP()))
 				{
-					string cleintIP = vt[0] + "." + vt[1] + "." + vt[2] + "." + vt[3];
 					handleSTORE.setClientIP(cleintIP);
 					int clientPort = System.Convert.ToInt32(vt[4]) * 256 + System.Convert.ToInt32(vt[5]);
 					handleSTORE.setClientPort(clientPort);
@@ -503,7 +504,7 @@ public class FTPServer
 		{
 			sFileDir = pathFile;
 			// cerca se nel nome è indicato il driver
-			if (sFileDir.IndexOf(":", 0, 2) == -1)
+			if (sFileDir.IndexOf(":", 0, Math.Min(2, sFileDir.Length)) == -1)
 			{
 				sFileDir = root + pathFile;
 			}
@@ -550,7 +551,7 @@ public class FTPServer
 					catch (System.Exception e)
 					{
 					}
-					listSTORE.Add(pHand);
+					lock (listSTORE) listSTORE.Add(pHand);
 					string remoteString = session.getRemoteIP();
 					session.txSocket("220 FTP server ready (" + remoteString + ") connection will close if idle more then 10 minutes\r\n");
 					session.startTimeout(timeSess);
