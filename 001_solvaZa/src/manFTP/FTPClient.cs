@@ -65,9 +65,10 @@ public FTPClient(string serverIP, string userFTP, string passFTP, string exLocal
 	{
 		try
 		{
-			IPEndPoint localString = new IPEndPoint(utilSock.getLocalAd(exLocalHost), 0);
-			localIP = localString.Address.ToString();
-			sniffer = new SnifferIP(utilSock.getLocalAd(exLocalHost), "Sniffer_FTPClient");
+			// no Ethernet or Wi-Fi address found leaves localIP empty (PORT lacks it), the rest still starts
+			IPAddress localAd = utilSock.getLocalAd(exLocalHost);
+			localIP = (localAd != null) ? localAd.ToString() : "";
+			sniffer = new SnifferIP(localAd, "Sniffer_FTPClient");
 			endthr = true;
 			timerServer = new WorkerTimer(this);
 			thTimerServer = new System.Threading.Thread(timerServer.runTimer);

@@ -75,6 +75,9 @@ public class FunctionFTP {
         // It exists before the control link starts, since every reply restarts it. While no
         // traffic restarts it, this timeout makes the timer thread call killer.
         tiConnection.strTime(connTi) ;
+        // endthr is set before the control link and the timer thread start, so the timer keeps
+        // counting while the link is not up.
+        endthr = true ;
         // Activar la conexion al Servidor de Control
         clientTCP = new SocketTCP<FunctionFTP>() ;
         clientTCP.setExLocalHost(ftpClient.getExLocalHost()) ;
@@ -427,9 +430,8 @@ public class FunctionFTP {
             if (conn) {
                 if (name.IndexOf("clientCNTL") != -1) {
                     stateCNTL = init ;
-                    // endthr is set only once the control socket connects. The timer thread starts
-                    // earlier, so its loop runs once and then ends if the connection is not up by
-                    // then.
+                    // endthr is already set by the constructor, before the timer thread starts;
+                    // the read thread starts now that the control socket is connected.
                     endthr = true ;
                     readQue = new WorkerQue(this) ;
                     thReadQue = new Thread(new ThreadStart(readQue.runRead)) ;
