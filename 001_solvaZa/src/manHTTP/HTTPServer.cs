@@ -163,7 +163,8 @@ namespace solvaZa.manHTTP
          Socket sckTcp = sesWeb.getSocketTcp();
          if(sckTcp == null){
           handWeb.killer();
-          server.listBrowser.RemoveAt(i);
+          // the list changes only under its lock: the accept thread adds to it meanwhile
+          lock(server.listBrowser) server.listBrowser.RemoveAt(i);
           nSock = server.listBrowser.Count;
           i = 0;
          }
@@ -197,7 +198,7 @@ namespace solvaZa.manHTTP
         handWeb.setEnvironment(handle);
        }catch(Exception){
        }
-       listBrowser.Add(handWeb);
+       lock(listBrowser) listBrowser.Add(handWeb);
       }
      } else {
       if(!(name.IndexOf("serverHTTP").Equals(-1))){

@@ -91,6 +91,8 @@ private Type clMan = null;
      if(contResponse != null){
       webResponse(contResponse);
      }else{
+      // no page: a PHP script that failed, else a file not found
+      sesWeb.txSocket(headerReq.eVersion + (phpHead ? " 500 Internal Server Error" : " 404 Not Found") + "\r\nContent-Length: 0\r\n\r\n");
       closeConn(timeout);
      }
     }else if((pos = request.IndexOf("POST /")) != -1){
@@ -127,9 +129,10 @@ private Type clMan = null;
    }catch(Exception){
    }
    byte[] contResponse = readUri(evalResult, "POST");
-   if(contResponse != null && contResponse.Length > 0){
+   if(contResponse != null){
     webResponse(contResponse);
    }else{
+    sesWeb.txSocket(headerReq.eVersion + (phpHead ? " 500 Internal Server Error" : " 404 Not Found") + "\r\nContent-Length: 0\r\n\r\n");
     closeConn(timeout);
    }
   }
@@ -301,7 +304,8 @@ private Type clMan = null;
        img.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
        contResponse = ms.ToArray();
       }else{
-      
+       // the media type of the file, as image/jpeg above
+       headerReq.eAccept = System.Web.MimeMapping.GetMimeMapping(filePath);
        contResponse = File.ReadAllBytes(filePath);
       }
     	}catch(Exception){
