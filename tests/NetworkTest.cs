@@ -201,7 +201,7 @@ namespace tests
                 lock (files)
                 {
                     if (fun == FunctionFTP.funDir) resp = new ArrayList(files.Keys);
-                    else if (fun == FunctionFTP.funGet) resp = files.ContainsKey(path) ? new ArrayList { files[path] } : new ArrayList();
+                    else if (fun == FunctionFTP.funGet) resp = new ArrayList { files[path] };
                     else if (fun == FunctionFTP.funPut) resp = true;
                     else resp = files.Remove(path);
                 }
@@ -231,9 +231,9 @@ namespace tests
         }
 
         /// <summary>
-        /// What a plain active-mode client receives on the data link of a LIST or RETR
+        /// What a plain active-mode client receives on the data link of a LIST or RETR, before the reply end matches
         /// </summary>
-        private static string plain(StreamReader r, StreamWriter w, string cmd)
+        private static string plain(StreamReader r, StreamWriter w, string cmd, string end = "^2[25][06] ")
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -250,7 +250,7 @@ namespace tests
                 s = new StreamReader(d.GetStream()).ReadToEnd();
             }
             l.Stop();
-            Assert.Matches("^2[25][06] ", r.ReadLine());
+            Assert.Matches(end, r.ReadLine());
             return s;
         }
 
@@ -279,9 +279,11 @@ namespace tests
                     File.WriteAllText("a.txt", "alpha\r\n");
                     File.WriteAllText("b.txt", "line1\r\nline2\r\n");
 
-                    // a wrong pass is refused
+                    // a pass before any user and a wrong pass are refused
                     sock.initialize("127.0.0.1", 21, "ftp", new Host());
                     Assert.StartsWith("220", text(sock.getSocket));
+                    sock.txSocket("PASS secret\r\n");
+                    Assert.StartsWith("530", text(sock.getSocket));
                     sock.txSocket("USER tts\r\n");
                     Assert.StartsWith("331", text(sock.getSocket));
                     sock.txSocket("PASS wrong\r\n");
@@ -303,6 +305,8 @@ namespace tests
                     Assert.True((bool)run(cl, 6, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
                     Assert.False(File.Exists("a.txt"));
                     Assert.False((bool)run(cl, 7, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
+                    // a file that cannot be made is no success
+                    Assert.False((bool)run(cl, 8, FunctionFTP.funPut, dir + "none\\c.txt", "A", new ArrayList { "uno\r\n" }));
 
                     // a plain active-mode client gets every byte of every transfer, one after another
                     string big = "";
@@ -318,8 +322,14 @@ namespace tests
                         r.ReadLine();
                         w.Write("USER tts\r\n");
                         r.ReadLine();
+                        // another session's user name meanwhile
+                        sock.txSocket("USER mem\r\n");
+                        Assert.StartsWith("331", text(sock.getSocket));
                         w.Write("PASS secret\r\n");
                         Assert.StartsWith("230", r.ReadLine());
+                        // a folder that is not there, and a one-letter name at the root
+                        Assert.Equal("", plain(r, w, "LIST " + dir + "none\\", "^550 "));
+                        Assert.Equal("", plain(r, w, "LIST x"));
                         for (int i = 0; i < 200; i++)
                         {
                             Assert.Equal(big, plain(r, w, "RETR " + dir + "big.txt"));
@@ -346,14 +356,31 @@ namespace tests
             try
             {
                 lock (MemFiles.files) { MemFiles.files.Clear(); MemFiles.files["one.txt"] = "first\r\n"; }
-                srv = ftpServer();
                 cl = new FTPClient("127.0.0.1", "mem", "pw", "127.0.0.1");
+                // with no server yet a function ends by its timeout
+                new FunctionFTP(cl, 9, FunctionFTP.funDir, "", "A");
+                Assert.NotNull(poll(() => cl.getFunFTP().Count == 0 ? "" : null));
+                srv = ftpServer();
                 Assert.True((bool)run(cl, 1, FunctionFTP.funPut, "two.txt", "A", new ArrayList { "hello\r\n" }));
                 Assert.NotNull(poll(() => { lock (MemFiles.files) return MemFiles.files.ContainsKey("two.txt") && MemFiles.files["two.txt"] == "hello\r\n" ? "" : null; }));
                 Assert.Equal("one.txttwo.txt", run(cl, 2, FunctionFTP.funDir, "", "A"));
                 Assert.Equal("hello\r\n", run(cl, 3, FunctionFTP.funGet, "two.txt", "A"));
                 Assert.True((bool)run(cl, 4, FunctionFTP.funDel, "one.txt", "A"));
                 lock (MemFiles.files) Assert.False(MemFiles.files.ContainsKey("one.txt"));
+
+                // the handler fails on a file it does not have
+                using (TcpClient c = new TcpClient("127.0.0.1", 21))
+                {
+                    c.ReceiveTimeout = 60000;
+                    StreamReader r = new StreamReader(c.GetStream());
+                    StreamWriter w = new StreamWriter(c.GetStream()) { AutoFlush = true };
+                    r.ReadLine();
+                    w.Write("USER mem\r\n");
+                    r.ReadLine();
+                    w.Write("PASS pw\r\n");
+                    Assert.StartsWith("230", r.ReadLine());
+                    Assert.Equal("", plain(r, w, "RETR one.txt", "^550 "));
+                }
             }
             finally
             {
