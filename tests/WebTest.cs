@@ -23,11 +23,11 @@ namespace tests
             return Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(me)), "stubs", "webfront");
         }
 
-        private static StrTTS startWeb(out int port)
+        private static StrTTS startWeb(out int port, string web = null)
         {
             port = TestDir.freePort();
             File.WriteAllText("serverHTTP.ini", "port=" + port + "\nuser=\npassword=\n");
-            File.WriteAllText("confObjectTTS.xml", ConfigTest.conf("press line", "M1", "opc.tcp://127.0.0.1:1", "TTS_VAC", webfront()));
+            File.WriteAllText("confObjectTTS.xml", ConfigTest.conf("press line", "M1", "opc.tcp://127.0.0.1:1", "TTS_VAC", web ?? webfront()));
             ConfigTest.licence(true);
             return ConfigTest.start(new StrTTS(), true);
         }
@@ -91,7 +91,11 @@ namespace tests
             using (new TestDir())
             {
                 int port;
-                StrTTS s = startWeb(out port);
+                // the front end with a style sheet and a script that fails beside it
+                File.Copy(Path.Combine(webfront(), "index.php"), "index.php");
+                File.WriteAllText("style.css", "pre { color: red }\n");
+                File.WriteAllText("broken.php", "<?php exit(1);\n");
+                StrTTS s = startWeb(out port, Directory.GetCurrentDirectory());
                 try
                 {
                     string page = get(port, "index.php");
@@ -103,7 +107,11 @@ namespace tests
                     Assert.Contains("\"hostCon\":\"TTS_VAC\"", page);
                     Assert.Contains("\"portVAC\": \"1500\"", page);
 
-                    Assert.Equal("", get(port, "missing.php"));
+                    Assert.StartsWith("HTTP/1.1 404 ", get(port, "missing.php"));
+                    Assert.StartsWith("HTTP/1.1 500 ", get(port, "broken.php"));
+                    page = get(port, "style.css");
+                    Assert.Contains("\r\nContent-Type: text/css\r\n", page);
+                    Assert.EndsWith("\r\n\r\npre { color: red }\n", page);
                 }
                 finally { stopWeb(s); }
             }
