@@ -305,8 +305,9 @@ namespace tests
                     Assert.True((bool)run(cl, 6, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
                     Assert.False(File.Exists("a.txt"));
                     Assert.False((bool)run(cl, 7, FunctionFTP.funDel, "\\" + dir + "a.txt", "A"));
+                    Assert.False((bool)run(cl, 8, FunctionFTP.funDel, "\\" + dir + "none\\a.txt", "A"));
                     // a file that cannot be made is no success
-                    Assert.False((bool)run(cl, 8, FunctionFTP.funPut, dir + "none\\c.txt", "A", new ArrayList { "uno\r\n" }));
+                    Assert.False((bool)run(cl, 9, FunctionFTP.funPut, dir + "none\\c.txt", "A", new ArrayList { "uno\r\n" }));
 
                     // a plain active-mode client gets every byte of every transfer, one after another
                     string big = "";

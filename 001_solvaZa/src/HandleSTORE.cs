@@ -110,11 +110,12 @@ namespace solvaZa {
 					}
 				}
 
-				DirectoryInfo df	= new DirectoryInfo(dir);
 				FileInfo[]	files	= null;
-				files = df.GetFiles(@"*.*");
 				try
 				{
+					// una cartella che non c'è (o nessuna) lascia il file non cancellato, con risposta
+					DirectoryInfo df	= new DirectoryInfo(dir);
+					files = df.GetFiles(@"*.*");
 					for (int j = 0; j < files.Length; j++)
 					{
 						if (files[j].Name.Equals(fileName))
