@@ -450,6 +450,10 @@ public class FunctionFTP {
                 else if (name.IndexOf("clientPasv") != -1) { 
                     clientTCPPasv.killer() ;
                     if (funFTP != funPut) {
+                        // what the data link received before its close is taken before the end
+                        for (string rest = clientTCPPasv.getSocket() ; rest.Length > 0 ; rest = clientTCPPasv.getSocket()) {
+                            dataAnalizer(rest) ;
+                        }
                         stateFUN = endFun ;
                     }
                 }
@@ -491,6 +495,9 @@ public class FunctionFTP {
                         clientTCP.txSocket("QUIT\r\n") ;
                     }
                     else {
+                        for (string rest = sessionDATA.getSocket() ; rest.Length > 0 ; rest = sessionDATA.getSocket()) {
+                            dataAnalizer(rest) ;
+                        }
                         stateFUN = endFun ;
                     }
                 }
@@ -657,6 +664,9 @@ public class FunctionFTP {
                     }
                 }
                 catch (System.Exception e) {}
+                // a data chunk is taken and analysed under the function's lock, so a close event
+                // that takes the rest finds it in the records
+                lock (clientFTP) {
                 try {
                     string txRX = clientFTP.clientTCPPasv.getSocket() ;
                     if (txRX.Length > 0) {
@@ -674,6 +684,7 @@ public class FunctionFTP {
                     }
                 }
                 catch (System.Exception e) {}
+                }
                 Thread.Sleep(1) ;
             } while (clientFTP.endthr) ;
         }
