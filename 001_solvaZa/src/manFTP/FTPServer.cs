@@ -82,7 +82,8 @@ public class FTPServer
 			}
 
 			endthr = true;
-			listSTORE = new ArrayList();
+			// condivisa dal thread di accept e dal timer: il wrapper blocca ogni Add e RemoveAt
+			listSTORE = ArrayList.Synchronized(new ArrayList());
 			sniffer = new SnifferIP(utilSock.getLocalAd(localIP), "Sniffer_FTPServer");
 			serverCNTL = new ServerTCP<FTPServer>();
 			serverCNTL.setExLocalHost(localIP);
@@ -299,8 +300,7 @@ public class FTPServer
 								if (clientDATA != null) clientDATA.killer();
 								serverFTP.setLogged(handleSTORE, false);
 								handleSTORE.killer();
-								// la lista cambia solo sotto il suo lock: intanto il thread di accept vi aggiunge sessioni
-								lock (serverFTP.listSTORE) serverFTP.listSTORE.RemoveAt(jCountSTORE);
+								serverFTP.listSTORE.RemoveAt(jCountSTORE);
 								iCountSTORE = serverFTP.listSTORE.Count;
 								jCountSTORE = 0;
 							}
@@ -551,7 +551,7 @@ public class FTPServer
 					catch (System.Exception e)
 					{
 					}
-					lock (listSTORE) listSTORE.Add(pHand);
+					listSTORE.Add(pHand);
 					string remoteString = session.getRemoteIP();
 					session.txSocket("220 FTP server ready (" + remoteString + ") connection will close if idle more then 10 minutes\r\n");
 					session.startTimeout(timeSess);
