@@ -126,9 +126,9 @@ namespace tests
                 Directory.CreateDirectory("old");
                 string list = d.dir + "/old/list.xlsx";
                 solvaZa.MSDocument.WriteExcelFile<Row, Row> w = new solvaZa.MSDocument.WriteExcelFile<Row, Row>(list);
-                w.setListFromExcel("S1", new List<Row> { new Row { code = "C1", qty = "1" } }, null);
+                w.setListFromExcel("S1", new List<Row> { new Row { code = "C1", qty = "1" }, new Row { qty = "3" } }, null);
                 w.setListFromExcel("S1", new List<Row> { new Row { code = "C2", qty = "2" } }, new Row { qty = "2" });
-                Assert.Equal(new[] { "C1", "C2" }, new solvaZa.MSDocument.ReadExcelFile<Row>(list).getListFromExcel(new Row()).ConvertAll(r => r.code));
+                Assert.Equal(new[] { "C1|1", "|3", "C2|2" }, new solvaZa.MSDocument.ReadExcelFile<Row>(list).getListFromExcel(new Row()).ConvertAll(r => r.code + "|" + r.qty));
                 File.WriteAllText("old/notes.xlsx", "not a workbook");
                 Assert.ThrowsAny<Exception>(() => new solvaZa.MSDocument.WriteExcelFile<Row, Row>(d.dir + "/old/notes.xlsx").setListFromExcel("S1", new List<Row> { new Row { code = "C4" } }, null));
                 Assert.Equal("not a workbook", File.ReadAllText("old/notes.xlsx"));

@@ -31,9 +31,8 @@ namespace solvaZa.MSDocument
         public List<DS> getListFromExcel(DS rowFile)
         {
             Type myType = rowFile.GetType();
-            // Public fields in reflection order map to non-empty cells left to right; empty cells
-            // are skipped without advancing, so a blank cell shifts later values into earlier
-            // fields.
+            // Public fields in reflection order map to the cells left to right; an empty cell
+            // leaves its field at its default, so the later values keep their fields.
             FieldInfo[] myFieldInfo = myType.GetFields();
 
             List<DS> returnList = new List<DS>();
@@ -90,14 +89,14 @@ namespace solvaZa.MSDocument
                                 {
                                     myFieldInfo[index].SetValue(colVal, ovalue.ToString());
                                 }
-                                index++;
+                            }
+                            index++;
 
-                                // Stops once every field is filled; extra columns in the row are
-                                // ignored.
-                                if (index > myFieldInfo.Length - 1)
-                                {
-                                    break;
-                                }
+                            // Stops once every field is filled; extra columns in the row are
+                            // ignored.
+                            if (index > myFieldInfo.Length - 1)
+                            {
+                                break;
                             }
                         }
 
