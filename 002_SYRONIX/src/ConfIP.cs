@@ -34,9 +34,8 @@ namespace SYRONIX
                     // just Configurazioni. With no Machine or no eUrl, the exception is caught and
                     // the result is false.
                     XmlElement mach = (System.Xml.XmlElement)listaMachine[0];
-                    System.Xml.XmlNode itemAtt5 = mach.Attributes.GetNamedItem("eUrl");
-                    String valueEurl = itemAtt5.Value.Trim();
-                    itemAtt5.Value = "opc.tcp://" + ipText + ":4840"; //imposta l'url
+                    System.Xml.XmlNode itemEurl = mach.Attributes.GetNamedItem("eUrl");
+                    itemEurl.Value = "opc.tcp://" + ipText + ":4840"; //imposta l'url
 
                     return writeDocument();
                 }
@@ -62,9 +61,8 @@ namespace SYRONIX
                     XmlNodeList listaMachine = conFElem.SelectNodes("//Machine");// per ogni Machine
 
                     XmlElement mach = (System.Xml.XmlElement)listaMachine[0];
-                    System.Xml.XmlNode itemAtt5 = mach.Attributes.GetNamedItem("eUrl");
-                    String valueEurl = itemAtt5.Value.Trim();
-                    return valueEurl;
+                    System.Xml.XmlNode itemEurl = mach.Attributes.GetNamedItem("eUrl");
+                    return itemEurl.Value.Trim();
                 }
             }
             catch (Exception)

@@ -49,7 +49,7 @@ namespace SYRONIX
             this.out3 = new System.Windows.Forms.CheckBox();
             this.out4 = new System.Windows.Forms.CheckBox();
             this.timerOut3 = new System.Windows.Forms.Label();
-            this.limerOut4 = new System.Windows.Forms.Label();
+            this.timerOut4 = new System.Windows.Forms.Label();
             this.time3 = new System.Windows.Forms.TextBox();
             this.time4 = new System.Windows.Forms.TextBox();
             this.out1 = new System.Windows.Forms.CheckBox();
@@ -280,15 +280,15 @@ namespace SYRONIX
             this.timerOut3.TabIndex = 20;
             this.timerOut3.Text = "Timer_Pulse_Output3(0 to 15 Sec)";
             // 
-            // limerOut4
+            // timerOut4
             // 
-            this.limerOut4.AutoSize = true;
-            this.limerOut4.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
-            this.limerOut4.Location = new System.Drawing.Point(404, 193);
-            this.limerOut4.Name = "limerOut4";
-            this.limerOut4.Size = new System.Drawing.Size(232, 19);
-            this.limerOut4.TabIndex = 21;
-            this.limerOut4.Text = "Timer_Pulse_Output4(0 to 15 Sec)";
+            this.timerOut4.AutoSize = true;
+            this.timerOut4.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
+            this.timerOut4.Location = new System.Drawing.Point(404, 193);
+            this.timerOut4.Name = "timerOut4";
+            this.timerOut4.Size = new System.Drawing.Size(232, 19);
+            this.timerOut4.TabIndex = 21;
+            this.timerOut4.Text = "Timer_Pulse_Output4(0 to 15 Sec)";
             // 
             // time3
             // 
@@ -598,7 +598,7 @@ namespace SYRONIX
             this.Controls.Add(this.out1);
             this.Controls.Add(this.time4);
             this.Controls.Add(this.time3);
-            this.Controls.Add(this.limerOut4);
+            this.Controls.Add(this.timerOut4);
             this.Controls.Add(this.timerOut3);
             this.Controls.Add(this.out4);
             this.Controls.Add(this.out3);
@@ -653,7 +653,7 @@ namespace SYRONIX
         private System.Windows.Forms.CheckBox out3;
         private System.Windows.Forms.CheckBox out4;
         private System.Windows.Forms.Label timerOut3;
-        private System.Windows.Forms.Label limerOut4;
+        private System.Windows.Forms.Label timerOut4;
         private System.Windows.Forms.TextBox time3;
         private System.Windows.Forms.TextBox time4;
         private System.Windows.Forms.CheckBox out1;
