@@ -180,10 +180,10 @@ namespace SYRONIX
             // The first four characters are inputs 4 to 1, in reverse order. A '0' marks an input
             // as on.
             char[] digit = outDi.ToCharArray();
-            inp1.Checked = (digit[3] == '0') ? true : false;
-            inp2.Checked = (digit[2] == '0') ? true : false;
-            inp3.Checked = (digit[1] == '0') ? true : false;
-            inp4.Checked = (digit[0] == '0') ? true : false;
+            inp1.Checked = digit[3] == '0';
+            inp2.Checked = digit[2] == '0';
+            inp3.Checked = digit[1] == '0';
+            inp4.Checked = digit[0] == '0';
         }
         private void out_Check(object sender, EventArgs e)
         {
@@ -265,7 +265,7 @@ namespace SYRONIX
                 fCol.objField = outValue;
                 li.Add(fCol);
 
-                Machine<StructMachine, object>? machine = (Machine<StructMachine, object>?)objMan.getMachine(typeMachine);
+                Machine<StructMachine, object>? machine = objMan.getMachine(typeMachine);
                 machine.putMachine("", li);
             }
             catch (Exception)
@@ -301,7 +301,7 @@ namespace SYRONIX
             // supplied objMan.
             if (objMan == null)
                 return;
-            Machine<StructMachine, object>? machine = (Machine<StructMachine, object>?)objMan.getMachine(typeMachine);
+            Machine<StructMachine, object>? machine = objMan.getMachine(typeMachine);
             machine.putMachine("", li);
         }
         #endregion
@@ -330,7 +330,7 @@ namespace SYRONIX
 
             if (objMan == null)
                 return;
-            Machine<StructMachine, object>? machine = (Machine<StructMachine, object>?)objMan.getMachine(typeMachine);
+            Machine<StructMachine, object>? machine = objMan.getMachine(typeMachine);
             machine.putMachine("", li);
         }
         #endregion
@@ -355,10 +355,10 @@ namespace SYRONIX
             this.text_AnalogV.Text = (Vanalog).ToString() + " V";
 
             string IN2 = inAnalog.Substring(6);
-            int UinNum1 = Convert.ToInt32(IN2.Substring(2));
+            int IinNum = Convert.ToInt32(IN2.Substring(2));
             // 675840 is 4096 * 165, so this equals count / 4096 * 20 mA. A count of 4096 gives 20
             // mA.
-            float Ianalog = (float)(UinNum1 * 3.3 / 675840) * 1000;
+            float Ianalog = (float)(IinNum * 3.3 / 675840) * 1000;
             this.text_AnalogI.Text = (Ianalog).ToString() + " mA";
         }
         #endregion
