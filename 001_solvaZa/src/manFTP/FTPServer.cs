@@ -317,7 +317,7 @@ public class FTPServer
 				catch (System.Exception e)
 				{
 				}
-				System.Threading.Thread.Sleep(stopGetFile);
+				System.Threading.Thread.Sleep(10);
 			}
 			while(serverFTP.endthr);
 		}
@@ -596,7 +596,7 @@ public class FTPServer
 			{
 				if (!(name.IndexOf("clientDATA") == -1))
 				{
-					id = System.Convert.ToUInt64(name.Substring(stopGetFile));
+					id = System.Convert.ToUInt64(name.Substring("clientDATA".Length));
 					int iCountSTORE = listSTORE.Count;
 					for (int jCountSTORE = 0; jCountSTORE < iCountSTORE; jCountSTORE++)
 					{
@@ -622,7 +622,7 @@ public class FTPServer
 			{
 				if (!(name.IndexOf("clientDATA") == -1))
 				{
-					id = System.Convert.ToUInt64(name.Substring(stopGetFile));
+					id = System.Convert.ToUInt64(name.Substring("clientDATA".Length));
 					int iCountSTORE = listSTORE.Count;
 					for (int jCountSTORE = 0; jCountSTORE < iCountSTORE; jCountSTORE++)
 					{

@@ -578,9 +578,8 @@ public class FunctionFTP {
         if (clientTCPPasv != null) {
             clientTCPPasv.killer() ;
         }
-        // initFun is 200, so this pauses 200 ms between closing the data servers and closing the
-        // control socket.
-        Thread.Sleep(initFun) ;
+        // a pause of 200 ms between closing the data servers and closing the control socket
+        Thread.Sleep(200) ;
         clientTCP.killer() ;
         ftpClient.getFunFTP().Remove(this) ;
         // Clearing endthr makes the read, function and timer threads leave their loops after their
