@@ -82,7 +82,7 @@ namespace solvaZa {
 		public bool requestDELE(string pathFile)
 		{
 			bool ret = false;
-			Object objExec = externFunction(103, pathFile, handObj.typeFile, 0, 0, false);
+			Object objExec = externFunction(FunctionFTP.funDel, pathFile, handObj.typeFile, FTPServer.wait, FTPServer.wait, false);
 
 			if (objExec != null)
 			{
@@ -200,7 +200,7 @@ namespace solvaZa {
 					}
 					else
 					{
-						if (function == 102)
+						if (function == FunctionFTP.funPut)
 						{
 							if ((bool)ret)
 							{
@@ -459,28 +459,28 @@ namespace solvaZa {
 				do {
 					try {
 						switch (handleSTORE.getFunctionDATA()) {
-							case 2:
+							case FTPServer.startGetList:
 							requestDIR();
 							break;
 
-							case 8:
+							case FTPServer.startGetFile:
 							requestGET();
 							break;
 
-							case 13:
+							case FTPServer.putFile:
 							requestPUTinit();
 							break;
 
-							case 14:
-							case 17:
+							case FTPServer.startPutFile:
+							case FTPServer.waitPutFile:
 							requestPUTstart();
 							break;
 
-							case 15:
+							case FTPServer.closePutFile:
 							requestPUTclose();
 							break;
 							
-							case 16:
+							case FTPServer.stopPutFile:
 							break;
 
 						}
@@ -492,7 +492,7 @@ namespace solvaZa {
 			}
 			private void requestDIR() {
 				try {
-					Object resp = handleSTORE.externFunction(100, handleSTORE.handObj.pathREMOTE, handleSTORE.handObj.typeFile, 5, 6, true);
+					Object resp = handleSTORE.externFunction(FunctionFTP.funDir, handleSTORE.handObj.pathREMOTE, handleSTORE.handObj.typeFile, FTPServer.waitGetList, FTPServer.errGetList, true);
 					if (resp == null) {
 					
 						int p		= 0;
@@ -533,16 +533,16 @@ namespace solvaZa {
 									}
 								}
 						}
-						handleSTORE.setFunction(5);
+						handleSTORE.setFunction(FTPServer.waitGetList);
 					}
 				}
 				catch (Exception) {
-					handleSTORE.setFunction(6);
+					handleSTORE.setFunction(FTPServer.errGetList);
 				}
 			}
 			private void requestGET() {
 				
-				Object resp = handleSTORE.externFunction(101, handleSTORE.handObj.pathREMOTE, handleSTORE.handObj.typeFile, 11, 12, true);
+				Object resp = handleSTORE.externFunction(FunctionFTP.funGet, handleSTORE.handObj.pathREMOTE, handleSTORE.handObj.typeFile, FTPServer.waitGetFile, FTPServer.errGetFile, true);
 				if (resp == null) {
 					try { 
 						if (File.Exists(handleSTORE.handObj.pathDATA)) {
@@ -574,15 +574,15 @@ namespace solvaZa {
 							handleSTORE.readerBin.Close();
 							handleSTORE.datRD.Close();
 
-							handleSTORE.setFunction(11);
+							handleSTORE.setFunction(FTPServer.waitGetFile);
 						}
 						else {
-							handleSTORE.setFunction(12);
+							handleSTORE.setFunction(FTPServer.errGetFile);
 						}
 					}
 					catch (Exception) {
 						
-						handleSTORE.setFunction(12);
+						handleSTORE.setFunction(FTPServer.errGetFile);
 						try {
 							handleSTORE.readerBin.Close();
 							handleSTORE.datRD.Close();
@@ -614,12 +614,12 @@ namespace solvaZa {
 					}
 					catch (Exception) {
 						// file non creato: errore, i dati non hanno dove andare
-						handleSTORE.setFunction(18);
+						handleSTORE.setFunction(FTPServer.errPutFile);
 						return;
 					}
 				}
 				// file pronto: i dati arrivati intanto sulla connessione dati attendono nel buffer
-				handleSTORE.setFunction(14);
+				handleSTORE.setFunction(FTPServer.startPutFile);
 			}
 			private void requestPUTstart() {
 				
@@ -659,19 +659,19 @@ namespace solvaZa {
 						}
 						catch (Exception) {
 						}
-						handleSTORE.setFunction(18);
+						handleSTORE.setFunction(FTPServer.errPutFile);
 					}
 				}
 			}
 			private void requestPUTclose() {
 				
-				Object resp = handleSTORE.externFunction(102, handleSTORE.handObj.pathREMOTE, handleSTORE.handObj.typeFile, 16, 18, false);
+				Object resp = handleSTORE.externFunction(FunctionFTP.funPut, handleSTORE.handObj.pathREMOTE, handleSTORE.handObj.typeFile, FTPServer.stopPutFile, FTPServer.errPutFile, false);
 				if (resp == null) {
 					try {
 						handleSTORE.writerBk.Close();
 						handleSTORE.writerBin.Close();
 						handleSTORE.datWR.Close();
-							handleSTORE.setFunction(16);
+							handleSTORE.setFunction(FTPServer.stopPutFile);
 					}
 					catch (Exception) {
 					}

@@ -526,7 +526,7 @@ public class FunctionFTP {
             }
             // Ports wrap back to 50000 once the counter passes 65535.
             if (localPort > 65535) {
-                localPort = 50000 ;
+                localPort = FTPClient.portOffset ;
             }
             ftpClient.setlocalPort(localPort) ;
             // Worked example: for local port 50001 the PORT argument ends in ",195,81", because
