@@ -173,7 +173,7 @@ namespace solvaZa {
 							break;
 						}
 					}
-					Object ok = clUpHandle.GetMethod("endFUN").Invoke(upHandle, param);
+					clUpHandle.GetMethod("endFUN").Invoke(upHandle, param);
 
 					if (data != null && data.GetType().ToString().IndexOf("ArrayList") > -1)
 					{
@@ -184,7 +184,7 @@ namespace solvaZa {
 							{
 								handBufCNTLSTORE.WriteBuf(dat[j]);
 							}
-							if ((int)dat.Count == 0)
+							if (dat.Count == 0)
 							{
 								setFunction(errFun);
 							}

@@ -68,12 +68,12 @@ public class FTPServer
 				for (int i = 0; i < upHandle.Capacity; i++)
 				{
 					handleUp = new HadleUp();
-					Object dd = (object)upHandle[i];
-					Type typeUp = dd.GetType();
+					Object upItem = upHandle[i];
+					Type typeUp = upItem.GetType();
 					System.Reflection.PropertyInfo[] typeAttr = typeUp.GetProperties();
-						handleUp.handClass = (Type) typeAttr[0].GetValue(dd, null);
-						handleUp.handUser = (string) typeAttr[1].GetValue(dd, null);
-						handleUp.handPass = (string) typeAttr[2].GetValue(dd, null);
+						handleUp.handClass = (Type) typeAttr[0].GetValue(upItem, null);
+						handleUp.handUser = (string) typeAttr[1].GetValue(upItem, null);
+						handleUp.handPass = (string) typeAttr[2].GetValue(upItem, null);
 						listHandle.Add(handleUp);
 				}
 			}
@@ -655,8 +655,7 @@ public class FTPServer
 	{
 		bool isSend = false;
 		string sr = "";
-		int f = handleSTORE.getFunctionDATA();
-		switch (f)
+		switch (handleSTORE.getFunctionDATA())
 		{
 			case stopGetList: 
 				isSend = true;

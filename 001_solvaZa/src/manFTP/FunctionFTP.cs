@@ -198,12 +198,12 @@ public class FunctionFTP {
                                 }
                             }
                             else {
-                                byte[] vArgs = utilSock.asciTobyte(str) ;
+                                byte[] datiByte = utilSock.asciTobyte(str) ;
                                 if (!ftpClient.getPassive()) {
-                                    sessionDATA.txTCPHex(vArgs) ;
+                                    sessionDATA.txTCPHex(datiByte) ;
                                 }
                                 else {
-                                    clientTCPPasv.txTCPHex(vArgs) ;
+                                    clientTCPPasv.txTCPHex(datiByte) ;
                                 }
                             }
                             // Every record sent restarts the connection timeout, and in active
