@@ -19,9 +19,9 @@ namespace solvaZa
 
         public BuildParm(PARMup parmUp)
         {
-            campo = new String[16];
+            campo = new String[n_lu];
 
-            for (int j = 0; j < 16; j++)
+            for (int j = 0; j < n_lu; j++)
                 campo[j] = "";
             PARMUP = parmUp;
         }
@@ -120,7 +120,7 @@ namespace solvaZa
 
             if (newSlv)
             {
-                for (int j = 0; j < 16; j++)
+                for (int j = 0; j < n_lu; j++)
                     campo[j] = "";
             }
             newSlv = false;
@@ -566,7 +566,7 @@ namespace solvaZa
         public bool h_ALA;
         private System.Net.Sockets.Socket h_SKtts;
         private byte[] buf;
-        public string[] h_Parm_lu = new string[26];
+        public string[] h_Parm_lu = new string[n_parm];
         public string[] h_Conf_lu = new string[3];
         private SystemLog logSys;
 
@@ -583,7 +583,7 @@ namespace solvaZa
             // A new object starts with h_ALA true and the other three flags false.
             h_ALA = true;
 
-            for (int i = 0; i < 26; i++)
+            for (int i = 0; i < n_parm; i++)
                 h_Parm_lu[i] = "";
             h_Conf_lu[0] = "";
             h_Conf_lu[1] = "";
@@ -631,7 +631,7 @@ namespace solvaZa
         /// </summary>
         public String[] p_default(int adul)
         {
-            for (int i = 0; i < 26; i++)
+            for (int i = 0; i < n_parm; i++)
                 h_Parm_lu[i] = ParmDefault.h_default[adul, i];
             return h_Parm_lu;
         }

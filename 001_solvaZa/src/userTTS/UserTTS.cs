@@ -65,7 +65,7 @@ namespace solvaZa.userTTS
 										// subtracted, so code 26 selects VSC[2]. Codes that do not
 										// parse, are negative, or are out of range are ignored.
 										if (int.TryParse(vacsercode, out acu) && acu >= 0) {
-											if (acu < 24) {
+											if (acu < DefConst.n_vac) {
 												if (IPTTS.VAC != null && acu < IPTTS.VAC.Count()) {
 													// The state is reset and the trigger is set before
 													// the handler runs, so the handler sees the updated
@@ -75,9 +75,9 @@ namespace solvaZa.userTTS
 													m_extern.VAC(IPTTS,vacsercode,letsocket); 
 												}
 											} else {
-												if (IPTTS.VSC != null && acu - 24 < IPTTS.VSC.Count()) {
-													IPTTS.VSC[acu-24].setSTVSC(0);
-													IPTTS.VSC[acu-24].setTriVSC(true);
+												if (IPTTS.VSC != null && acu - DefConst.n_vac < IPTTS.VSC.Count()) {
+													IPTTS.VSC[acu - DefConst.n_vac].setSTVSC(0);
+													IPTTS.VSC[acu - DefConst.n_vac].setTriVSC(true);
 													m_extern.VSC(IPTTS,vacsercode,letsocket);
 												}
 											}
