@@ -126,7 +126,7 @@ namespace solvaZa.userTTS
 
             try 
             {
-                int flagWritten = -1;
+                int exitCode = -1;
 
                 // Runs TTSautoexec.bat through cmd.exe and blocks until it ends. Its output is
                 // echoed to the console only when the exit code is 0 and console output is on. Any
@@ -147,8 +147,8 @@ namespace solvaZa.userTTS
                 string result = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 
-                flagWritten = process.ExitCode;
-                if (flagWritten == 0)
+                exitCode = process.ExitCode;
+                if (exitCode == 0)
                 {
                     if (fl_consol) 
                     {
@@ -169,7 +169,7 @@ namespace solvaZa.userTTS
                 buFCOM = new Collection<Object>();
                 HbufCOM = new HandBuf<Object>(buFCOM);
                 
-                UserTTS u1 = new UserTTS(this);
+                UserTTS usr = new UserTTS(this);
 
                 PARMUP = new PARMup(this);
 
@@ -183,7 +183,7 @@ namespace solvaZa.userTTS
 
                 // Ttsman receives the flag values as they stand at this moment. Setters called
                 // after initialize do not reach this instance.
-                ttsManInst = new Ttsman("phs", (Usr)u1, (Parmup)PARMUP, fl_AS400, fl_modc, fl_extpar, fl_panc, fl_synopt, fl_consol, language, this);
+                ttsManInst = new Ttsman("phs", usr, PARMUP, fl_AS400, fl_modc, fl_extpar, fl_panc, fl_synopt, fl_consol, language, this);
 
                 synPan = new SynPan(ttsManInst,this);
 
@@ -786,7 +786,7 @@ namespace solvaZa.userTTS
                 sep = CAN;
             }
 
-            for (int i = 0; i < (int)strucmask.Count - 1; i++)
+            for (int i = 0; i < strucmask.Count - 1; i++)
             {
                 // Row parts [2] and [3] are written only when non-null. This preserves whether the
                 // ETB and DLE sections were present in the source.
@@ -801,9 +801,9 @@ namespace solvaZa.userTTS
                 }
             }
 
-            if ((((string)strucmask[(int)strucmask.Count - 1])) != null)
+            if ((((string)strucmask[strucmask.Count - 1])) != null)
             {
-                used = used + ESC + ((string)strucmask[(int)strucmask.Count - 1]);
+                used = used + ESC + ((string)strucmask[strucmask.Count - 1]);
             }
 
             return used;
@@ -1280,14 +1280,14 @@ namespace solvaZa.userTTS
         /// <returns></returns>
         public Object readQue()
         {
-            Object frame1 = null;
+            Object frame = null;
             // An empty queue yields null rather than blocking.
             if (!HbufTTS.isEmpty())
             {
-                frame1 = HbufTTS.ReadBuf();
+                frame = HbufTTS.ReadBuf();
 
             }
-            return frame1;
+            return frame;
         }
 
         public virtual void manQue()
@@ -1780,13 +1780,13 @@ namespace solvaZa.userTTS
 
         public EvStrTTS readQueCOM()
         {
-            EvStrTTS frame1 = null;
+            EvStrTTS frame = null;
             if (!HbufCOM.isEmpty())
             {
-                frame1 = (EvStrTTS)HbufCOM.ReadBuf();
+                frame = (EvStrTTS)HbufCOM.ReadBuf();
 
             }
-            return frame1;
+            return frame;
         }
 
         public int getSize(ArrayList array)
@@ -1874,7 +1874,7 @@ namespace solvaZa.userTTS
             }
             catch (Exception) { lt = null; }
 
-            return (ArrayList)lt;
+            return lt;
         }
 
         public class SpeialParm
