@@ -20,7 +20,7 @@ namespace solvaZa.manHTTP
 
   private  ServerTCP<HTTPServer> serverHTTP = null;
   public  List< HandleBrowser<ManRequest> > listBrowser = null;
-  private  WorkerQue thReadQue = null;
+  private  WorkerQue readQue = null;
   private  Thread thrReadQue = null;
   private  TimerServer timerServer = null;
   private  Thread thrTimer = null;
@@ -84,8 +84,8 @@ namespace solvaZa.manHTTP
       Thread.Sleep(1000);
     }
     endthr = true;
-    thReadQue = new WorkerQue(this);
-    thrReadQue = new Thread(thReadQue.runReadQue);
+    readQue = new WorkerQue(this);
+    thrReadQue = new Thread(readQue.runReadQue);
     thrReadQue.Name = "HTTP_Server read Socket";
     thrReadQue.Start();
     timerServer = new TimerServer(this);

@@ -88,17 +88,17 @@ namespace solvaZa.userTTS
 
             listMask = new List<String>();
             String[] ListMask = objMan.CmaskF;
-            foreach (var conf in ListMask)
+            foreach (var mask in ListMask)
             {
-                listMask.Add(conf);
+                listMask.Add(mask);
             }
             bundle.Add(listMask);
 
             listMaskType = new List<String>();
             String[] ListTypeMask = objMan.TypmskF;
-            foreach (var conf in ListTypeMask)
+            foreach (var typeMask in ListTypeMask)
             {
-                listMaskType.Add(conf);
+                listMaskType.Add(typeMask);
             }
             bundle.Add(listMaskType);
 
