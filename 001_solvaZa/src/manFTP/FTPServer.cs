@@ -68,12 +68,12 @@ public class FTPServer
 				for (int i = 0; i < upHandle.Capacity; i++)
 				{
 					handleUp = new HadleUp();
-					Object dd = (object)upHandle[i];
-					Type typeUp = dd.GetType();
+					Object upItem = upHandle[i];
+					Type typeUp = upItem.GetType();
 					System.Reflection.PropertyInfo[] typeAttr = typeUp.GetProperties();
-						handleUp.handClass = (Type) typeAttr[0].GetValue(dd, null);
-						handleUp.handUser = (string) typeAttr[1].GetValue(dd, null);
-						handleUp.handPass = (string) typeAttr[2].GetValue(dd, null);
+						handleUp.handClass = (Type) typeAttr[0].GetValue(upItem, null);
+						handleUp.handUser = (string) typeAttr[1].GetValue(upItem, null);
+						handleUp.handPass = (string) typeAttr[2].GetValue(upItem, null);
 						listHandle.Add(handleUp);
 				}
 			}
@@ -317,7 +317,7 @@ public class FTPServer
 				catch (System.Exception e)
 				{
 				}
-				System.Threading.Thread.Sleep(stopGetFile);
+				System.Threading.Thread.Sleep(10);
 			}
 			while(serverFTP.endthr);
 		}
@@ -596,7 +596,7 @@ public class FTPServer
 			{
 				if (!(name.IndexOf("clientDATA") == -1))
 				{
-					id = System.Convert.ToUInt64(name.Substring(stopGetFile));
+					id = System.Convert.ToUInt64(name.Substring("clientDATA".Length));
 					int iCountSTORE = listSTORE.Count;
 					for (int jCountSTORE = 0; jCountSTORE < iCountSTORE; jCountSTORE++)
 					{
@@ -622,7 +622,7 @@ public class FTPServer
 			{
 				if (!(name.IndexOf("clientDATA") == -1))
 				{
-					id = System.Convert.ToUInt64(name.Substring(stopGetFile));
+					id = System.Convert.ToUInt64(name.Substring("clientDATA".Length));
 					int iCountSTORE = listSTORE.Count;
 					for (int jCountSTORE = 0; jCountSTORE < iCountSTORE; jCountSTORE++)
 					{
@@ -655,8 +655,7 @@ public class FTPServer
 	{
 		bool isSend = false;
 		string sr = "";
-		int f = handleSTORE.getFunctionDATA();
-		switch (f)
+		switch (handleSTORE.getFunctionDATA())
 		{
 			case stopGetList: 
 				isSend = true;

@@ -198,12 +198,12 @@ public class FunctionFTP {
                                 }
                             }
                             else {
-                                byte[] vArgs = utilSock.asciTobyte(str) ;
+                                byte[] datiByte = utilSock.asciTobyte(str) ;
                                 if (!ftpClient.getPassive()) {
-                                    sessionDATA.txTCPHex(vArgs) ;
+                                    sessionDATA.txTCPHex(datiByte) ;
                                 }
                                 else {
-                                    clientTCPPasv.txTCPHex(vArgs) ;
+                                    clientTCPPasv.txTCPHex(datiByte) ;
                                 }
                             }
                             // Every record sent restarts the connection timeout, and in active
@@ -526,7 +526,7 @@ public class FunctionFTP {
             }
             // Ports wrap back to 50000 once the counter passes 65535.
             if (localPort > 65535) {
-                localPort = 50000 ;
+                localPort = FTPClient.portOffset ;
             }
             ftpClient.setlocalPort(localPort) ;
             // Worked example: for local port 50001 the PORT argument ends in ",195,81", because
@@ -578,9 +578,8 @@ public class FunctionFTP {
         if (clientTCPPasv != null) {
             clientTCPPasv.killer() ;
         }
-        // initFun is 200, so this pauses 200 ms between closing the data servers and closing the
-        // control socket.
-        Thread.Sleep(initFun) ;
+        // a pause of 200 ms between closing the data servers and closing the control socket
+        Thread.Sleep(200) ;
         clientTCP.killer() ;
         ftpClient.getFunFTP().Remove(this) ;
         // Clearing endthr makes the read, function and timer threads leave their loops after their
