@@ -53,12 +53,12 @@ namespace solvaZa.machine
             if (structRPC.requestRPC.Count > 0)
             {
                 readRPC.startRead(structRPC);
-                // exit is polled every 10 ms while it equals 10000, the in-progress value; there
+                // exit is polled every 10 ms while it equals WAIT, the in-progress value; there
                 // is no timeout.
                 do
                 {
                     Thread.Sleep(10);
-                } while (readRPC.exit == 10000);
+                } while (readRPC.exit == RpcSinumerikRead.WAIT);
 
                 if (readRPC.exit == 0)
                 {
