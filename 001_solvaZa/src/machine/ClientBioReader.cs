@@ -609,7 +609,7 @@ namespace solvaZa.machine
                             recordChunk = record;
                             // Caps buffered partial data at four times the slice size (409600
                             // characters), so a stream that never validates is dropped.
-                            if (recordChunk.Length > (1024 * 100)*4)
+                            if (recordChunk.Length > lentemplate*4)
                             {
                                 recordChunk = "";
                             }
