@@ -270,14 +270,14 @@ namespace solvaZa.machine
                                                         string[] strForm = client.listDownLoad[0];
                                                         client.userReq = strForm[1];
                                                         string strUser = client.convA(Convert.ToInt32(strForm[1]),strForm[1].Length);
-                                                        string tW1 = tabCommand[7];
+                                                        string frameUser = tabCommand[7];
                                                         // Offsets 18 to 28 are the 10-character "XXXXXXXXXX"
                                                         // user ID placeholder in tabCommand[7]. They are
                                                         // replaced with the hex-encoded user number.
-                                                        string tW2 = tW1.Substring(0, 18);
-                                                        string tW3 = tW1.Substring(28);
-                                                        string tWC = tW2 +client.util.norM(strUser, 10) + tW3;
-                                                        client.sendCRC(tWC);
+                                                        string frameHead = frameUser.Substring(0, 18);
+                                                        string frameTail = frameUser.Substring(28);
+                                                        string frameOut = frameHead +client.util.norM(strUser, 10) + frameTail;
+                                                        client.sendCRC(frameOut);
                                                         if(client.isPrint)
                                                         {
                                                             Console.Out.WriteLine("Write User " + strForm[1]);
@@ -651,10 +651,10 @@ namespace solvaZa.machine
                             break;
                         case "DeletePerson":
                             {
-                                string straO = convA(Convert.ToInt32(strWrite[1]), strWrite[1].Length);
+                                string strUser = convA(Convert.ToInt32(strWrite[1]), strWrite[1].Length);
                                 // The trailing FF follows the 5-byte user ID to fill the
                                 // Delete_User data.
-                                string str = tabCommand[3] + util.norM(straO, 10)+"FF";
+                                string str = tabCommand[3] + util.norM(strUser, 10)+"FF";
                                 listMessage.Add(str);
                                 isWait = false;
                             }
@@ -782,13 +782,13 @@ namespace solvaZa.machine
             string strVal = "";
             for (int p = 0; p < nval; ++p)
             {
-                long au2 = (aux / 16);
-                long au3 = aux - (au2 * 16);
-                aux = au2;
-                au3 += 0x30;
-                if (au3 > 0x39)
-                    au3 += 7;
-                strVal = ((char)au3) + strVal;
+                long quot = (aux / 16);
+                long digit = aux - (quot * 16);
+                aux = quot;
+                digit += 0x30;
+                if (digit > 0x39)
+                    digit += 7;
+                strVal = ((char)digit) + strVal;
             }
             return strVal;
         }
