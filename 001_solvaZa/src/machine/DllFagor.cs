@@ -118,8 +118,8 @@ namespace solvaZa.machine
                     if ((outMach != null) && (outMach.Count > 0))
                     {
                         //--------->Solo implementamos un único objeto
-                        FieldColumn a1 = outMach[0];                        
-                        buffer = a1.nameField + "|" + a1.objField.ToString();
+                        FieldColumn macCol = outMach[0];                        
+                        buffer = macCol.nameField + "|" + macCol.objField.ToString();
                     }
                     string cFagor = "Fagorclient/FagorRead.exe";
                     procFagor = new Process();
