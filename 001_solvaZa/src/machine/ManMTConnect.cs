@@ -82,23 +82,23 @@ namespace solvaZa.machine
                     string buffMTC = (string)structMTC.hbufMtc.ReadBuf();
                     string itemOPC = "";
                     bool flVar = false;
-                    List<string> nellfield = fieldList;
+                    List<string> filterList = fieldList;
                     // When the OPC table has entries, its items replace the caller's field list as
                     // the match filter.
                     if (tabOPC.Count > 0)
                     {
-                        nellfield = new List<string>();
+                        filterList = new List<string>();
                         for (int k = 0; k < tabOPC.Count; k++)
                         {
-                            FieldOPC bufDM = (FieldOPC)tabOPC[k];
-                            nellfield.Add(bufDM.item);
+                            FieldOPC varOPC = (FieldOPC)tabOPC[k];
+                            filterList.Add(varOPC.item);
                         }
                     }
-                    if (nellfield != null && nellfield.Count > 0)
+                    if (filterList != null && filterList.Count > 0)
                     {
-                        for (int k = 0; k < nellfield.Count; k++)
+                        for (int k = 0; k < filterList.Count; k++)
                         {
-                            itemOPC = nellfield[k];
+                            itemOPC = filterList[k];
                             // An entry matches when it contains any filter item as a substring, so
                             // a short item can match longer names.
                             if (buffMTC.IndexOf(itemOPC) != -1)
@@ -109,7 +109,7 @@ namespace solvaZa.machine
                         }
                     }
                     // With no filter at all, every entry is kept.
-                    if ((nellfield == null || nellfield.Count == 0) | flVar)
+                    if ((filterList == null || filterList.Count == 0) | flVar)
                     {
                         fdc.nameField = "varMTC";
                         fdc.objField = buffMTC;
