@@ -117,7 +117,7 @@ namespace solvaZa.machine
                     row++;
                     arrM.Add(arrR);
                 }
-                catch (Exception e1) { }
+                catch (Exception) { }
             }
             return arrM;
         }
@@ -177,7 +177,7 @@ namespace solvaZa.machine
             {
               return dllOPC.getStateOPC();
             }
-            catch(Exception e7)
+            catch(Exception)
             {
                 // 2 is returned when the state cannot be read.
                 return 2;
