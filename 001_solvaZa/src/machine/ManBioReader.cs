@@ -89,7 +89,7 @@ public class ManBioReader
                 {
                     intestaSessione.nameField = fName;
                     intestaSessione.objField = fValue;
-                    intestaSessione.row = row.ToString() ?? "";
+                    intestaSessione.row = row.ToString();
                     listStruct.Add(intestaSessione);
                 }
 

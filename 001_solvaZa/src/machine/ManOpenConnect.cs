@@ -110,8 +110,8 @@ namespace solvaZa.machine
                         FieldOPC varOPC = (FieldOPC)tabVar[i];
                         fm = new FieldColumn();
                         fm.nameField = varOPC.item;
-                        fm.objField = (object)dstr;
-                        fm.row = (row).ToString()+"";
+                        fm.objField = dstr;
+                        fm.row = row.ToString();
                         arrR.Add(fm);
                     }
                     row++;
