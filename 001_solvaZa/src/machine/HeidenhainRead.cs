@@ -30,17 +30,17 @@ namespace solvaZa.machine
             client = new clientHeidenhain64.Client();
             // cadenza must be numeric or the constructor throws. With isSEC it is in seconds: 5
             // gives 5000 ms; otherwise a fixed 20000 ms is used.
-            int validate = Convert.ToInt32(structHeidenhain.cadenza);
+            int cadenzaMs = Convert.ToInt32(structHeidenhain.cadenza);
             if (structHeidenhain.isSEC)
             {
-                validate *= 1000;
+                cadenzaMs *= 1000;
             }
             else
             {
-                validate = 20000;
+                cadenzaMs = 20000;
             }
             client.initialize(structHeidenhain.connection, structHeidenhain.strData,
-                dataHeidenain, true, structHeidenhain.isSEC, validate);
+                dataHeidenain, true, structHeidenhain.isSEC, cadenzaMs);
             // Blocks the caller for 2 s after initialization before construction returns.
             System.Threading.Thread.Sleep(2000);
         }
