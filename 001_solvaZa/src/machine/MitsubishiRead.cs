@@ -16,10 +16,6 @@ namespace solvaZa.machine
 
 		public MitsubishiRead(StructMit eStructMit)
 		{
-			client = null;
-			dataMit = null;
-			structMit = null;
-
 			// The state starts at 2. StartRead sets it to 1, and the first non-empty data callback
 			// sets it to 0.
 			stateCon = 2;
