@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace solvaZa.machine
 {
     /// <summary>
-    /// Thin wrapper over FOCASRead. Its state is always read live from the library client.
+    /// Thin wrapper over FOCASRead. Its state is always read live from FOCASRead.
     /// </summary>
     public class DllFOCAS
     {
