@@ -110,14 +110,14 @@ namespace solvaZa.machine
                         FieldOPC varOPC = (FieldOPC)tabVar[i];
                         fm = new FieldColumn();
                         fm.nameField = varOPC.item;
-                        fm.objField = (object)dstr;
-                        fm.row = (row).ToString()+"";
+                        fm.objField = dstr;
+                        fm.row = row.ToString();
                         arrR.Add(fm);
                     }
                     row++;
                     arrM.Add(arrR);
                 }
-                catch (Exception e1) { }
+                catch (Exception) { }
             }
             return arrM;
         }
@@ -177,7 +177,7 @@ namespace solvaZa.machine
             {
               return dllOPC.getStateOPC();
             }
-            catch(Exception e7)
+            catch(Exception)
             {
                 // 2 is returned when the state cannot be read.
                 return 2;
