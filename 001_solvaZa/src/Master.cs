@@ -49,17 +49,17 @@ namespace solvaZa
 
         private SystemLog logSys;
 
-        private string[] h_mParm = new string[26];
+        private string[] h_mParm = new string[DefConst.n_parm];
 
         private Ttsman.Assign A_parm;
 
         private bool[] h_mflg = new bool[2];
 
-        public Vac[] VAC = new Vac[24];
+        public Vac[] VAC = new Vac[DefConst.n_vac];
 
-        public Vsc[] VSC = new Vsc[4];
+        public Vsc[] VSC = new Vsc[DefConst.n_vsc];
 
-        public Slave[] TTS = new Slave[255];
+        public Slave[] TTS = new Slave[DefConst.n_slave];
 
         public static string[] tabSocketError = new string[] { "", "", "", "", "", "", "", "", "" };
 
@@ -210,14 +210,14 @@ namespace solvaZa
                         thmast.h_mflg[1] = mflg[1];
                         // The 26 parameters are copied only after a successful connect; fields 11
                         // and 17 hold the addresses that turn on the VAC and VSC handlers.
-                        for (int k = 0; k < 26; k++)
+                        for (int k = 0; k < DefConst.n_parm; k++)
                             thmast.h_mParm[k] = mParm[k];
 
                         // VACD
                         if ((thmast.h_mParm[11].Length != 0) &&
                                 (!thmast.h_mParm[11].Equals("000.000.000.000")) && (thmast.t_master == 0))
                         {
-                            for (int j = 0; j < 24; j++)
+                            for (int j = 0; j < DefConst.n_vac; j++)
                             {
                                 string ind = Convert.ToString(j);
                                 if ((ind).Length == 1)
@@ -231,7 +231,7 @@ namespace solvaZa
                         if ((thmast.h_mParm[17].Length != 0) &&
                                 (!thmast.h_mParm[17].Equals("000.000.000.000")) && (thmast.t_master == 0))
                         {
-                            for (int j = 0; j < 4; j++)
+                            for (int j = 0; j < DefConst.n_vsc; j++)
                             {
                                 // VSC handlers are numbered 24 to 27, after the 24 VAC handlers 00
                                 // to 23.

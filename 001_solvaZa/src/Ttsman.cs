@@ -28,7 +28,7 @@ namespace solvaZa
         {
             public int et_master;
             public bool[] mflg = new bool[2];
-            public string[] mParm = new string[26];
+            public string[] mParm = new string[DefConst.n_parm];
             /// <summary>
             /// Pairs [slave index, StructSlave] of the configured slaves
             /// </summary>

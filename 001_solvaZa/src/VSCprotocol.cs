@@ -23,7 +23,7 @@ namespace solvaZa
 		{
 			objMan = eObjMan;
 			// This is indexed by master index and VSC index, so these must stay below 255 and 4.
-			packHOSTL = new String[255, 4];
+			packHOSTL = new String[DefConst.n_mast, DefConst.n_vsc];
 		}
 
 		/// <summary>
