@@ -252,9 +252,9 @@ namespace solvaZa
                             StructSlave xss = (Ttsman.StructSlave)(((ArrayList)(sm.slaveV[i]))[1]);
                             int ix = Convert.ToInt32(((ArrayList)(sm.slaveV[i]))[0]);
 
-                            // For t_master 1 to 9 the value passed to the Slave equals t_master,
-                            // and 10 maps to initTimeCmdo; only type 0 takes it from the slave
-                            // settings. Other values leave ittmax at 0.
+                            // For t_master 1 to 10 the value passed to the Slave equals t_master;
+                            // only type 0 takes it from the slave settings. Other values leave
+                            // ittmax at 0.
                             switch (thmast.t_master)
                             {
                                 case 0:
@@ -269,7 +269,7 @@ namespace solvaZa
                                 case 7: ittmax = 7; break;
                                 case 8: ittmax = 8; break;
                                 case 9: ittmax = 9; break;
-                                case 10: ittmax = initTimeCmdo; break;
+                                case 10: ittmax = 10; break;
                             }
 
                             try
