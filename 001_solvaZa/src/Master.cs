@@ -500,7 +500,7 @@ namespace solvaZa
                                             // Substring(0, 5) throws on a frame shorter than five
                                             // characters; the catch below then ends the read loop
                                             // through the finally block.
-                                            if (((String)(thmast.BUFelem.Frame)).Substring(0, 5).Equals("???21"))
+                                            if (thmast.BUFelem.Frame.Substring(0, 5).Equals("???21"))
                                                 thmast.timeCmd0.stopTime();
 
 

@@ -599,7 +599,7 @@ namespace solvaZa
 				double xx = (1.0 + Math.Log(5.0) / Math.Log(2.0)) * k;
 				j = (int)xx;
 				double xx2 = xx - j;
-				double yv = (double)Math.Exp(xx2 * Math.Log(2.0));
+				double yv = Math.Exp(xx2 * Math.Log(2.0));
 				vv = double.Parse(vv.ToString().Substring(0, i));
 				vv *= yv;
 			}
@@ -830,9 +830,9 @@ namespace solvaZa
 			mant1 += zeroBit(52 - mant1.Length);
 			double n1 = 1.0 + convDecDIeee(mant1, 52);
 			double xx2 = xx - a;
-			double tmp1 = (double)Math.Exp(xx2 * Math.Log(10.0));
+			double tmp1 = Math.Exp(xx2 * Math.Log(10.0));
 			n1 *= tmp1;
-			double yy = (double)(num * n1 * Math.Exp(a * Math.Log(10.0)));
+			double yy = num * n1 * Math.Exp(a * Math.Log(10.0));
 			
 			// The check looks at the whole reply text, not just this slice. Only an all-'0' reply
 			// returns exactly 0 instead of the formula result.

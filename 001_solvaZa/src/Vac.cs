@@ -62,7 +62,7 @@ namespace solvaZa
 			}
 			else
 			{
-				throw new TTSException("VAC " + adVAC + " " + vocab[(int)DefConst.loc, 1]);
+				throw new TTSException("VAC " + adVAC + " " + vocab[DefConst.loc, 1]);
 			}
 
 			return esit;
@@ -102,7 +102,7 @@ namespace solvaZa
 				System.Console.Out.WriteLine(e);
 				// A failed send is printed, then rethrown as a TTSException naming this unit and
 				// the host.
-				throw new TTSException("VAC " + ad_vac + " " + vocab[(int)DefConst.loc, 0] + " " + str);
+				throw new TTSException("VAC " + ad_vac + " " + vocab[DefConst.loc, 0] + " " + str);
 			}
 		} // tx_net
 
