@@ -1172,8 +1172,7 @@ namespace solvaZa
 		/// <param name="adVSC">VSC address</param>
 		/// <returns>Frame</returns>
 		public String autoLock(String adVSC) {
-			String out_fra = s_dat(adVSC, "A");
-			return out_fra;
+			return s_dat(adVSC, "A");
 		}
 
 		/// <summary>
@@ -1182,8 +1181,7 @@ namespace solvaZa
 		/// <param name="adVSC">VSC address</param>
 		/// <returns>Frame</returns>
 		public String unLock(String adVSC) {
-			String out_fra = s_dat(adVSC, "S");
-			return out_fra;
+			return s_dat(adVSC, "S");
 		}
 
 		/// <summary>
@@ -1193,8 +1191,7 @@ namespace solvaZa
 		/// <param name="add">Station</param>
 		/// <returns>Frame</returns>
 		public String sendStation(String adVSC, int add) {
-			String out_fra = s_dat(adVSC, "T" + A_parm.dechex(add + ""));
-			return out_fra;
+			return s_dat(adVSC, "T" + A_parm.dechex(add + ""));
 		}
 
 		/// <summary>
