@@ -26,7 +26,8 @@ namespace solvaZa
         int getStateTtsman();
         void actSave();
         /// <summary>
-        /// The thrTime value is passed straight to the thread. stopThread ends it.
+        /// thrTime is the pause of the dispatch thread in milliseconds (100 when not positive).
+        /// stopThread ends it.
         /// </summary>
         void startThread(int thrTime);
         void stopThread();

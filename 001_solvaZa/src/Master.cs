@@ -186,9 +186,8 @@ namespace solvaZa
                     }
 
 
-                    // After a failed connect, a controller with nonzero t_master switches between
-                    // ports 99 and 50099, so the next Master built with port99 tries the other
-                    // one.
+                    // After a failed connect, a controller with nonzero t_master switches port99
+                    // between 99 and 50099.
                     if (thmast.t_master != 0)
                     {
                         if (thmast.port99 == 99)
@@ -603,10 +602,10 @@ namespace solvaZa
                             
                             if (thmast.STS == 0) {
 
-                                // Runs about once a second. With no traffic for 60 ticks a POLL is
-                                // sent; if nothing arrives before the next 60 ticks run out, the
-                                // link is declared dead with socketError 7. Only the main session
-                                // (sessionType 0) polls.
+                                // Runs about once a second. When timeMonitor runs out a POLL is
+                                // sent (the send rearms it to 180 ticks); if it runs out again with
+                                // no frame received, the link is declared dead with socketError 7.
+                                // Only the main session (sessionType 0) polls.
                                 thmast.timeMonitor--;
                                 
                                 // Any send or received frame resets timeMonitor and monitorMaster,
