@@ -49,17 +49,17 @@ namespace solvaZa
 
         private SystemLog logSys;
 
-        private string[] h_mParm = new string[26];
+        private string[] h_mParm = new string[DefConst.n_parm];
 
         private Ttsman.Assign A_parm;
 
         private bool[] h_mflg = new bool[2];
 
-        public Vac[] VAC = new Vac[24];
+        public Vac[] VAC = new Vac[DefConst.n_vac];
 
-        public Vsc[] VSC = new Vsc[4];
+        public Vsc[] VSC = new Vsc[DefConst.n_vsc];
 
-        public Slave[] TTS = new Slave[255];
+        public Slave[] TTS = new Slave[DefConst.n_slave];
 
         public static string[] tabSocketError = new string[] { "", "", "", "", "", "", "", "", "" };
 
@@ -186,9 +186,8 @@ namespace solvaZa
                     }
 
 
-                    // After a failed connect, a controller with nonzero t_master switches between
-                    // ports 99 and 50099, so the next Master built with port99 tries the other
-                    // one.
+                    // After a failed connect, a controller with nonzero t_master switches port99
+                    // between 99 and 50099.
                     if (thmast.t_master != 0)
                     {
                         if (thmast.port99 == 99)
@@ -210,14 +209,14 @@ namespace solvaZa
                         thmast.h_mflg[1] = mflg[1];
                         // The 26 parameters are copied only after a successful connect; fields 11
                         // and 17 hold the addresses that turn on the VAC and VSC handlers.
-                        for (int k = 0; k < 26; k++)
+                        for (int k = 0; k < DefConst.n_parm; k++)
                             thmast.h_mParm[k] = mParm[k];
 
                         // VACD
                         if ((thmast.h_mParm[11].Length != 0) &&
                                 (!thmast.h_mParm[11].Equals("000.000.000.000")) && (thmast.t_master == 0))
                         {
-                            for (int j = 0; j < 24; j++)
+                            for (int j = 0; j < DefConst.n_vac; j++)
                             {
                                 string ind = Convert.ToString(j);
                                 if ((ind).Length == 1)
@@ -231,7 +230,7 @@ namespace solvaZa
                         if ((thmast.h_mParm[17].Length != 0) &&
                                 (!thmast.h_mParm[17].Equals("000.000.000.000")) && (thmast.t_master == 0))
                         {
-                            for (int j = 0; j < 4; j++)
+                            for (int j = 0; j < DefConst.n_vsc; j++)
                             {
                                 // VSC handlers are numbered 24 to 27, after the 24 VAC handlers 00
                                 // to 23.
@@ -252,9 +251,9 @@ namespace solvaZa
                             StructSlave xss = (Ttsman.StructSlave)(((ArrayList)(sm.slaveV[i]))[1]);
                             int ix = Convert.ToInt32(((ArrayList)(sm.slaveV[i]))[0]);
 
-                            // For t_master 1 to 9 the value passed to the Slave equals t_master,
-                            // and 10 maps to initTimeCmdo; only type 0 takes it from the slave
-                            // settings. Other values leave ittmax at 0.
+                            // For t_master 1 to 10 the value passed to the Slave equals t_master;
+                            // only type 0 takes it from the slave settings. Other values leave
+                            // ittmax at 0.
                             switch (thmast.t_master)
                             {
                                 case 0:
@@ -269,7 +268,7 @@ namespace solvaZa
                                 case 7: ittmax = 7; break;
                                 case 8: ittmax = 8; break;
                                 case 9: ittmax = 9; break;
-                                case 10: ittmax = initTimeCmdo; break;
+                                case 10: ittmax = 10; break;
                             }
 
                             try
@@ -500,7 +499,7 @@ namespace solvaZa
                                             // Substring(0, 5) throws on a frame shorter than five
                                             // characters; the catch below then ends the read loop
                                             // through the finally block.
-                                            if (((String)(thmast.BUFelem.Frame)).Substring(0, 5).Equals("???21"))
+                                            if (thmast.BUFelem.Frame.Substring(0, 5).Equals("???21"))
                                                 thmast.timeCmd0.stopTime();
 
 
@@ -603,10 +602,10 @@ namespace solvaZa
                             
                             if (thmast.STS == 0) {
 
-                                // Runs about once a second. With no traffic for 60 ticks a POLL is
-                                // sent; if nothing arrives before the next 60 ticks run out, the
-                                // link is declared dead with socketError 7. Only the main session
-                                // (sessionType 0) polls.
+                                // Runs about once a second. When timeMonitor runs out a POLL is
+                                // sent (the send rearms it to 180 ticks); if it runs out again with
+                                // no frame received, the link is declared dead with socketError 7.
+                                // Only the main session (sessionType 0) polls.
                                 thmast.timeMonitor--;
                                 
                                 // Any send or received frame resets timeMonitor and monitorMaster,
