@@ -23,13 +23,12 @@ namespace solvaZa.machine
         public static bool isPlusOPCUA = true;
        
         /// <summary>
-        /// Security policy URIs as published by the OPC Foundation; the ToString calls return the
-        /// same text.
+        /// Security policy URIs as published by the OPC Foundation.
         /// </summary>
-        public static readonly string polNone = "http://opcfoundation.org/UA/SecurityPolicy#None".ToString();
-        public static readonly string polBASIC128RSA15 = "http://opcfoundation.org/UA/SecurityPolicy#Basic128Rsa15".ToString();
-        public static readonly string polBASIC256 = "http://opcfoundation.org/UA/SecurityPolicy#Basic256".ToString();
-        public static readonly string polBASIC256SHA256 = "http://opcfoundation.org/UA/SecurityPolicy#Basic256Sha256".ToString();
+        public static readonly string polNone = "http://opcfoundation.org/UA/SecurityPolicy#None";
+        public static readonly string polBASIC128RSA15 = "http://opcfoundation.org/UA/SecurityPolicy#Basic128Rsa15";
+        public static readonly string polBASIC256 = "http://opcfoundation.org/UA/SecurityPolicy#Basic256";
+        public static readonly string polBASIC256SHA256 = "http://opcfoundation.org/UA/SecurityPolicy#Basic256Sha256";
 
         /// <summary>
         /// Message security mode names taken from the OPC UA enum, so they match what the stack
