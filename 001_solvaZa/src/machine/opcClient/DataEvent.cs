@@ -827,7 +827,7 @@ namespace solvaZa.machine.opcClient
                                         case 7:                                    //System.Runtime.InteropServices.VarEnum.VT_DATE:
                                             break;
                                         case 8:                                    //System.Runtime.InteropServices.VarEnum.VT_BSTR:
-                                            value = (string)(objValue);
+                                            value = objValue;
                                             break;
                                         case 11:                                   //System.Runtime.InteropServices.VarEnum.VT_BOOL:
                                             bool stb = false;
@@ -858,8 +858,7 @@ namespace solvaZa.machine.opcClient
                                         j = 73;
                                         i = outItem.Count;
                                         // log
-                                        string st = ManOpc.vocabOP[20] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
-                                        toOPC = st;
+                                        toOPC = ManOpc.vocabOP[20] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
                                         if (opcClient.flLog)
                                         {
                                             opcClient.logSys.writelog(toOPC);
@@ -879,8 +878,7 @@ namespace solvaZa.machine.opcClient
                         {
                             // Logs once for every write item whose ID does not match, not once per
                             // field.
-                            string st = ManOpc.vocabOP[21] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
-                            toOPC = st;
+                            toOPC = ManOpc.vocabOP[21] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
                             if (opcClient.flLog)
                             {
                                 opcClient.logSys.writelog(toOPC);
