@@ -790,13 +790,13 @@ namespace solvaZa.machine.opcClient
                             }
                             // Matches the type name against VarEnum names, such as "VT_I2", to
                             // pick the conversion.
-                            Array array = Enum.GetValues(typeof(System.Runtime.InteropServices.VarEnum));
-                            for (int j = 0; j < array.Length; j++)
+                            Array varEnums = Enum.GetValues(typeof(System.Runtime.InteropServices.VarEnum));
+                            for (int j = 0; j < varEnums.Length; j++)
                             {
-                                if (typeItem.Equals(array.GetValue(j).ToString()))
+                                if (typeItem.Equals(varEnums.GetValue(j).ToString()))
                                 {
                                     object value = null;
-                                    switch ((int)array.GetValue(j))
+                                    switch ((int)varEnums.GetValue(j))
                                     {
                                         case (16):                                    //System.Runtime.InteropServices.VarEnum.VT_I1:
                                             value = Convert.ToSByte(objValue);
