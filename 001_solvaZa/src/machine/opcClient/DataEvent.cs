@@ -798,38 +798,38 @@ namespace solvaZa.machine.opcClient
                                     object value = null;
                                     switch ((int)varEnums.GetValue(j))
                                     {
-                                        case (16):                                    //System.Runtime.InteropServices.VarEnum.VT_I1:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_I1:
                                             value = Convert.ToSByte(objValue);
                                             break;
-                                        case (17):                                    //System.Runtime.InteropServices.VarEnum.VT_UI1:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UI1:
                                             value = Convert.ToByte(objValue);
                                             break;
-                                        case (2):                                     //System.Runtime.InteropServices.VarEnum.VT_I2:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_I2:
                                             value = Convert.ToInt16(objValue);
                                             break;
-                                        case (18):                                    //System.Runtime.InteropServices.VarEnum.VT_UI2:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UI2:
                                             value = Convert.ToUInt16(objValue);
                                             break;
-                                        case (3):                               //System.Runtime.InteropServices.VarEnum.VT_I4:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_I4:
                                             value = Convert.ToInt32(objValue);
                                             break;
-                                        case (19):                                    //System.Runtime.InteropServices.VarEnum.VT_UI4:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UI4:
                                             value = Convert.ToUInt32(objValue);
                                             break;
-                                        case 4:                                     //System.Runtime.InteropServices.VarEnum.VT_R4:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_R4:
                                             value = float.Parse(objValue);
                                             break;
-                                        case 5:                                     //System.Runtime.InteropServices.VarEnum.VT_R8:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_R8:
                                             value = double.Parse(objValue);
                                             break;
-                                        case 6:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_CY:
                                             break;
-                                        case 7:                                    //System.Runtime.InteropServices.VarEnum.VT_DATE:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_DATE:
                                             break;
-                                        case 8:                                    //System.Runtime.InteropServices.VarEnum.VT_BSTR:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_BSTR:
                                             value = objValue;
                                             break;
-                                        case 11:                                   //System.Runtime.InteropServices.VarEnum.VT_BOOL:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_BOOL:
                                             bool stb = false;
                                             // Only the first character is checked, so "1" and "10"
                                             // both give true. An empty string throws here.
@@ -839,11 +839,11 @@ namespace solvaZa.machine.opcClient
                                             }
                                             value = stb;
                                             break;
-                                        case 12:                                   //System.Runtime.InteropServices.VarEnum.VT_VARIANT:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_VARIANT:
                                             break;
-                                        case 13:                                   //System.Runtime.InteropServices.VarEnum.VT_UNKNOWN:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UNKNOWN:
                                             break;
-                                        case 14:                                   //System.Runtime.InteropServices.VarEnum.VT_DECIMAL:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_DECIMAL:
                                             break;
                                         case 15:
                                             break;
