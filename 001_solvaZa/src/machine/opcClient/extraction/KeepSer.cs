@@ -38,11 +38,11 @@ namespace solvaZa.machine.opcClient.extraction
                 conFElem = (XmlElement)conFDocum.GetElementsByTagName("servermain:Channel")[0];
                 // The channel name is taken from the channel's first child element, so the file's
                 // element order matters.
-                string name1 = (conFElem.FirstChild).InnerText.Trim();
+                string channelName = (conFElem.FirstChild).InnerText.Trim();
                 XmlElement devList = (XmlElement)conFElem.GetElementsByTagName("servermain:DeviceList")[0];
                 XmlElement device = (XmlElement) devList.GetElementsByTagName("servermain:Device")[0];
 
-                string name2 = ((XmlElement)device.GetElementsByTagName("servermain:Name")[0]).FirstChild.InnerText.Trim();
+                string deviceName = ((XmlElement)device.GetElementsByTagName("servermain:Name")[0]).FirstChild.InnerText.Trim();
 
                 XmlElement tagList = (XmlElement)device.GetElementsByTagName("servermain:TagList")[0];
 
@@ -60,12 +60,12 @@ namespace solvaZa.machine.opcClient.extraction
                     {
                         // The item ID is channel.device.tag, which is the ID form this server
                         // exposes.
-                        inItem.Add(name1 + "." + name2 + "." + tagV.name);
+                        inItem.Add(channelName + "." + deviceName + "." + tagV.name);
                     }
                     // variables to write
                     if (tagV.readwriteaccess.IndexOf("WRITE") != -1)
                     {
-                        outItem.Add(name1 + "." + name2 + "." + tagV.name);
+                        outItem.Add(channelName + "." + deviceName + "." + tagV.name);
                         int ii = 0;
                         // Only types that extTag translated contain "VT_". Any other type is kept
                         // as it is, so each write item has its own type.
