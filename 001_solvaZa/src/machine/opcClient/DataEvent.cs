@@ -218,7 +218,7 @@ namespace solvaZa.machine.opcClient
                 vGroupIN = opcGroups.Add("Gruppo InOPC");
                 vGroupIN.IsActive = true;          // OPC server must read data 
                 vGroupIN.IsSubscribed = true;      // Notify me when there is change
-                vGroupIN.UpdateRate = 50;         // listening sample 1/10 sec
+                vGroupIN.UpdateRate = 50;         // listening sample 50 ms
                 vGroupIN.DeadBand = 0;             // Report any changes 
                 int clientH = vGroupIN.ClientHandle;
                 OPCAutomation.OPCItems opcItems = vGroupIN.OPCItems;
@@ -277,7 +277,7 @@ namespace solvaZa.machine.opcClient
                 vGroupOUT = opcGroups.Add("Gruppo OutOPC");
                 vGroupOUT.IsActive = true;          // OPC server must read data 
                 vGroupOUT.IsSubscribed = true;      // Notify me when there is change
-                vGroupOUT.UpdateRate = 50;          // listening sample 1/10 sec
+                vGroupOUT.UpdateRate = 50;          // listening sample 50 ms
                 vGroupOUT.DeadBand = 0;             // Report any changes 
                 int clientH = vGroupOUT.ClientHandle;
                 OPCAutomation.OPCItems opcItems = vGroupOUT.OPCItems;
@@ -568,7 +568,7 @@ namespace solvaZa.machine.opcClient
             return clientUA.getGroupMethod(methodID);
         }
         /// <summary>
-        /// Return Settings of the OPC UA
+        /// Return the output arguments of the methods last called, in one field list
         /// </summary>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -577,7 +577,7 @@ namespace solvaZa.machine.opcClient
             return clientUA.getMethodDB();
         }
         /// <summary>
-        /// Return Settings of the OPC UA
+        /// Return the structure of the data type nameSp
         /// </summary>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.Synchronized)]

@@ -29,7 +29,8 @@ namespace solvaZa.machine.opcClient
         MethodUA getGroupMethod(String methodID);
 
         /// <summary>
-        /// One field list per method, in the column layout of the database.
+        /// The output arguments of the methods last called through putOPC, in one field list in the
+        /// column layout of the database.
         /// </summary>
         List<List<FieldColumn>> getMethodDB();
 

@@ -34,7 +34,7 @@ namespace solvaZa.machine.opcClient.extraction
             try
             {
                 readDocument();
-                // read servermain:Device
+                // read servermain:Channel
                 conFElem = (XmlElement)conFDocum.GetElementsByTagName("servermain:Channel")[0];
                 // The channel name is taken from the channel's first child element, so the file's
                 // element order matters.
