@@ -218,7 +218,7 @@ namespace solvaZa.machine.opcClient
                 vGroupIN = opcGroups.Add("Gruppo InOPC");
                 vGroupIN.IsActive = true;          // OPC server must read data 
                 vGroupIN.IsSubscribed = true;      // Notify me when there is change
-                vGroupIN.UpdateRate = 50;         // listening sample 1/10 sec
+                vGroupIN.UpdateRate = 50;         // listening sample 50 ms
                 vGroupIN.DeadBand = 0;             // Report any changes 
                 int clientH = vGroupIN.ClientHandle;
                 OPCAutomation.OPCItems opcItems = vGroupIN.OPCItems;
@@ -277,7 +277,7 @@ namespace solvaZa.machine.opcClient
                 vGroupOUT = opcGroups.Add("Gruppo OutOPC");
                 vGroupOUT.IsActive = true;          // OPC server must read data 
                 vGroupOUT.IsSubscribed = true;      // Notify me when there is change
-                vGroupOUT.UpdateRate = 50;          // listening sample 1/10 sec
+                vGroupOUT.UpdateRate = 50;          // listening sample 50 ms
                 vGroupOUT.DeadBand = 0;             // Report any changes 
                 int clientH = vGroupOUT.ClientHandle;
                 OPCAutomation.OPCItems opcItems = vGroupOUT.OPCItems;
@@ -568,7 +568,7 @@ namespace solvaZa.machine.opcClient
             return clientUA.getGroupMethod(methodID);
         }
         /// <summary>
-        /// Return Settings of the OPC UA
+        /// Return the output arguments of the methods last called, in one field list
         /// </summary>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -577,7 +577,7 @@ namespace solvaZa.machine.opcClient
             return clientUA.getMethodDB();
         }
         /// <summary>
-        /// Return Settings of the OPC UA
+        /// Return the structure of the data type nameSp
         /// </summary>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -790,46 +790,46 @@ namespace solvaZa.machine.opcClient
                             }
                             // Matches the type name against VarEnum names, such as "VT_I2", to
                             // pick the conversion.
-                            Array array = Enum.GetValues(typeof(System.Runtime.InteropServices.VarEnum));
-                            for (int j = 0; j < array.Length; j++)
+                            Array varEnums = Enum.GetValues(typeof(System.Runtime.InteropServices.VarEnum));
+                            for (int j = 0; j < varEnums.Length; j++)
                             {
-                                if (typeItem.Equals(array.GetValue(j).ToString()))
+                                if (typeItem.Equals(varEnums.GetValue(j).ToString()))
                                 {
                                     object value = null;
-                                    switch ((int)array.GetValue(j))
+                                    switch ((int)varEnums.GetValue(j))
                                     {
-                                        case (16):                                    //System.Runtime.InteropServices.VarEnum.VT_I1:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_I1:
                                             value = Convert.ToSByte(objValue);
                                             break;
-                                        case (17):                                    //System.Runtime.InteropServices.VarEnum.VT_UI1:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UI1:
                                             value = Convert.ToByte(objValue);
                                             break;
-                                        case (2):                                     //System.Runtime.InteropServices.VarEnum.VT_I2:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_I2:
                                             value = Convert.ToInt16(objValue);
                                             break;
-                                        case (18):                                    //System.Runtime.InteropServices.VarEnum.VT_UI2:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UI2:
                                             value = Convert.ToUInt16(objValue);
                                             break;
-                                        case (3):                               //System.Runtime.InteropServices.VarEnum.VT_I4:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_I4:
                                             value = Convert.ToInt32(objValue);
                                             break;
-                                        case (19):                                    //System.Runtime.InteropServices.VarEnum.VT_UI4:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UI4:
                                             value = Convert.ToUInt32(objValue);
                                             break;
-                                        case 4:                                     //System.Runtime.InteropServices.VarEnum.VT_R4:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_R4:
                                             value = float.Parse(objValue);
                                             break;
-                                        case 5:                                     //System.Runtime.InteropServices.VarEnum.VT_R8:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_R8:
                                             value = double.Parse(objValue);
                                             break;
-                                        case 6:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_CY:
                                             break;
-                                        case 7:                                    //System.Runtime.InteropServices.VarEnum.VT_DATE:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_DATE:
                                             break;
-                                        case 8:                                    //System.Runtime.InteropServices.VarEnum.VT_BSTR:
-                                            value = (string)(objValue);
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_BSTR:
+                                            value = objValue;
                                             break;
-                                        case 11:                                   //System.Runtime.InteropServices.VarEnum.VT_BOOL:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_BOOL:
                                             bool stb = false;
                                             // Only the first character is checked, so "1" and "10"
                                             // both give true. An empty string throws here.
@@ -839,11 +839,11 @@ namespace solvaZa.machine.opcClient
                                             }
                                             value = stb;
                                             break;
-                                        case 12:                                   //System.Runtime.InteropServices.VarEnum.VT_VARIANT:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_VARIANT:
                                             break;
-                                        case 13:                                   //System.Runtime.InteropServices.VarEnum.VT_UNKNOWN:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_UNKNOWN:
                                             break;
-                                        case 14:                                   //System.Runtime.InteropServices.VarEnum.VT_DECIMAL:
+                                        case (int)System.Runtime.InteropServices.VarEnum.VT_DECIMAL:
                                             break;
                                         case 15:
                                             break;
@@ -858,8 +858,7 @@ namespace solvaZa.machine.opcClient
                                         j = 73;
                                         i = outItem.Count;
                                         // log
-                                        string st = ManOpc.vocabOP[20] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
-                                        toOPC = st;
+                                        toOPC = ManOpc.vocabOP[20] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
                                         if (opcClient.flLog)
                                         {
                                             opcClient.logSys.writelog(toOPC);
@@ -879,8 +878,7 @@ namespace solvaZa.machine.opcClient
                         {
                             // Logs once for every write item whose ID does not match, not once per
                             // field.
-                            string st = ManOpc.vocabOP[21] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
-                            toOPC = st;
+                            toOPC = ManOpc.vocabOP[21] + " " + opcClient.nameClient + "|" + opcClient.vGroupOUT.Name + "|" + objValue;
                             if (opcClient.flLog)
                             {
                                 opcClient.logSys.writelog(toOPC);
