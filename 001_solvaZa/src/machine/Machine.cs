@@ -129,7 +129,7 @@ namespace solvaZa.machine
 			List<StructMachine> lm = man.maCHine;
 			for (int im = 0; im < lm.Count; im++)
 			{
-				StructMachine sm = (StructMachine)lm[im];
+				StructMachine sm = lm[im];
 				if (sm.type.Equals(type))
 				{
 					conn = sm;
@@ -522,8 +522,7 @@ namespace solvaZa.machine
 					ArrayList pc = (ArrayList)recordDB[i];
 					for (int j = 0; j < pc.Count; j++)
 					{
-						FieldColumn fiCol = new FieldColumn();
-						fiCol = (FieldColumn)pc[j];
+						FieldColumn fiCol = (FieldColumn)pc[j];
 						Strframe fr = new Strframe();
 						// Each field becomes one frame, for example "row = 3 name = temp value =
 						// 21.5". It is tagged MACHINE_ plus the machine type.
@@ -746,8 +745,7 @@ namespace solvaZa.machine
 					try
 					{
 						List<String> valu = (List<String>)Convert.ChangeType(outMachIn, typeof(ODB));
-						bool resul = manFtp.putFtp(url.ToString(), valu);
-						return resul;
+						return manFtp.putFtp(url.ToString(), valu);
 					}
 					catch (Exception) { }
 					return false;
@@ -757,8 +755,7 @@ namespace solvaZa.machine
 					try
 					{
 						List<string> valu = (List<string>)Convert.ChangeType(outMachIn, typeof(ODB));
-						bool resul = manFile.putFile(url.ToString(), valu);
-						return resul;
+						return manFile.putFile(url.ToString(), valu);
 					}
 					catch (Exception) { }
 					return false;
@@ -832,8 +829,7 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("OPC_client"))
 				{
-					bool resul = manOpc.putOPC(outMach);
-					return resul;
+					return manOpc.putOPC(outMach);
 				}
 				else if (conn.typeCon.Equals("OPC_client UA"))
 				{
@@ -859,13 +855,11 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("Focas_client"))
 				{
-					bool resul = manFOCAS.putFOCAS(url.ToString(), outMach);
-					return resul;
+					return manFOCAS.putFOCAS(url.ToString(), outMach);
 				}
 				else if (conn.typeCon.Equals("Heidenhain_client"))
 				{
-					bool resul = manHeidenhain.putHeidenhain(url.ToString(), outMach);
-					return resul;
+					return manHeidenhain.putHeidenhain(url.ToString(), outMach);
 				}
 				else if (conn.typeCon.Equals("EUROMAP63"))
 				{
@@ -875,44 +869,36 @@ namespace solvaZa.machine
 						sbs = (List<String>)Convert.ChangeType(outMachIn, typeof(ODB));
 					}
 					catch (Exception) { }
-					bool resul = manEuromap63.putEuromap63(url.ToString(), sbs);
-					return resul;
+					return manEuromap63.putEuromap63(url.ToString(), sbs);
 				}
 				else if (conn.typeCon.Equals("FPConnect"))
 				{
-					bool resul = manFPConnect.putFPConnect(outMach);
-					return resul;
+					return manFPConnect.putFPConnect(outMach);
 				}
 				else if (conn.typeCon.Equals("OpenConnect"))
 				{
-					bool resul = manOpenConnect.putOPConnect(url.ToString(), outMach);
-					return resul;
+					return manOpenConnect.putOPConnect(url.ToString(), outMach);
 				}
 				else if (conn.typeCon.Equals("PartProgram"))
 				{
 					string sbs = (string)Convert.ChangeType(outMachIn, typeof(ODB));
-					bool resul = manPartProgram.putPARP(url.ToString(), sbs);
-					return resul;
+					return manPartProgram.putPARP(url.ToString(), sbs);
 				}
 				else if (conn.typeCon.Equals("MQTT_client"))
 				{
-					bool resul = manMQTT.putMQTT(new ArrayList(outMach));
-					return resul;
+					return manMQTT.putMQTT(new ArrayList(outMach));
 				}
 				else if (conn.typeCon.Equals("Mitsubishi_client"))
 				{
-					bool resul = manMitsubishi.putMit(url.ToString(), outMach);
-					return resul;
+					return manMitsubishi.putMit(url.ToString(), outMach);
 				}
 				else if (conn.typeCon.Equals("FAGOR_client"))
 				{
-					bool resul = manFagor.putFagor(url.ToString(), outMach);
-					return resul;
+					return manFagor.putFagor(url.ToString(), outMach);
 				}
 				else if (conn.typeCon.Equals("Biometric_reader"))
 				{
-					bool resul = manBio.putBio(url.ToString(), outMach);
-					return resul;
+					return manBio.putBio(url.ToString(), outMach);
 				}
 				else if (conn.typeCon.Equals("PLC"))
 				{
@@ -938,13 +924,11 @@ namespace solvaZa.machine
 				else if (conn.typeCon.Equals("SocketTCP"))
 				{
 					// a field list sends its values one after the other
-					bool resul = manSocketTCP.putSocket(outMach == null ? outMachIn.ToString() : String.Concat(outMach.ConvertAll(f => f.objField)));
-					return resul;
+					return manSocketTCP.putSocket(outMach == null ? outMachIn.ToString() : String.Concat(outMach.ConvertAll(f => f.objField)));
 				}
 				else if (conn.typeCon.Equals("HTTP_client"))
 				{
-					bool resul = manHTTP.putHTTP(url.ToString(), outMachIn);
-					return resul;
+					return manHTTP.putHTTP(url.ToString(), outMachIn);
 				}
 				else if (conn.typeCon.Equals("SNMP_manager"))
 				{
@@ -965,23 +949,19 @@ namespace solvaZa.machine
 			{
 				if (conn.typeCon.Equals("File_RW"))
 				{
-					bool resul = manFile.deleteFtp(url);
-					return resul;
+					return manFile.deleteFtp(url);
 				}
 				else if (conn.typeCon.Equals("FTP_client"))
 				{
-					bool resul = manFtp.deleteFtp(url);
-					return resul;
+					return manFtp.deleteFtp(url);
 				}
 				else if (conn.typeCon.Equals("EUROMAP63"))
 				{
-					bool resul = manEuromap63.abort63();
-					return resul;
+					return manEuromap63.abort63();
 				}
 				else if (conn.typeCon.Equals("PartProgram"))
 				{
-					bool resul = manPartProgram.abortUpLoad();
-					return resul;
+					return manPartProgram.abortUpLoad();
 				}
 			}
 			catch (Exception) { }
@@ -998,23 +978,19 @@ namespace solvaZa.machine
 			{
 				if (conn.typeCon.Equals("OPC_client UA"))
 				{
-					bool resul = manOpcUA.setOPC(parm);
-					return resul;
+					return manOpcUA.setOPC(parm);
 				}
 				else if (conn.typeCon.Equals("Focas_client"))
 				{
-					bool resul = manFOCAS.setFOCAS(parm);
-					return resul;
+					return manFOCAS.setFOCAS(parm);
 				}
 				else if (conn.typeCon.Equals("PLC"))
 				{
-					bool resul = manPLC.setPLC(parm);
-					return resul;
+					return manPLC.setPLC(parm);
 				}
 				else if (conn.typeCon.Equals("SocketTCP"))
 				{
-					bool resul = manSocketTCP.setSocket(parm);
-					return resul;
+					return manSocketTCP.setSocket(parm);
 				}
 			}
 			catch (Exception) { }
