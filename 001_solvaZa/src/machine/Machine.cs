@@ -222,35 +222,35 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("OPC_client"))
 				{
-					ConnMachine<OpcParm> ftpM = new ConnMachine<OpcParm>();
-					ftpM.type = conn.type;
-					ftpM.desc = conn.desc;
-					ftpM.typeCon = conn.typeCon;
-					ftpM.conn = new OpcParm();
-					ftpM.conn.ipserver = conn.eUrl;
-					ftpM.conn.opcServer = conn.tabFile;
-					ftpM.conn.typeStr = conn.user;
-					ftpM.conn.varFile = conn.password;
-					ftpM.conn.cadenza = conn.cadenza;
-					ftpM.conn.log = conn.log;
-					manOpc = new ManOpc(ftpM, logSys, man);
+					ConnMachine<OpcParm> opcM = new ConnMachine<OpcParm>();
+					opcM.type = conn.type;
+					opcM.desc = conn.desc;
+					opcM.typeCon = conn.typeCon;
+					opcM.conn = new OpcParm();
+					opcM.conn.ipserver = conn.eUrl;
+					opcM.conn.opcServer = conn.tabFile;
+					opcM.conn.typeStr = conn.user;
+					opcM.conn.varFile = conn.password;
+					opcM.conn.cadenza = conn.cadenza;
+					opcM.conn.log = conn.log;
+					manOpc = new ManOpc(opcM, logSys, man);
 				}
 				else if (conn.typeCon.Equals("OPC_client UA"))
 				{
-					ConnMachine<OpcUAParm> ftpM = new ConnMachine<OpcUAParm>();
-					ftpM.type = conn.type;
-					ftpM.desc = conn.desc;
-					ftpM.typeCon = conn.typeCon;
-					ftpM.conn = new OpcUAParm();
-					ftpM.conn.url = conn.eUrl;
-					ftpM.conn.security = conn.tabFile;
-					ftpM.conn.typeStr = conn.user;
-					ftpM.conn.varFile = conn.password;
-					ftpM.conn.cadenza = conn.cadenza;
-					ftpM.conn.log = conn.log;
+					ConnMachine<OpcUAParm> opcM = new ConnMachine<OpcUAParm>();
+					opcM.type = conn.type;
+					opcM.desc = conn.desc;
+					opcM.typeCon = conn.typeCon;
+					opcM.conn = new OpcUAParm();
+					opcM.conn.url = conn.eUrl;
+					opcM.conn.security = conn.tabFile;
+					opcM.conn.typeStr = conn.user;
+					opcM.conn.varFile = conn.password;
+					opcM.conn.cadenza = conn.cadenza;
+					opcM.conn.log = conn.log;
 					try
 					{
-						manOpcUA = new ManOpcUA<SM, DS>(ftpM, logSys, man, this);
+						manOpcUA = new ManOpcUA<SM, DS>(opcM, logSys, man, this);
 						managerUA = new OPCUAmanager(manOpcUA.getClientOPCUA());
 					}
 					catch (Exception ex)
@@ -734,10 +734,10 @@ namespace solvaZa.machine
 					frOMach = (FieldColumn)Convert.ChangeType(outMachIn, typeof(ODB));
 				}
 				catch (Exception) { }
-				String ism = "String";
+				String urlType = "String";
 				try
 				{
-					ism = url.GetType().ToString();
+					urlType = url.GetType().ToString();
 				}
 				catch (Exception) { }
 				if (conn.typeCon.Equals("FTP_client"))
@@ -765,7 +765,7 @@ namespace solvaZa.machine
 					bool resul = false;
 					// A FieldColumn url selects an update of one field. Any other url type inserts
 					// the whole list. The type check uses the runtime type name of url.
-					if (ism.IndexOf("FieldColumn") == -1)
+					if (urlType.IndexOf("FieldColumn") == -1)
 					{
 						resul = manAccess.putAccess(outMach);
 					}
@@ -778,7 +778,7 @@ namespace solvaZa.machine
 				else if (conn.typeCon.Equals("SqlServer"))
 				{
 					bool resul = false;
-					if (ism.IndexOf("FieldColumn") == -1)
+					if (urlType.IndexOf("FieldColumn") == -1)
 					{
 						resul = manSqlServer.putSqlServer(outMach);
 					}
@@ -791,7 +791,7 @@ namespace solvaZa.machine
 				else if (conn.typeCon.Equals("PostgreSQL"))
 				{
 					bool resul = false;
-					if (ism.IndexOf("FieldColumn") == -1)
+					if (urlType.IndexOf("FieldColumn") == -1)
 					{
 						resul = manPostgreSQL.putPostgreSQL(outMach);
 					}
@@ -804,7 +804,7 @@ namespace solvaZa.machine
 				else if (conn.typeCon.Equals("SQlite"))
 				{
 					bool resul = false;
-					if (ism.IndexOf("FieldColumn") == -1)
+					if (urlType.IndexOf("FieldColumn") == -1)
 					{
 						resul = manSQlite.putSQlite(outMach);
 					}
@@ -817,7 +817,7 @@ namespace solvaZa.machine
 				else if (conn.typeCon.Equals("MongoDB"))
 				{
 					bool resul = false;
-					if (ism.IndexOf("FieldColumn") == -1)
+					if (urlType.IndexOf("FieldColumn") == -1)
 					{
 						resul = manMongoDB.putMongoDB(outMach);
 					}
@@ -863,13 +863,13 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("EUROMAP63"))
 				{
-					List<String> sbs = null;
+					List<String> fileJob = null;
 					try
 					{
-						sbs = (List<String>)Convert.ChangeType(outMachIn, typeof(ODB));
+						fileJob = (List<String>)Convert.ChangeType(outMachIn, typeof(ODB));
 					}
 					catch (Exception) { }
-					return manEuromap63.putEuromap63(url.ToString(), sbs);
+					return manEuromap63.putEuromap63(url.ToString(), fileJob);
 				}
 				else if (conn.typeCon.Equals("FPConnect"))
 				{
@@ -881,8 +881,8 @@ namespace solvaZa.machine
 				}
 				else if (conn.typeCon.Equals("PartProgram"))
 				{
-					string sbs = (string)Convert.ChangeType(outMachIn, typeof(ODB));
-					return manPartProgram.putPARP(url.ToString(), sbs);
+					string direction = (string)Convert.ChangeType(outMachIn, typeof(ODB));
+					return manPartProgram.putPARP(url.ToString(), direction);
 				}
 				else if (conn.typeCon.Equals("MQTT_client"))
 				{
