@@ -672,12 +672,11 @@ public class ManEuromap63
 
                                 // connectID and executeID must match the IDs that anaRSP looks for
                                 // in the response, e.g. session 3 gives REQ_0003 and REQ_0004.
-                                mainEuro.connectID = "REQ_" + mainEuro.util.normBin(mainEuro.numSession
-                                    .ToString() ?? "", 4);
+                                mainEuro.connectID = "REQ_" + mainEuro.util.normBin(mainEuro.numSession.ToString(), 4);
                                 mainEuro.executeID =
-                                    "REQ_" + mainEuro.util.normBin((mainEuro.numSession + 1).ToString() ?? "", 4);
+                                    "REQ_" + mainEuro.util.normBin((mainEuro.numSession + 1).ToString(), 4);
                                 mainEuro.fileREQ = "SESS" +
-                                                   mainEuro.util.normBin(mainEuro.numSession.ToString() ?? "", 4) +
+                                                   mainEuro.util.normBin(mainEuro.numSession.ToString(), 4) +
                                                    ".REQ";
                                 List<string> connectFile = new List<string>();
                                 connectFile.Add(mainEuro.connectID + " CONNECT;  //");
@@ -710,7 +709,7 @@ public class ManEuromap63
                             break;
                         case SESSIONRESP:
                             // Leggo la risposta
-                            mainEuro.fileRSP = "SESS" + mainEuro.util.normBin(mainEuro.numSession.ToString() ?? "", 4) +
+                            mainEuro.fileRSP = "SESS" + mainEuro.util.normBin(mainEuro.numSession.ToString(), 4) +
                                                ".RSP";
                             mainEuro.structResp =
                                 mainEuro.manFile.getFtp(mainEuro.sessionPath + "/" + mainEuro.fileRSP);
@@ -853,7 +852,7 @@ public class ManEuromap63
                                     data = new FieldColumn();
                                     data.nameField = "EuromapData";
                                     data.objField = l;
-                                    data.row = mainEuro.row.ToString() ?? "";
+                                    data.row = mainEuro.row.ToString();
                                     // The first line of the .DAT file is a header and is skipped;
                                     // a file with only a header leaves the state in CHECKDAT.
                                     if (!isIntest)

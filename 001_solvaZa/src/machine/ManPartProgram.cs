@@ -218,7 +218,7 @@ namespace solvaZa.machine
                             // Reports Fail when no lines arrived or the file could not be written;
                             // the status is stored for signalPARP to pick up once.
                             if (sReg.Length > 0 && isWritten) stateUpLoad.objField = "Ok";
-                            stateUpLoad.row = (row).ToString() + "";
+                            stateUpLoad.row = row.ToString();
                             row++;
                         }
                     }
