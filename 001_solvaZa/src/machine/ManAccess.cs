@@ -52,7 +52,7 @@ public class ManAccess
             {
                 // A failure here is swallowed and leaves objectDB null; conAccess, cloAccess and
                 // letDataAccess would then throw.
-                objectDB = new ObjectDB(5, "", tabAccess, listWhere, dbAccess_rem,
+                objectDB = new ObjectDB(ObjectDB.typeMsAccess, "", tabAccess, listWhere, dbAccess_rem,
                     this.user, this.passw, precision);
             }
             catch (Exception e)
