@@ -67,7 +67,7 @@ namespace solvaZa.MSDocument
 
                 // Stops at the first row whose key fields all equal the filter; with no keys the
                 // first row always matches.
-                foreach (DS DS in fileList)
+                foreach (DS rowData in fileList)
                 {
                     try
                     {
@@ -75,7 +75,7 @@ namespace solvaZa.MSDocument
                         for (int i = 0; i < searchKeys.Count(); i++)
                         {
                             string key = searchKeys[i];
-                            string value = (string)myType.GetField(key).GetValue(DS);
+                            string value = (string)myType.GetField(key).GetValue(rowData);
                             if (!searchValues[i].Equals(value))
                             {
                                 isExist = false;
@@ -89,7 +89,7 @@ namespace solvaZa.MSDocument
                                 // Every field of rowList[0] overwrites the matched row; other
                                 // entries in rowList are not written in this case.
                                 object data = myType.GetField(f.Name).GetValue(first);
-                                myType.GetField(f.Name).SetValue(DS, data);
+                                myType.GetField(f.Name).SetValue(rowData, data);
                             }
 
                             break;
@@ -127,13 +127,13 @@ namespace solvaZa.MSDocument
 
             for (int i = 0; i < fileList.Count(); i++)
             {
-                DS DS = fileList.ElementAt(i);
+                DS rowData = fileList.ElementAt(i);
                 object[] data = new object[myFieldInfo.Length];
                 for (int j = 0; j < myFieldInfo.Length; j++)
                 {
                     try
                     {
-                        data[j] = myType.GetField(myFieldInfo[j].Name).GetValue(DS);
+                        data[j] = myType.GetField(myFieldInfo[j].Name).GetValue(rowData);
                     }
                     catch (Exception e)
                     {
@@ -149,13 +149,13 @@ namespace solvaZa.MSDocument
             {
                 for (int i = 0; i < rowList.Count(); i++)
                 {
-                    DS DS = rowList.ElementAt(i);
+                    DS rowData = rowList.ElementAt(i);
                     object[] data = new object[myFieldInfo.Length];
                     for (int j = 0; j < myFieldInfo.Length; j++)
                     {
                         try
                         {
-                            data[j] = myType.GetField(myFieldInfo[j].Name).GetValue(DS);
+                            data[j] = myType.GetField(myFieldInfo[j].Name).GetValue(rowData);
                         }
                         catch (Exception e)
                         {

@@ -621,7 +621,7 @@ namespace solvaZa.machine
         /**
          * Send data to the file according to code defined in parm
          */
-        public bool writeFileCoded(string pathFile, string[] tabParmMail, string charSet)
+        public bool writeFileCoded(string pathFile, string[] tabRec, string charSet)
         {
             Encoding coded = Encoding.GetEncoding(charSet);
             // Opened before the try, so a bad charset or path throws to the caller instead of
@@ -632,7 +632,7 @@ namespace solvaZa.machine
 
             try
             {
-                foreach (string txt in tabParmMail)
+                foreach (string txt in tabRec)
                 {
                     writerBk.WriteLine(txt);
                     writerBk.Flush();
