@@ -45,7 +45,7 @@ public class ManEuromap63
     /// REQ_0010.
     /// </summary>
     private int maxSession = 10;
-    private int stateMapEURO = SESSIONPAR;
+    private int stateMapEURO = 0;
     private string connectID = "";
     private string executeID = "";
     private WorkerManEuro thManEuro = null;
@@ -545,8 +545,8 @@ public class ManEuromap63
     {
         try
         {
-            // Returns stateMapEURO, which is set to 1 on abort and on session timeout, and to
-            // SESSIONPAR (0) once a data file has been read.
+            // Returns stateMapEURO, which is set to 1 on abort and on session timeout, and to 0
+            // once a data file has been read.
             return stateMapEURO;
         }
         catch (Exception ex)
@@ -845,7 +845,7 @@ public class ManEuromap63
                             {
                                 // Sets the public channel state to 0 as soon as a data file is
                                 // found.
-                                mainEuro.stateMapEURO = SESSIONPAR;
+                                mainEuro.stateMapEURO = 0;
                                 bool isIntest = true;
                                 foreach (string l in mainEuro.structResp)
                                 {
