@@ -45,7 +45,7 @@ public class ManEuromap63
     /// REQ_0010.
     /// </summary>
     private int maxSession = 10;
-    private int stateMapEURO = SESSIONPAR;
+    private int stateMapEURO = 0;
     private string connectID = "";
     private string executeID = "";
     private WorkerManEuro thManEuro = null;
@@ -545,8 +545,8 @@ public class ManEuromap63
     {
         try
         {
-            // Returns stateMapEURO, which is set to 1 on abort and on session timeout, and to
-            // SESSIONPAR (0) once a data file has been read.
+            // Returns stateMapEURO, which is set to 1 on abort and on session timeout, and to 0
+            // once a data file has been read.
             return stateMapEURO;
         }
         catch (Exception ex)
@@ -672,12 +672,11 @@ public class ManEuromap63
 
                                 // connectID and executeID must match the IDs that anaRSP looks for
                                 // in the response, e.g. session 3 gives REQ_0003 and REQ_0004.
-                                mainEuro.connectID = "REQ_" + mainEuro.util.normBin(mainEuro.numSession
-                                    .ToString() ?? "", 4);
+                                mainEuro.connectID = "REQ_" + mainEuro.util.normBin(mainEuro.numSession.ToString(), 4);
                                 mainEuro.executeID =
-                                    "REQ_" + mainEuro.util.normBin((mainEuro.numSession + 1).ToString() ?? "", 4);
+                                    "REQ_" + mainEuro.util.normBin((mainEuro.numSession + 1).ToString(), 4);
                                 mainEuro.fileREQ = "SESS" +
-                                                   mainEuro.util.normBin(mainEuro.numSession.ToString() ?? "", 4) +
+                                                   mainEuro.util.normBin(mainEuro.numSession.ToString(), 4) +
                                                    ".REQ";
                                 List<string> connectFile = new List<string>();
                                 connectFile.Add(mainEuro.connectID + " CONNECT;  //");
@@ -710,7 +709,7 @@ public class ManEuromap63
                             break;
                         case SESSIONRESP:
                             // Leggo la risposta
-                            mainEuro.fileRSP = "SESS" + mainEuro.util.normBin(mainEuro.numSession.ToString() ?? "", 4) +
+                            mainEuro.fileRSP = "SESS" + mainEuro.util.normBin(mainEuro.numSession.ToString(), 4) +
                                                ".RSP";
                             mainEuro.structResp =
                                 mainEuro.manFile.getFtp(mainEuro.sessionPath + "/" + mainEuro.fileRSP);
@@ -846,14 +845,14 @@ public class ManEuromap63
                             {
                                 // Sets the public channel state to 0 as soon as a data file is
                                 // found.
-                                mainEuro.stateMapEURO = SESSIONPAR;
+                                mainEuro.stateMapEURO = 0;
                                 bool isIntest = true;
                                 foreach (string l in mainEuro.structResp)
                                 {
                                     data = new FieldColumn();
                                     data.nameField = "EuromapData";
                                     data.objField = l;
-                                    data.row = mainEuro.row.ToString() ?? "";
+                                    data.row = mainEuro.row.ToString();
                                     // The first line of the .DAT file is a header and is skipped;
                                     // a file with only a header leaves the state in CHECKDAT.
                                     if (!isIntest)
