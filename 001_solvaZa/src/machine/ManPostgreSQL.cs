@@ -48,7 +48,7 @@ namespace solvaZa.machine
 					Precision prec = new Precision();
 					try
 					{
-						objectDB = new ObjectDB(9, dbPostgreSQL, tabPostgreSQL, fieldList, ipUrlPostgreSQL, user, passw, prec);	
+						objectDB = new ObjectDB(ObjectDB.typePostgreSQL, dbPostgreSQL, tabPostgreSQL, fieldList, ipUrlPostgreSQL, user, passw, prec);	
 					}
 					catch (Exception)  { }
 				}

@@ -45,7 +45,7 @@ namespace solvaZa.machine
 				{
 					// If construction fails, it is swallowed and objectDB stays null, so later
 					// calls throw.
-					objectDB = new ObjectDB(8, dbSQlite_rem, tabSQlite, fieldList, "", user, passw, prec);
+					objectDB = new ObjectDB(ObjectDB.typeSqlite, dbSQlite_rem, tabSQlite, fieldList, "", user, passw, prec);
 				}
 				catch (Exception)  { }
 			}

@@ -49,7 +49,7 @@ namespace solvaZa.machine
 					Precision prec = new Precision();
 					try
 					{
-						objectDB = new ObjectDB(1, dbSqlServer, tabSqlServer, fieldList, ipUrlSqlServer, user, passw, prec);
+						objectDB = new ObjectDB(ObjectDB.typeSqlServer, dbSqlServer, tabSqlServer, fieldList, ipUrlSqlServer, user, passw, prec);
 					}
 					catch (Exception)  { }
 				}
