@@ -120,13 +120,13 @@ namespace solvaZa.machine
                 // Connect flags: bit 1 asks for a clean session. Bit 7 (128) is set when a user
                 // name is present, and bit 6 (64) when a password is present.
                 byte bufCon = 2;
-                int i = manMQTT.userMQTT.Length;
-                if (i > 0)
+                int lenUser = manMQTT.userMQTT.Length;
+                if (lenUser > 0)
                 {
                     bufCon |= 128;
                 }
-                int j = manMQTT.passMQTT.Length;
-                if (j > 0)
+                int lenPass = manMQTT.passMQTT.Length;
+                if (lenPass > 0)
                 {
                     bufCon |= 64;
                 }
@@ -149,28 +149,28 @@ namespace solvaZa.machine
                 // The user name and password fields are written after the client ID, each with a
                 // big-endian length. This matches the 32 + len + 2 length that mqttRequest sets
                 // for each one.
-                if (i > 0)
+                if (lenUser > 0)
                 {
-                    byte bufLenU = (byte)(i & 0x00ff);
-                    byte bufLenUS = (byte)(i >> 8 & 0x00ff);
+                    byte bufLenU = (byte)(lenUser & 0x00ff);
+                    byte bufLenUS = (byte)(lenUser >> 8 & 0x00ff);
                     manMQTT.byteSend.Add(bufLenUS);
                     manMQTT.byteSend.Add(bufLenU);
-                    byte[] bytesp = System.Text.Encoding.ASCII.GetBytes(manMQTT.userMQTT);
-                    for (int k = 0; k < bytesp.Length; k++)
-                    {
-                        manMQTT.byteSend.Add(bytesp[k]);
-                    }
-                }
-                if (j > 0)
-                {
-                    byte bufLenP = (byte)(j & 0x00ff);
-                    byte bufLenPS = (byte)(j >> 8 & 0x00ff);
-                    manMQTT.byteSend.Add(bufLenPS);
-                    manMQTT.byteSend.Add(bufLenP);
-                    byte[] bytesu = System.Text.Encoding.ASCII.GetBytes(manMQTT.passMQTT);
+                    byte[] bytesu = System.Text.Encoding.ASCII.GetBytes(manMQTT.userMQTT);
                     for (int k = 0; k < bytesu.Length; k++)
                     {
                         manMQTT.byteSend.Add(bytesu[k]);
+                    }
+                }
+                if (lenPass > 0)
+                {
+                    byte bufLenP = (byte)(lenPass & 0x00ff);
+                    byte bufLenPS = (byte)(lenPass >> 8 & 0x00ff);
+                    manMQTT.byteSend.Add(bufLenPS);
+                    manMQTT.byteSend.Add(bufLenP);
+                    byte[] bytesp = System.Text.Encoding.ASCII.GetBytes(manMQTT.passMQTT);
+                    for (int k = 0; k < bytesp.Length; k++)
+                    {
+                        manMQTT.byteSend.Add(bytesp[k]);
                     }
                 }
             }
@@ -746,7 +746,7 @@ namespace solvaZa.machine
                         // The reply to PINGREQ is PINGRESP, 4 hex characters (D000).
                         if (lenRes == 4)
                         {
-                            if (sesMQTT.response.Equals(pingReq))
+                            if (sesMQTT.response.Equals(pingResp))
                             {
                                 sesMQTT.stateMQtt = MQTTWAIT;
                                 manMQTT = MQTTWAIT;
@@ -1212,7 +1212,7 @@ namespace solvaZa.machine
         /// </summary>
         private string connAck = "20020000";
         private string subAck = "9003";
-        private string pingReq = "D000";
+        private string pingResp = "D000";
         private string pubAck = "4002";
         private SocketMethod<ManMQTT> sockMethod = null;
     }
