@@ -130,7 +130,7 @@ namespace solvaZa.machine
                 {
                     bufCon |= 64;
                 }
-                manMQTT.byteSend.Add((byte)bufCon);
+                manMQTT.byteSend.Add(bufCon);
                 // Keep-alive as a big-endian 16-bit value. The high byte is always 0, so KEEPALIV
                 // must stay below 256.
                 manMQTT.byteSend.Add((byte)0);
@@ -213,7 +213,7 @@ namespace solvaZa.machine
                 // reflection.
                 for (int k = 0; k < manMQTT.tempSend.Count(); k++)
                 {
-                    manMQTT.byteSend.Add((byte)manMQTT.tempSend[k]);
+                    manMQTT.byteSend.Add(manMQTT.tempSend[k]);
                 }
             }
         }

@@ -379,7 +379,7 @@ namespace solvaZa.machine
 
 						if (flSend)
 						{
-							String tmType = ((Object)objPLC[ifield]).GetType().FullName.ToUpper();
+							String tmType = objPLC[ifield].GetType().FullName.ToUpper();
 							// Bit arrays are rendered as a '0'/'1' string, element 0 first. For
 							// example {true,false,true} becomes "101".
 							if (tmType.Contains("BOOL"))
