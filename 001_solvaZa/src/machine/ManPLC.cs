@@ -150,10 +150,10 @@ namespace solvaZa.machine
 					{
 						if (structPLC.typePLC.Equals(plcModbus))
 						{
-							String dd = tmPLC.Substring(0, 2);
+							String funct = tmPLC.Substring(0, 2);
 							// Only Modbus read function codes 01–04 carry data. Any other reply is
 							// reported as a RESPONSE error row.
-							if (dd.Equals("01") || dd.Equals("02") || dd.Equals("03") || dd.Equals("04"))
+							if (funct.Equals("01") || funct.Equals("02") || funct.Equals("03") || funct.Equals("04"))
 							{
 								// The byte count is hex, and each byte is two hex characters. For
 								// example "0304001A0000" gives bnum 4*2=8, matching the
@@ -444,9 +444,9 @@ namespace solvaZa.machine
 			}
 			catch (Exception) { }
 			// out
-			ArrayList[] vau = util.manParmMachine(parmMachine, plcDBpre, variation, jsConv, "PLCJS", row);
-			parmMachine = vau[0];
-			plcDBpre = vau[1];
+			ArrayList[] tabRec = util.manParmMachine(parmMachine, plcDBpre, variation, jsConv, "PLCJS", row);
+			parmMachine = tabRec[0];
+			plcDBpre = tabRec[1];
 
 			return parmMachine;
 		}

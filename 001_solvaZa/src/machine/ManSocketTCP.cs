@@ -133,9 +133,9 @@ namespace solvaZa.machine
 			}
 
 			// out
-			ArrayList[] vau = util.manParmMachine(parmMachine, recordDBpre, variation, jsConv, "OPCUAJS", row);
-			parmMachine = vau[0];
-			recordDBpre = vau[1];
+			ArrayList[] tabRec = util.manParmMachine(parmMachine, recordDBpre, variation, jsConv, "OPCUAJS", row);
+			parmMachine = tabRec[0];
+			recordDBpre = tabRec[1];
 
 			return parmMachine;
 		}
