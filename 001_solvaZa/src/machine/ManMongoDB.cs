@@ -383,7 +383,7 @@ namespace solvaZa.machine
         {
             // UpdateOne changes only the first matching document, and Set adds the field when the
             // document does not already have it.
-            var updoneresult = collection.UpdateOne(Builders<BsonDocument>.Filter.Eq(key.FirstOrDefault().Name, key.FirstOrDefault().Value),
+            collection.UpdateOne(Builders<BsonDocument>.Filter.Eq(key.FirstOrDefault().Name, key.FirstOrDefault().Value),
             Builders<BsonDocument>.Update.Set(field.FirstOrDefault().Name, field.FirstOrDefault().Value));
         }
 
