@@ -316,8 +316,7 @@ namespace solvaZa.machine
                 ipBroker = machconn.conn.ipBroker;
                 int pun = 0;
                 // ipBroker may take the form host:port|keystore or host:port. If it has no colon,
-                // the port stays 1883. If the port text cannot be parsed, the port falls back to
-                // 1883 only if the exception happens before the assignment.
+                // or the port text cannot be parsed, the port stays 1883.
                 if ((pun = ipBroker.IndexOf(":")) != -1)
                 {
                     try

@@ -89,8 +89,8 @@ namespace solvaZa.machine
 			socketTCP = new SocketTCP<ManSocketTCP>();
 			socketTCP.setExLocalHost(localIP);
 			socketTCP.setStepCon(2000);
-			// Passing this registers the instance with the socket, presumably for connection
-			// callbacks through conSock.
+			// Passing this makes the socket report each connect and disconnect to conSock, which
+			// it calls by reflection.
 			socketTCP.initialize(ipSocket, portSocket, "clientTCP", this);
 
 			wrManSock = new Worker(this);
