@@ -89,8 +89,8 @@ namespace solvaZa.machine
 			socketTCP = new SocketTCP<ManSocketTCP>();
 			socketTCP.setExLocalHost(localIP);
 			socketTCP.setStepCon(2000);
-			// Passing this registers the instance with the socket, presumably for connection
-			// callbacks through conSock.
+			// Passing this makes the socket report each connect and disconnect to conSock, which
+			// it calls by reflection.
 			socketTCP.initialize(ipSocket, portSocket, "clientTCP", this);
 
 			wrManSock = new Worker(this);
@@ -133,9 +133,9 @@ namespace solvaZa.machine
 			}
 
 			// out
-			ArrayList[] vau = util.manParmMachine(parmMachine, recordDBpre, variation, jsConv, "OPCUAJS", row);
-			parmMachine = vau[0];
-			recordDBpre = vau[1];
+			ArrayList[] tabRec = util.manParmMachine(parmMachine, recordDBpre, variation, jsConv, "OPCUAJS", row);
+			parmMachine = tabRec[0];
+			recordDBpre = tabRec[1];
 
 			return parmMachine;
 		}
