@@ -370,7 +370,7 @@ namespace solvaZa.objectTTS.DB
         /// <returns>Il risulato della querry sotto forma di tablle in memoria, null se la query fallisce</returns>
         public List<ArrayList> letTable(String fields, string filter)
         {
-            int iCol = -1;
+            int iRow = -1;
             // Dati di ritorno
             DataTable dataX = new DataTable();
             // Dati di ritorno
@@ -409,7 +409,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     ArrayList colSource = new ArrayList();
                     // Leggiamo il valore di ritorno 
-                    object[] obj = dataX.Rows[i].ItemArray;
+                    object[] rowValues = dataX.Rows[i].ItemArray;
                     // Recuperiamo la colonna
                     System.Collections.IEnumerator mycolEnumerator = dataX.Columns.GetEnumerator();
                     // Primo elementp
@@ -419,12 +419,12 @@ namespace solvaZa.objectTTS.DB
                     if (keyColumns.Length == 0 || !keyColumns[0].AutoIncrement)
                     {
                         // Prima colonna viene mantenuta in memoria la riga
-                        iCol++;
+                        iRow++;
                         // Definial le informazioni sulla colonna field
                         FieldColumn newFF = new FieldColumn();
-                        newFF.row = iCol.ToString() ?? "";
+                        newFF.row = iRow.ToString() ?? "";
                         newFF.nameField = mycolEnumerator.Current.ToString();
-                        newFF.objField = obj[0];
+                        newFF.objField = rowValues[0];
                         colSource.Add(newFF);
                         start = 1;
                     }
@@ -432,22 +432,22 @@ namespace solvaZa.objectTTS.DB
                     {
                         try
                         {
-                            iCol = (int)obj[0];
+                            iRow = (int)rowValues[0];
                         }
                         catch (Exception err)
                         {
-                            iCol++;
+                            iRow++;
                         }
                     }
                     // Eseguiamo la scansione per il numero di colonne che dobbiamo estrarre
-                    for (int j = start; j < obj.Length; j++)
+                    for (int j = start; j < rowValues.Length; j++)
                     {
                         // Definial le informazioni sulla colonna field
                         FieldColumn newFF = new FieldColumn();
-                        newFF.row = iCol.ToString() ?? "";
+                        newFF.row = iRow.ToString() ?? "";
                         mycolEnumerator.MoveNext();
                         newFF.nameField = mycolEnumerator.Current.ToString();
-                        newFF.objField = obj[j];
+                        newFF.objField = rowValues[j];
                         colSource.Add(newFF);
                     }
                     // Inseriamo il valore all'interno della tabella
@@ -504,17 +504,17 @@ namespace solvaZa.objectTTS.DB
                 commandDB = new HanaCommand();
                 commandDB.Connection = conDB;
                 commandDB.CommandText = st;
-                bool existTab = false;
+                bool createTab = false;
                 try
                 {
                     commandDB.ExecuteScalar();
                 }
                 catch (Exception err)
                 {
-                    existTab = true; 
+                    createTab = true; 
                 }
                 // Se non esite
-                if (existTab)
+                if (createTab)
                 {
                     // Eseguiamo la creazione della tabella
                     commandDB = new HanaCommand();

@@ -305,7 +305,7 @@ namespace solvaZa.objectTTS.DB
         /// <returns>Il risulato della querry sotto forma di tablle in memoria</returns>
         public List<ArrayList> letTable(String fields, string filter)
         {
-            int iCol = -1;
+            int iRow = -1;
             // Dati di ritorno
             DataTable dataX = new DataTable();
             // Dati di ritorno
@@ -342,7 +342,7 @@ namespace solvaZa.objectTTS.DB
                 {
                     ArrayList colSource = new ArrayList();
                     // Leggiamo il valore di ritorno 
-                    object[] obj = dataX.Rows[i].ItemArray;
+                    object[] rowValues = dataX.Rows[i].ItemArray;
                     // Recuperiamo la colonna
                     System.Collections.IEnumerator mycolEnumerator = dataX.Columns.GetEnumerator();
                     // Primo elementp
@@ -353,11 +353,11 @@ namespace solvaZa.objectTTS.DB
                     {
                         // Prima colonna viene mantenuta in memoria la riga
                         FieldColumn newFF = new FieldColumn();
-                        iCol++;
-                        newFF.row = iCol.ToString() ?? "";
+                        iRow++;
+                        newFF.row = iRow.ToString() ?? "";
                         // Definial le informazioni sulla colonna field
                         newFF.nameField = mycolEnumerator.Current.ToString();
-                        newFF.objField = obj[0];
+                        newFF.objField = rowValues[0];
                         colSource.Add(newFF);
                         start = 1;
                     }
@@ -365,22 +365,22 @@ namespace solvaZa.objectTTS.DB
                     {
                         try
                         {
-                            iCol = (int)obj[0];
+                            iRow = (int)rowValues[0];
                         }
                         catch (Exception err)
                         {
-                            iCol++;
+                            iRow++;
                         }
                     }
                     // Eseguiamo la scansione per il numero di colonne che dobbiamo estrarre
-                    for (int j = start; j < obj.Length; j++)
+                    for (int j = start; j < rowValues.Length; j++)
                     {
                         // Definial le informazioni sulla colonna field
                         FieldColumn newFF = new FieldColumn();
-                        newFF.row = iCol.ToString() ?? "";
+                        newFF.row = iRow.ToString() ?? "";
                         mycolEnumerator.MoveNext();
                         newFF.nameField = mycolEnumerator.Current.ToString();
-                        newFF.objField = obj[j];
+                        newFF.objField = rowValues[j];
                         colSource.Add(newFF);
                     }
                     // Inseriamo il valore all'interno della tabella
@@ -431,10 +431,10 @@ namespace solvaZa.objectTTS.DB
             try
             {
                 // Verifica dell'esistenza della tabella in MS Access
-                var temp = conDB.GetSchema("Tables", new string[] { null, null, tableDB, "TABLE" }).Rows.Count > 0;
+                var exists = conDB.GetSchema("Tables", new string[] { null, null, tableDB, "TABLE" }).Rows.Count > 0;
 
                 // Se non esite
-                if (!temp)
+                if (!exists)
                 {
                     // Eseguiamo la creazione della tabella
                     commandDB = new OleDbCommand();

@@ -368,16 +368,16 @@ namespace solvaZa.objectTTS.DB
                 commandDB = new OracleCommand();
                 commandDB.Connection = conDB;
                 commandDB.CommandText = sql;
-                bool exTable = false;
+                bool createTab = false;
                 try
                 {
                     commandDB.ExecuteScalar();
                 }
                 catch (Exception)
                 {
-                    exTable = true;
+                    createTab = true;
                 }
-                if (exTable)
+                if (createTab)
                 {
                     commandDB = new OracleCommand();
                     commandDB.Connection = conDB;
@@ -419,43 +419,43 @@ namespace solvaZa.objectTTS.DB
         {
             string file = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory() + "CONFIG\\machine.config";
             ArrayList arr = util.readFile(file, false);
-            string file2 = "";
+            string tnsFile = "";
             for (int c = 0; c < arr.Count; c++)
             {
                 string str = (string)arr[c];
                 if (str.IndexOf("TNS_ADMIN") != -1)
                 {
-                    int c2 = str.IndexOf("value");
-                    if (c2 != -1)
+                    int pos = str.IndexOf("value");
+                    if (pos != -1)
                     {
-                        c2 = str.IndexOf("\"", c2);
-                        if (c2 != -1)
+                        pos = str.IndexOf("\"", pos);
+                        if (pos != -1)
                         {
-                            file2 = str.Substring(c2 + 1);
-                            c2 = file2.IndexOf("\"");
-                            if (c2 != -1)
+                            tnsFile = str.Substring(pos + 1);
+                            pos = tnsFile.IndexOf("\"");
+                            if (pos != -1)
                             {
-                                file2 = file2.Substring(0, c2) + "\\tnsnames.ora";
+                                tnsFile = tnsFile.Substring(0, pos) + "\\tnsnames.ora";
                             }
                         }
                     }
                     break;
                 }
             }
-            if (file2.Length > 0)
+            if (tnsFile.Length > 0)
             {
-                string fon = dataBase;
+                string tnsEntry = dataBase;
 
-                fon += ora[0] + "\r\n";
-                fon += ora[1] + "\r\n";
-                fon += ora[2] + ipServer + ora[4] + "\r\n";
-                fon += ora[5] + "\r\n";
-                fon += ora[6] + "\r\n";
-                fon += ora[7] + dataBase + ora[9] + "\r\n";
-                fon += ora[10] + "\r\n";
-                fon += ora[11] + "\r\n";
+                tnsEntry += ora[0] + "\r\n";
+                tnsEntry += ora[1] + "\r\n";
+                tnsEntry += ora[2] + ipServer + ora[4] + "\r\n";
+                tnsEntry += ora[5] + "\r\n";
+                tnsEntry += ora[6] + "\r\n";
+                tnsEntry += ora[7] + dataBase + ora[9] + "\r\n";
+                tnsEntry += ora[10] + "\r\n";
+                tnsEntry += ora[11] + "\r\n";
 
-                util.writeFile(fon, file2);
+                util.writeFile(tnsEntry, tnsFile);
             }
         }
     }

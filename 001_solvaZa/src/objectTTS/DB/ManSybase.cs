@@ -209,7 +209,7 @@ namespace solvaZa.objectTTS.DB
                 da.Fill(dt);
                 for(int i=0;i<dt.Rows.Count;i++){
                     ArrayList rowField = new ArrayList();
-                    object[] row1 = dt.Rows[i].ItemArray;                    
+                    object[] rowValues = dt.Rows[i].ItemArray;                    
                     System.Collections.IEnumerator myEnumerator = dt.Columns.GetEnumerator();
                     myEnumerator.MoveNext();
                     DataColumn[] arrColumm = dt.PrimaryKey;
@@ -219,22 +219,22 @@ namespace solvaZa.objectTTS.DB
                         FieldColumn fc = new FieldColumn(); 
                         fc.row = row + "";
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[0];
+                        fc.objField = rowValues[0];
                         rowField.Add(fc);
                         inc = 1;
                     }else{
                         try{
-                            row = (int)row1[0];
+                            row = (int)rowValues[0];
                         }catch(System.Exception x){
                             row++;
                         }
                     }
-                    for(int j=inc;j<row1.Length;j++){
+                    for(int j=inc;j<rowValues.Length;j++){
                         FieldColumn fc = new FieldColumn();
                         fc.row = row + "";
                         myEnumerator.MoveNext();
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[j];
+                        fc.objField = rowValues[j];
                         rowField.Add(fc);
                         
                     }

@@ -258,30 +258,30 @@ namespace solvaZa.objectTTS.DB
         /// <returns></returns>
         public bool updateDB(FieldColumn field, FieldColumn key)
         {
-            string str2 = "", str = "";
+            string setValue = "", keyValue = "";
 
             string t = field.objField.GetType().ToString();
             if (t.IndexOf("String") != -1)
             {
-                str2 = "'" + field.objField?.ToString()?.Replace("'", "''") + "'";
+                setValue = "'" + field.objField?.ToString()?.Replace("'", "''") + "'";
             }
             else
             {
-                str2 = Convert.ToString(field.objField, CultureInfo.InvariantCulture);
+                setValue = Convert.ToString(field.objField, CultureInfo.InvariantCulture);
             }
 
             string t1 = key.objField.GetType().ToString();
             if (t1.IndexOf("String") != -1)
             {
-                str = "'" + key.objField?.ToString()?.Replace("'", "''") + "'";
+                keyValue = "'" + key.objField?.ToString()?.Replace("'", "''") + "'";
             }
             else
             {
-                str = Convert.ToString(key.objField, CultureInfo.InvariantCulture);
+                keyValue = Convert.ToString(key.objField, CultureInfo.InvariantCulture);
             }
 
 
-            string query = "UPDATE " + tableDB + " SET " + field.nameField + " = " + str2 + " WHERE " + key.nameField + " = " + str;
+            string query = "UPDATE " + tableDB + " SET " + field.nameField + " = " + setValue + " WHERE " + key.nameField + " = " + keyValue;
 
             object[] par = new object[] { query };
 
