@@ -476,8 +476,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         for (int j = 0; j < hostList.Count; j++)
                         {
-                            String bn = hostList[j].GetType().ToString();
-                            if (bn.IndexOf("String") != -1)
+                            String typeName = hostList[j].GetType().ToString();
+                            if (typeName.IndexOf("String") != -1)
                             {
                                 string hostStr = (string)hostList[j];
                                 fieldRow = new List<FieldColumn>();
@@ -487,74 +487,74 @@ namespace solvaZa.objectTTS.DB.Extern {
                                 fieldRow.Add(fieldC);
                                 host.insertDB(fieldRow,false);
                             }
-                            else if (bn.IndexOf("StructIniDB") != -1)
+                            else if (typeName.IndexOf("StructIniDB") != -1)
                             {
-                                StructIniDB bo = (StructIniDB)hostList[j];
+                                StructIniDB iniDB = (StructIniDB)hostList[j];
                                 fieldRow = new List<FieldColumn>();
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[0];
-                                fieldC.objField = bo.typeDB;
+                                fieldC.objField = iniDB.typeDB;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[1];
-                                fieldC.objField = bo.database;
+                                fieldC.objField = iniDB.database;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[2];
-                                fieldC.objField = bo.scheme;
+                                fieldC.objField = iniDB.scheme;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[3];
-                                fieldC.objField = bo.ipserver;
+                                fieldC.objField = iniDB.ipserver;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[4];
-                                fieldC.objField = bo.user;
+                                fieldC.objField = iniDB.user;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[5];
-                                fieldC.objField = bo.password;
+                                fieldC.objField = iniDB.password;
                                 fieldRow.Add(fieldC);
                                 hostDB.insertDB(fieldRow,false);
                             }
-                            else if (bn.IndexOf("StructIniVAC") != -1)
+                            else if (typeName.IndexOf("StructIniVAC") != -1)
                             {
-                                StructIniVAC bp = (StructIniVAC)hostList[j];
+                                StructIniVAC iniVAC = (StructIniVAC)hostList[j];
                                 fieldRow = new List<FieldColumn>();
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostVAC[0];
-                                fieldC.objField = bp.ipMaster;
+                                fieldC.objField = iniVAC.ipMaster;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostVAC[1];
-                                fieldC.objField = bp.portVAC;
+                                fieldC.objField = iniVAC.portVAC;
                                 fieldRow.Add(fieldC);
                                 hostVAC.insertDB(fieldRow,false);
-                            } else if (bn.IndexOf("StructIniWebServer") != -1)
+                            } else if (typeName.IndexOf("StructIniWebServer") != -1)
                             {
                                 try
                                 {
-                                    StructIniWebServer bq = (StructIniWebServer)hostList[j];
+                                    StructIniWebServer iniWEB = (StructIniWebServer)hostList[j];
                                     fieldRow = new List<FieldColumn>();
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[0];
-                                    fieldC.objField = bq.workingDir;
+                                    fieldC.objField = iniWEB.workingDir;
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[1];
-                                    fieldC.objField = bq.phpDir;
+                                    fieldC.objField = iniWEB.phpDir;
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[2];
-                                    fieldC.objField = bq.classHandler;
+                                    fieldC.objField = iniWEB.classHandler;
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[3];
-                                    fieldC.objField = bq.portHTTP.ToString() ?? "";
+                                    fieldC.objField = iniWEB.portHTTP.ToString() ?? "";
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[4];
-                                    fieldC.objField = bq.localHost;
+                                    fieldC.objField = iniWEB.localHost;
                                     fieldRow.Add(fieldC);
                                     hostWEB.insertDB(fieldRow,false);
                                 }
@@ -573,15 +573,15 @@ namespace solvaZa.objectTTS.DB.Extern {
                 {
                     for (int j = 0; j < beListT.Count; j++)
                     {
-                        BundOPC beList = (BundOPC)beListT[j];
+                        BundOPC bundOPC = (BundOPC)beListT[j];
                         fieldRow = new List<FieldColumn>();
                         fieldC = new FieldColumn();
                         fieldC.nameField = "tabOPC" + uScore + "type";
-                        fieldC.objField = beList.typeMach;
+                        fieldC.objField = bundOPC.typeMach;
                         fieldRow.Add(fieldC);
                         tabOPC.insertDB(fieldRow,false);
 
-                        ArrayList beListI = beList.tabOPC;
+                        ArrayList beListI = bundOPC.tabOPC;
                         for (int i = 0; i < beListI.Count; i++)
                         {
                             FieldOPC beFieldI = (FieldOPC)beListI[i];
@@ -608,7 +608,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                             fieldRow.Add(fieldC);
                             fieldC = new FieldColumn();
                             fieldC.nameField = varOPC[5];
-                            fieldC.objField = beList.typeMach;
+                            fieldC.objField = bundOPC.typeMach;
                             fieldRow.Add(fieldC);
                             fieldOPC.insertDB(fieldRow,false);
                         }
@@ -697,9 +697,9 @@ namespace solvaZa.objectTTS.DB.Extern {
                         structMaster.confM = getObject(kM, tabMaster[5]);
                         structMaster.logM = getObject(kM, tabMaster[6]);
 
-                        string dr = structMaster.add ?? "";
-                        if (typeDB == 2 || typeDB == 6 || typeDB == 9) dr = "'" + structMaster.add + "'";
-                        string stri = "WHERE parmaster" + uScore+ "addM = " + dr;
+                        string addM = structMaster.add ?? "";
+                        if (typeDB == 2 || typeDB == 6 || typeDB == 9) addM = "'" + structMaster.add + "'";
+                        string stri = "WHERE parmaster" + uScore+ "addM = " + addM;
                         List<ArrayList> tabD = parmMasterDB.letTable(null, stri);
                         ArrayList parmMast = new ArrayList();
                         ArrayList kMd = (ArrayList)tabD[0];
@@ -712,7 +712,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         ArrayList slaveList = new ArrayList();
                         try
                         {
-                            stri = "WHERE slave_addM = " + dr;
+                            stri = "WHERE slave_addM = " + addM;
                             List<ArrayList> tabS = slaveDB.letTable(null, stri);
                             for (int i = 0; i < tabS.Count; i++)
                             {
@@ -724,18 +724,18 @@ namespace solvaZa.objectTTS.DB.Extern {
                                 structSlave.type = getObject(ksT, tabSlave[3]);
                                 structSlave.desc = getObject(ksT, tabSlave[4]);
                                 ArrayList hwoL = new ArrayList();
-                                string ds = structSlave.add ?? "";
-                                if (typeDB == 2 || typeDB == 6 || typeDB == 9) ds = "'" + structSlave.add + "'";
+                                string addS = structSlave.add ?? "";
+                                if (typeDB == 2 || typeDB == 6 || typeDB == 9) addS = "'" + structSlave.add + "'";
                                 //----------------------
-                                stri = "WHERE hwo"+ uScore+ "addS = " + ds + " AND  hwo" + uScore + "addM = " + dr+
+                                stri = "WHERE hwo"+ uScore+ "addS = " + addS + " AND  hwo" + uScore + "addM = " + addM+
                                     " ORDER by hwo" + uScore+ "ihwo";
                                 List<ArrayList> tabH = hwoDB.letTable(null, stri);
                                 //-----------------
-                                stri = "WHERE parmhwo" + uScore + "addS = " + ds + " AND  parmhwo" + uScore + "addM = " + dr +
+                                stri = "WHERE parmhwo" + uScore + "addS = " + addS + " AND  parmhwo" + uScore + "addM = " + addM +
                                     " ORDER by parmhwo" + uScore+ "ihwo";
                                 List<ArrayList> tabP = parmHwoDB.letTable(null, stri);
                                 //------------------
-                                stri = "WHERE checkhwo" + uScore + "addS = " + ds + " AND  checkhwo" + uScore + "addM = " + dr +
+                                stri = "WHERE checkhwo" + uScore + "addS = " + addS + " AND  checkhwo" + uScore + "addM = " + addM +
                                     " ORDER by checkhwo" + uScore+ "ihwo";
                                 List<ArrayList> tabC = checkHwoDB.letTable(null, stri);
                                 //-------------------
