@@ -47,7 +47,7 @@ namespace solvaZa.objectTTS.DB
             string chk = "";
             tablePostgreSQL = "CREATE TABLE IF NOT EXISTS " + tableDB + " ( ";
             for(int i=0;i < columnTab.Count;i++){
-                FieldColumn f = (FieldColumn)columnTab[i];
+                FieldColumn f = columnTab[i];
                 Object of = f.objField;
                 string typ = of.GetType().ToString();
                 if (i == 0)
@@ -65,7 +65,7 @@ namespace solvaZa.objectTTS.DB
                             tablePostgreSQL = tablePostgreSQL + "TEXT,";
                         }else if(typ.IndexOf("Double") != -1)
                         {
-                            tablePostgreSQL = tablePostgreSQL + "NUMERIC(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
+                            tablePostgreSQL = tablePostgreSQL + "NUMERIC(" + precision.precision.ToString() + "," + precision.nDecimal.ToString() + "),";
                         }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tablePostgreSQL = tablePostgreSQL + "TIMESTAMP DEFAULT NULL,";

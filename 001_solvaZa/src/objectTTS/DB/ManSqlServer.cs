@@ -43,7 +43,7 @@ namespace solvaZa.objectTTS.DB
             Precision precision = this.precision ?? new Precision();
             tableSql = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
-                FieldColumn f = (FieldColumn)columnTab[i];
+                FieldColumn f = columnTab[i];
                 Object of = f.objField;
                 string typ = of.GetType().ToString();
                 if (i == 0)
@@ -57,10 +57,10 @@ namespace solvaZa.objectTTS.DB
                             tableSql = tableSql + "int,";
                         }else if(typ.IndexOf("String") > -1 || typ.IndexOf("String") != -1)
                         {
-                            tableSql = tableSql + "nvarchar("+((Precision)precision).size.ToString()+"),";
+                            tableSql = tableSql + "nvarchar("+precision.size.ToString()+"),";
                         }else if(typ.IndexOf("Double") != -1)
                         {
-                            tableSql = tableSql + "decimal(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
+                            tableSql = tableSql + "decimal(" + precision.precision.ToString() + "," + precision.nDecimal.ToString() + "),";
                         }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tableSql = tableSql + "datetime DEFAULT CURRENT_TIMESTAMP NOT NULL,";

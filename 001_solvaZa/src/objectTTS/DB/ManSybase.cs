@@ -47,7 +47,7 @@ namespace solvaZa.objectTTS.DB
             Precision precision = this.precision ?? new Precision();
             tableSybase = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
-                FieldColumn f = (FieldColumn)columnTab[i];
+                FieldColumn f = columnTab[i];
                 Object of = f.objField;
                 string typ = of.GetType().ToString();
                 if (i == 0)
@@ -62,10 +62,10 @@ namespace solvaZa.objectTTS.DB
                             tableSybase = tableSybase + "INT,";
                         }else if(typ.IndexOf("String") != -1)
                         {
-                            tableSybase = tableSybase + "VARCHAR("+((Precision)precision).size.ToString()+") NULL,";
+                            tableSybase = tableSybase + "VARCHAR("+precision.size.ToString()+") NULL,";
                         }else if(typ.IndexOf("Double") != -1)
                         {
-                            tableSybase = tableSybase + "DECIMAL(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
+                            tableSybase = tableSybase + "DECIMAL(" + precision.precision.ToString() + "," + precision.nDecimal.ToString() + "),";
                         }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tableSybase = tableSybase + "TIMESTAMP DEFAULT CURRENT_TIMESTAMP,";

@@ -688,7 +688,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     for (int k = 0; k < tabM.Count; k++)
                     {
                         structMaster = new StructMaster();
-                        ArrayList kM = (ArrayList)tabM[k];
+                        ArrayList kM = tabM[k];
                         structMaster.add = getObject(kM, tabMaster[0]);
                         structMaster.position = getObject(kM, tabMaster[1]);
                         structMaster.application = getObject(kM, tabMaster[2]);
@@ -702,7 +702,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         string stri = "WHERE parmaster" + uScore+ "addM = " + addM;
                         List<ArrayList> tabD = parmMasterDB.letTable(null, stri);
                         ArrayList parmMast = new ArrayList();
-                        ArrayList kMd = (ArrayList)tabD[0];
+                        ArrayList kMd = tabD[0];
                         for (int j = 0; j < nparm; j++)
                         {
                             parmMast.Add(getObject(kMd, "parmaster_parm" + (char)('A' + j)));
@@ -717,7 +717,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                             for (int i = 0; i < tabS.Count; i++)
                             {
                                 structSlave = new StructSlave();
-                                ArrayList ksT = (ArrayList)tabS[i];
+                                ArrayList ksT = tabS[i];
                                 structSlave.add = getObject(ksT, tabSlave[0]);
                                 structSlave.position = getObject(ksT, tabSlave[1]);
                                 structSlave.application = getObject(ksT, tabSlave[2]);
@@ -742,7 +742,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                                 for (int h = 0; h < tabH.Count; h++)
                                 {
                                     structHwo = new StructHwo();
-                                    ArrayList hwoT = (ArrayList)tabH[h];
+                                    ArrayList hwoT = tabH[h];
                                     int iHwo = Convert.ToInt32(getObject(hwoT, "hwo" + uScore+ "ihwo"));
                                     structHwo.tipHwo = getObject(hwoT, tabHwo[0]);
                                     structHwo.existHwo = getObject(hwoT, tabHwo[1]);
@@ -751,14 +751,14 @@ namespace solvaZa.objectTTS.DB.Extern {
                                     structHwo.setupHwo = getObject(hwoT, tabHwo[4]);
                                     structHwo.setupStr = getObject(hwoT, tabHwo[5]);
                                     ArrayList parmHwo = new ArrayList();
-                                    ArrayList kP = (ArrayList)tabP[h];
+                                    ArrayList kP = tabP[h];
                                     for (int j = 0; j < ParmDefault.n_parm_lu[iHwo]; j++)
                                     {
                                         parmHwo.Add(getObject(kP,  "parmhwo" + uScore + "parm" + (char)('A' + j)));
                                     }
                                     structHwo.parmHwo = parmHwo;
                                     ArrayList checkHwo = new ArrayList();
-                                    ArrayList kC = (ArrayList)tabC[h];
+                                    ArrayList kC = tabC[h];
                                     for (int j = 0; j < ParmDefault.n_parm_lu[iHwo]; j++)
                                     {
                                         checkHwo.Add(getObject(kC, "checkhwo" + uScore + "parm" + (char)('A' + j)));
@@ -785,7 +785,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     for (int k = 0; k < tabMask.Count; k++)
                     {
                         structMask = new StructMask();
-                        ArrayList maskT = (ArrayList)tabMask[k];
+                        ArrayList maskT = tabMask[k];
                         structMask.nmask = getObject(maskT, "display"+ uScore+ "indMask");
                         structMask.type = getObject(maskT, "display"+uScore+ "tipMask");
                         structMask.mask = getObject(maskT, "display" + uScore+"mask");
@@ -801,7 +801,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     for (int k = 0; k < tabMach.Count; k++)
                     {
                         structMach = new StructMachine();
-                        ArrayList machT = (ArrayList)tabMach[k];
+                        ArrayList machT = tabMach[k];
                         structMach.type = getObject(machT, tabMachine[0]);
                         structMach.desc = getObject(machT, tabMachine[1]);
                         structMach.typeCon = getObject(machT, tabMachine[2]);
@@ -828,7 +828,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         if (tabHostCon.Count > 0)
                         {
-                            ArrayList tabH = (ArrayList)tabHostCon[0];
+                            ArrayList tabH = tabHostCon[0];
                             hostCon = getObject(tabH, "host" + uScore + "hostCon");
                         }
                     }
@@ -839,7 +839,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         if (tabHDB.Count > 0)
                         {
-                            ArrayList tabH = (ArrayList)tabHDB[0];
+                            ArrayList tabH = tabHDB[0];
                             structDB.typeDB = Convert.ToInt32(getObject(tabH, tabHostDB[0]));
                             structDB.database = getObject(tabH, tabHostDB[1]);
                             structDB.scheme = getObject(tabH, tabHostDB[2]);
@@ -855,7 +855,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         if (tabHVAC.Count > 0)
                         {
-                            ArrayList tabH = (ArrayList)tabHVAC[0];
+                            ArrayList tabH = tabHVAC[0];
                             structVAC.ipMaster = getObject(tabH, tabHostVAC[0]);
                             structVAC.portVAC = getObject(tabH, tabHostVAC[1]);
                         }
@@ -870,7 +870,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         {
                             try
                             {
-                                ArrayList tabH = (ArrayList)tabHWEB[0];
+                                ArrayList tabH = tabHWEB[0];
                                 structWEB.workingDir = getObject(tabH, tabHostWEB[0]);
                                 structWEB.phpDir = getObject(tabH, tabHostWEB[1]);
                                 structWEB.classHandler = getObject(tabH, tabHostWEB[2]);
@@ -891,7 +891,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 {
                     for (int kT = 0; kT < tabT.Count; kT++)
                     {
-                        ArrayList tabOPCT = (ArrayList)tabT[kT];
+                        ArrayList tabOPCT = tabT[kT];
                         BundOPC bundT = new BundOPC();
                         bundT.typeMach = getObject(tabOPCT, "tabOPC" + uScore+ "type");
                         ArrayList bundI = new ArrayList();
@@ -901,7 +901,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         {
                             for (int k = 0; k < tabF.Count; k++)
                             {
-                                ArrayList tabO = (ArrayList)tabF[k];
+                                ArrayList tabO = tabF[k];
                                 FieldOPC field = new FieldOPC();
                                 field.row = getObject(tabO, varOPC[0]);
                                 field.item = getObject(tabO, varOPC[1]);
@@ -926,7 +926,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 {
                     for (int k = 0; k < listT.Count; k++)
                     {
-                        ArrayList listTT = (ArrayList)listT[k];
+                        ArrayList listTT = listT[k];
                         ArrayList user = new ArrayList();
                         for (int i = 1; i < listTT.Count; i += 2)
                         {
