@@ -75,7 +75,6 @@ namespace solvaZa.objectTTS.DB
         {
             // Salviamo il nome del database
             this.dataBase = edataBase;
-            String DBtab = etabDB;
             int i = 0;
             // Se il database ha lo spazio dei nomi ne salviamo i valori
             if ((i = etabDB.IndexOf(".")) != -1)
@@ -121,8 +120,7 @@ namespace solvaZa.objectTTS.DB
             for (int i = 0; i < columnTab.Count; i++)
             {
                 FieldColumn fC = columnTab[i];
-                object o = fC.objField;
-                String tipo = o.GetType().ToString();
+                String tipo = fC.objField.GetType().ToString();
                 // Salvo la prima 
                 if (i == 0)
                 {

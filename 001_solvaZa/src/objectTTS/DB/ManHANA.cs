@@ -128,8 +128,7 @@ namespace solvaZa.objectTTS.DB
             for (int i = 0; i < columnTab.Count; i++)
             {
                 FieldColumn fC = columnTab[i];
-                object o = fC.objField;
-                String tipo = o.GetType().ToString();
+                String tipo = fC.objField.GetType().ToString();
                 // Salvo la prima 
                 if (i == 0)
                 {
@@ -164,11 +163,9 @@ namespace solvaZa.objectTTS.DB
         {
             try
             {
-                // Percorso da utilizzare per il database HANA
-                String percorso = ipServer;
                 // Inizializziamo il builder di connessione al database
                 builder = new HanaConnectionStringBuilder();
-                builder.Server = percorso;
+                builder.Server = ipServer;
                 builder.CurrentSchema = "";
                 builder.Database = this.dataBase;
                 builder.UserName = this.user;

@@ -101,8 +101,7 @@ namespace solvaZa.objectTTS.DB
             for (int i = 0; i < columnTab.Count; i++)
             {
                 FieldColumn fC = columnTab[i];
-                object o = fC.objField;
-                String tipo = o.GetType().ToString();
+                String tipo = fC.objField.GetType().ToString();
                 // Salvo la prima 
                 if (i == 0)
                 {

@@ -66,8 +66,7 @@ namespace solvaZa.objectTTS.DB
             for (int c = 0; c < columnTab.Count; c++)
             {
                 FieldColumn fc = columnTab[c];
-                object objT = fc.objField;
-                string cl = objT.GetType().ToString();
+                string cl = fc.objField.GetType().ToString();
                 if (c == 0)
                 {
                     primKey = fc.nameField;

@@ -48,8 +48,7 @@ namespace solvaZa.objectTTS.DB
             tablePostgreSQL = "CREATE TABLE IF NOT EXISTS " + tableDB + " ( ";
             for(int i=0;i < columnTab.Count;i++){
                 FieldColumn f = columnTab[i];
-                Object of = f.objField;
-                string typ = of.GetType().ToString();
+                string typ = f.objField.GetType().ToString();
                 if (i == 0)
                 {
                     chk = f.nameField;
@@ -77,9 +76,8 @@ namespace solvaZa.objectTTS.DB
         public bool connectDB()
         {
             try{
-                string ip = ipServer;
                 builder = new NpgsqlConnectionStringBuilder();
-                builder.Host = ip;
+                builder.Host = ipServer;
                 builder.Database = dataBase;
                 builder.Username = user;
                 builder.Password = password;

@@ -44,8 +44,7 @@ namespace solvaZa.objectTTS.DB
             tableSql = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
                 FieldColumn f = columnTab[i];
-                Object of = f.objField;
-                string typ = of.GetType().ToString();
+                string typ = f.objField.GetType().ToString();
                 if (i == 0)
                 {                  
                     tableSql = tableSql + f.nameField + " int PRIMARY KEY IDENTITY,";

@@ -57,8 +57,7 @@ namespace solvaZa.objectTTS.DB
             for (int i = 0; i < columnTab.Count; i++)
             {
                 FieldColumn f = columnTab[i];
-                object o = f.objField;
-                string t = o.GetType().ToString();
+                string t = f.objField.GetType().ToString();
                 if (i == 0)
                 {
                     tableSqlite = tableSqlite + f.nameField + " INTEGER PRIMARY KEY AUTOINCREMENT,";

@@ -48,8 +48,7 @@ namespace solvaZa.objectTTS.DB
             tableSybase = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
                 FieldColumn f = columnTab[i];
-                Object of = f.objField;
-                string typ = of.GetType().ToString();
+                string typ = f.objField.GetType().ToString();
                 if (i == 0)
                 {
                     primKey = f.nameField;
