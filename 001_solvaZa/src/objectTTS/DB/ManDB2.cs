@@ -368,7 +368,7 @@ namespace solvaZa.objectTTS.DB
                         iRow++;
                         // Definial le informazioni sulla colonna field
                         FieldColumn newFF = new FieldColumn();
-                        newFF.row = iRow.ToString() ?? "";
+                        newFF.row = iRow.ToString();
                         newFF.nameField = mycolEnumerator.Current.ToString();
                         newFF.objField = rowValues[0];
                         colSource.Add(newFF);
@@ -390,7 +390,7 @@ namespace solvaZa.objectTTS.DB
                     {
                         // Definial le informazioni sulla colonna field
                         FieldColumn newFF = new FieldColumn();
-                        newFF.row = iRow.ToString() ?? "";
+                        newFF.row = iRow.ToString();
                         mycolEnumerator.MoveNext();
                         newFF.nameField = mycolEnumerator.Current.ToString();
                         newFF.objField = rowValues[j];

@@ -353,7 +353,7 @@ namespace solvaZa.objectTTS.DB
                         // Prima colonna viene mantenuta in memoria la riga
                         FieldColumn newFF = new FieldColumn();
                         iRow++;
-                        newFF.row = iRow.ToString() ?? "";
+                        newFF.row = iRow.ToString();
                         // Definial le informazioni sulla colonna field
                         newFF.nameField = mycolEnumerator.Current.ToString();
                         newFF.objField = rowValues[0];
@@ -376,7 +376,7 @@ namespace solvaZa.objectTTS.DB
                     {
                         // Definial le informazioni sulla colonna field
                         FieldColumn newFF = new FieldColumn();
-                        newFF.row = iRow.ToString() ?? "";
+                        newFF.row = iRow.ToString();
                         mycolEnumerator.MoveNext();
                         newFF.nameField = mycolEnumerator.Current.ToString();
                         newFF.objField = rowValues[j];

@@ -31,7 +31,6 @@ namespace solvaZa.objectTTS.DB
             columnTab = colTab;
             precision = eprecision;
             util = new Utility();
-            util = new Utility();
             if (precision != null)
             {
                 df = util.formatDec(precision.precision, precision.nDecimal);
@@ -54,7 +53,7 @@ namespace solvaZa.objectTTS.DB
                         if(typ.IndexOf("Int32") > -1)
                         {
                             tableSql = tableSql + "int,";
-                        }else if(typ.IndexOf("String") > -1 || typ.IndexOf("String") != -1)
+                        }else if(typ.IndexOf("String") > -1)
                         {
                             tableSql = tableSql + "nvarchar("+precision.size.ToString()+"),";
                         }else if(typ.IndexOf("Double") != -1)

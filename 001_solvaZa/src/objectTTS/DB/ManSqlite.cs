@@ -279,7 +279,7 @@ namespace solvaZa.objectTTS.DB
                     {
                         r++;
                         FieldColumn fi = new FieldColumn();
-                        fi.row = r.ToString() ?? "";
+                        fi.row = r.ToString();
                         fi.nameField = myEnumerator.Current.ToString();
                         fi.objField = objArray[0];
                         field.Add(fi);
@@ -301,7 +301,7 @@ namespace solvaZa.objectTTS.DB
                     {
 
                         FieldColumn fi = new FieldColumn();
-                        fi.row = r.ToString() ?? "";
+                        fi.row = r.ToString();
                         myEnumerator.MoveNext();
                         fi.nameField = myEnumerator.Current.ToString();
                         fi.objField = objArray[rcol];

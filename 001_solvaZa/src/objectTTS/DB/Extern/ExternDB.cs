@@ -550,7 +550,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[3];
-                                    fieldC.objField = iniWEB.portHTTP.ToString() ?? "";
+                                    fieldC.objField = iniWEB.portHTTP.ToString();
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[4];
