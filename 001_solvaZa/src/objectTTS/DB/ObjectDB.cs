@@ -392,7 +392,7 @@ namespace solvaZa.objectTTS.DB
 
     public class StructIniDB
     {
-        public int typeDB = 3;
+        public int typeDB = ObjectDB.typeDB2i5;
         public string database = "";
         public string scheme = "TTS.";
         public string ipserver = "192.168.0.102";

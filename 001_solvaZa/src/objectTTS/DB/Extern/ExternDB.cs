@@ -287,7 +287,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                             slaveDB.insertDB(fieldRow, false);
 
                             ArrayList eListT = structSlave.hwoA;
-                            for (int i = 0; i < 16; i++)
+                            for (int i = 0; i < DefConst.n_lu; i++)
                             {
 
                                 structHwo = (StructHwo)eListT[i];
@@ -698,7 +698,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         structMaster.logM = getObject(kM, tabMaster[6]);
 
                         string addM = structMaster.add ?? "";
-                        if (typeDB == 2 || typeDB == 6 || typeDB == 9) addM = "'" + structMaster.add + "'";
+                        if (typeDB == ObjectDB.typeDB2 || typeDB == ObjectDB.typeSybase || typeDB == ObjectDB.typePostgreSQL) addM = "'" + structMaster.add + "'";
                         string stri = "WHERE parmaster" + uScore+ "addM = " + addM;
                         List<ArrayList> tabD = parmMasterDB.letTable(null, stri);
                         ArrayList parmMast = new ArrayList();
@@ -725,7 +725,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                                 structSlave.desc = getObject(ksT, tabSlave[4]);
                                 ArrayList hwoL = new ArrayList();
                                 string addS = structSlave.add ?? "";
-                                if (typeDB == 2 || typeDB == 6 || typeDB == 9) addS = "'" + structSlave.add + "'";
+                                if (typeDB == ObjectDB.typeDB2 || typeDB == ObjectDB.typeSybase || typeDB == ObjectDB.typePostgreSQL) addS = "'" + structSlave.add + "'";
                                 //----------------------
                                 stri = "WHERE hwo"+ uScore+ "addS = " + addS + " AND  hwo" + uScore + "addM = " + addM+
                                     " ORDER by hwo" + uScore+ "ihwo";
@@ -967,7 +967,7 @@ namespace solvaZa.objectTTS.DB.Extern {
             try
             {
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "master_id";
@@ -981,7 +981,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     masterDB = new ObjectDB(typeDB, database, masterN, columnTab, ipserver,mPRe);
                 //--------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "parmaster_id";
@@ -1005,7 +1005,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     parmMasterDB = new ObjectDB(typeDB,database, parmasterN, columnTab, ipserver,mPRe);
                 //---------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "slave_id";
@@ -1019,7 +1019,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     slaveDB = new ObjectDB(typeDB, database, slaveN, columnTab, ipserver,mPRe);
                 //----------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hwo_id";
@@ -1037,7 +1037,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     hwoDB = new ObjectDB(typeDB, database, hwoN, columnTab, ipserver,mPRe);
                 //------------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "parmhwo_id";
@@ -1069,7 +1069,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     parmHwoDB = new ObjectDB(typeDB, database, parmhwoN, columnTab, ipserver,mPRe);
                 //------------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "checkhwo_id";
@@ -1102,7 +1102,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 //------------------------------------------
                 //----------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "display_id";
@@ -1127,7 +1127,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     displayDB = new ObjectDB(typeDB, database, displayN, columnTab, ipserver,mPReBig);
                 //----------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "mach_id";
@@ -1141,7 +1141,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     machineDB = new ObjectDB(typeDB, database1, machineN, columnTab, ipserver,mPRe);
                 //--------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "host_id";
@@ -1158,7 +1158,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     host = new ObjectDB(typeDB, database1, hostN, columnTab, ipserver,mPRe);
                 //--------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hostDB_id";
@@ -1172,7 +1172,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     hostDB = new ObjectDB(typeDB, database1, hostDBN, columnTab, ipserver,mPRe);
                 //----------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hostVAC_id";
@@ -1187,7 +1187,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 //--------------
                 String hostWEBN = scheme + "hostWEB";
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hostWEB_id";
@@ -1202,7 +1202,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 //--------------------
                 //----------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "tabOPC_id";
@@ -1219,7 +1219,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     tabOPC = new ObjectDB(typeDB, database1, tabOPCN, columnTab, ipserver,mPRe);
                 //----------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "varOPC_id";
@@ -1233,7 +1233,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     fieldOPC = new ObjectDB(typeDB, database1, varOPCN, columnTab, ipserver,mPRe);
                 //------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "parmUser_id";
