@@ -53,7 +53,7 @@ namespace solvaZa.objectTTS.DB
         // Formatto dei numeri
         private NumberFormatInfo nfi = null;
 
-        // Stringa di connessione
+        // Connessione al database
         private DB2Connection conDB = null;
         // Riferimento per le connesione 
         private DB2ConnectionStringBuilder builder = null;

@@ -57,7 +57,7 @@ namespace solvaZa.objectTTS.DB
         // Formatto dei numeri
         private NumberFormatInfo nfi = null;
 
-        // Stringa di connessione
+        // Connessione al database
         private HanaConnection conDB = null;
         // Riferimento per le connesione 
         private HanaConnectionStringBuilder builder = null;

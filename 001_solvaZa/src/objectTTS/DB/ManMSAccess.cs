@@ -45,7 +45,7 @@ namespace solvaZa.objectTTS.DB
         // Formatto dei numeri
         private NumberFormatInfo nfi = null;
 
-        // Stringa di connessione
+        // Connessione al database
         private OleDbConnection conDB = null;
         // Riferimento per le connesione  
         private OleDbConnectionStringBuilder builder = null;
