@@ -47,9 +47,8 @@ namespace solvaZa.objectTTS.DB
             string chk = "";
             tablePostgreSQL = "CREATE TABLE IF NOT EXISTS " + tableDB + " ( ";
             for(int i=0;i < columnTab.Count;i++){
-                FieldColumn f = (FieldColumn)columnTab[i];
-                Object of = f.objField;
-                string typ = of.GetType().ToString();
+                FieldColumn f = columnTab[i];
+                string typ = f.objField.GetType().ToString();
                 if (i == 0)
                 {
                     chk = f.nameField;
@@ -65,7 +64,7 @@ namespace solvaZa.objectTTS.DB
                             tablePostgreSQL = tablePostgreSQL + "TEXT,";
                         }else if(typ.IndexOf("Double") != -1)
                         {
-                            tablePostgreSQL = tablePostgreSQL + "NUMERIC(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
+                            tablePostgreSQL = tablePostgreSQL + "NUMERIC(" + precision.precision.ToString() + "," + precision.nDecimal.ToString() + "),";
                         }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tablePostgreSQL = tablePostgreSQL + "TIMESTAMP DEFAULT NULL,";
@@ -77,9 +76,8 @@ namespace solvaZa.objectTTS.DB
         public bool connectDB()
         {
             try{
-                string ip = ipServer;
                 builder = new NpgsqlConnectionStringBuilder();
-                builder.Host = ip;
+                builder.Host = ipServer;
                 builder.Database = dataBase;
                 builder.Username = user;
                 builder.Password = password;
@@ -204,7 +202,7 @@ namespace solvaZa.objectTTS.DB
                 da.Fill(dt);
                 for(int i=0;i<dt.Rows.Count;i++){
                     ArrayList rowField = new ArrayList();
-                    object[] row1 = dt.Rows[i].ItemArray;                    
+                    object[] rowValues = dt.Rows[i].ItemArray;                    
                     System.Collections.IEnumerator myEnumerator = dt.Columns.GetEnumerator();
                     myEnumerator.MoveNext();
                     DataColumn[] arrColumm = dt.PrimaryKey;
@@ -214,22 +212,22 @@ namespace solvaZa.objectTTS.DB
                         FieldColumn fc = new FieldColumn(); 
                         fc.row = row + "";
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[0];
+                        fc.objField = rowValues[0];
                         rowField.Add(fc);
                         inc = 1;
                     }else{
                         try{
-                            row = (int)row1[0];
+                            row = (int)rowValues[0];
                         }catch(System.Exception x){
                             row++;
                         }
                     }
-                    for(int j=inc;j<row1.Length;j++){
+                    for(int j=inc;j<rowValues.Length;j++){
                         FieldColumn fc = new FieldColumn();
                         fc.row = row + "";
                         myEnumerator.MoveNext();
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[j];
+                        fc.objField = rowValues[j];
                         rowField.Add(fc);
                         
                     }

@@ -31,7 +31,6 @@ namespace solvaZa.objectTTS.DB
             columnTab = colTab;
             precision = eprecision;
             util = new Utility();
-            util = new Utility();
             if (precision != null)
             {
                 df = util.formatDec(precision.precision, precision.nDecimal);
@@ -43,9 +42,8 @@ namespace solvaZa.objectTTS.DB
             Precision precision = this.precision ?? new Precision();
             tableSql = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
-                FieldColumn f = (FieldColumn)columnTab[i];
-                Object of = f.objField;
-                string typ = of.GetType().ToString();
+                FieldColumn f = columnTab[i];
+                string typ = f.objField.GetType().ToString();
                 if (i == 0)
                 {                  
                     tableSql = tableSql + f.nameField + " int PRIMARY KEY IDENTITY,";
@@ -55,12 +53,12 @@ namespace solvaZa.objectTTS.DB
                         if(typ.IndexOf("Int32") > -1)
                         {
                             tableSql = tableSql + "int,";
-                        }else if(typ.IndexOf("String") > -1 || typ.IndexOf("String") != -1)
+                        }else if(typ.IndexOf("String") > -1)
                         {
-                            tableSql = tableSql + "nvarchar("+((Precision)precision).size.ToString()+"),";
+                            tableSql = tableSql + "nvarchar("+precision.size.ToString()+"),";
                         }else if(typ.IndexOf("Double") != -1)
                         {
-                            tableSql = tableSql + "decimal(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
+                            tableSql = tableSql + "decimal(" + precision.precision.ToString() + "," + precision.nDecimal.ToString() + "),";
                         }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tableSql = tableSql + "datetime DEFAULT CURRENT_TIMESTAMP NOT NULL,";
@@ -191,7 +189,7 @@ namespace solvaZa.objectTTS.DB
                 da.Fill(dt);
                 for(int i=0;i<dt.Rows.Count;i++){
                     ArrayList rowField = new ArrayList();
-                    object[] row1 = dt.Rows[i].ItemArray;                    
+                    object[] rowValues = dt.Rows[i].ItemArray;                    
                     System.Collections.IEnumerator myEnumerator = dt.Columns.GetEnumerator();
                     myEnumerator.MoveNext();
                     DataColumn[] arrColumm = dt.PrimaryKey;
@@ -201,22 +199,22 @@ namespace solvaZa.objectTTS.DB
                         FieldColumn fc = new FieldColumn(); 
                         fc.row = row + "";
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[0];
+                        fc.objField = rowValues[0];
                         rowField.Add(fc);
                         inc = 1;
                     }else{
                         try{
-                            row = (int)row1[0];
+                            row = (int)rowValues[0];
                         }catch(System.Exception x){
                             row++;
                         }
                     }
-                    for(int j=inc;j<row1.Length;j++){
+                    for(int j=inc;j<rowValues.Length;j++){
                         FieldColumn fc = new FieldColumn();
                         fc.row = row + "";
                         myEnumerator.MoveNext();
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[j];
+                        fc.objField = rowValues[j];
                         rowField.Add(fc);
                         
                     }

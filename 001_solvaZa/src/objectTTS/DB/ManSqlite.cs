@@ -57,8 +57,7 @@ namespace solvaZa.objectTTS.DB
             for (int i = 0; i < columnTab.Count; i++)
             {
                 FieldColumn f = columnTab[i];
-                object o = f.objField;
-                string t = o.GetType().ToString();
+                string t = f.objField.GetType().ToString();
                 if (i == 0)
                 {
                     tableSqlite = tableSqlite + f.nameField + " INTEGER PRIMARY KEY AUTOINCREMENT,";
@@ -280,7 +279,7 @@ namespace solvaZa.objectTTS.DB
                     {
                         r++;
                         FieldColumn fi = new FieldColumn();
-                        fi.row = r.ToString() ?? "";
+                        fi.row = r.ToString();
                         fi.nameField = myEnumerator.Current.ToString();
                         fi.objField = objArray[0];
                         field.Add(fi);
@@ -302,7 +301,7 @@ namespace solvaZa.objectTTS.DB
                     {
 
                         FieldColumn fi = new FieldColumn();
-                        fi.row = r.ToString() ?? "";
+                        fi.row = r.ToString();
                         myEnumerator.MoveNext();
                         fi.nameField = myEnumerator.Current.ToString();
                         fi.objField = objArray[rcol];

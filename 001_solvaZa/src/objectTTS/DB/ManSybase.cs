@@ -47,9 +47,8 @@ namespace solvaZa.objectTTS.DB
             Precision precision = this.precision ?? new Precision();
             tableSybase = "CREATE TABLE " + tableDB + " (";
             for(int i=0;i < columnTab.Count;i++){
-                FieldColumn f = (FieldColumn)columnTab[i];
-                Object of = f.objField;
-                string typ = of.GetType().ToString();
+                FieldColumn f = columnTab[i];
+                string typ = f.objField.GetType().ToString();
                 if (i == 0)
                 {
                     primKey = f.nameField;
@@ -62,10 +61,10 @@ namespace solvaZa.objectTTS.DB
                             tableSybase = tableSybase + "INT,";
                         }else if(typ.IndexOf("String") != -1)
                         {
-                            tableSybase = tableSybase + "VARCHAR("+((Precision)precision).size.ToString()+") NULL,";
+                            tableSybase = tableSybase + "VARCHAR("+precision.size.ToString()+") NULL,";
                         }else if(typ.IndexOf("Double") != -1)
                         {
-                            tableSybase = tableSybase + "DECIMAL(" + ((Precision)precision).precision.ToString() + "," + ((Precision)precision).nDecimal.ToString() + "),";
+                            tableSybase = tableSybase + "DECIMAL(" + precision.precision.ToString() + "," + precision.nDecimal.ToString() + "),";
                         }else if(typ.IndexOf("Timestamp") != -1 || typ.IndexOf("DateTime") != -1)
                         {
                             tableSybase = tableSybase + "TIMESTAMP DEFAULT CURRENT_TIMESTAMP,";
@@ -209,7 +208,7 @@ namespace solvaZa.objectTTS.DB
                 da.Fill(dt);
                 for(int i=0;i<dt.Rows.Count;i++){
                     ArrayList rowField = new ArrayList();
-                    object[] row1 = dt.Rows[i].ItemArray;                    
+                    object[] rowValues = dt.Rows[i].ItemArray;                    
                     System.Collections.IEnumerator myEnumerator = dt.Columns.GetEnumerator();
                     myEnumerator.MoveNext();
                     DataColumn[] arrColumm = dt.PrimaryKey;
@@ -219,22 +218,22 @@ namespace solvaZa.objectTTS.DB
                         FieldColumn fc = new FieldColumn(); 
                         fc.row = row + "";
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[0];
+                        fc.objField = rowValues[0];
                         rowField.Add(fc);
                         inc = 1;
                     }else{
                         try{
-                            row = (int)row1[0];
+                            row = (int)rowValues[0];
                         }catch(System.Exception x){
                             row++;
                         }
                     }
-                    for(int j=inc;j<row1.Length;j++){
+                    for(int j=inc;j<rowValues.Length;j++){
                         FieldColumn fc = new FieldColumn();
                         fc.row = row + "";
                         myEnumerator.MoveNext();
                         fc.nameField = myEnumerator.Current.ToString();
-                        fc.objField = row1[j];
+                        fc.objField = rowValues[j];
                         rowField.Add(fc);
                         
                     }

@@ -287,7 +287,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                             slaveDB.insertDB(fieldRow, false);
 
                             ArrayList eListT = structSlave.hwoA;
-                            for (int i = 0; i < 16; i++)
+                            for (int i = 0; i < DefConst.n_lu; i++)
                             {
 
                                 structHwo = (StructHwo)eListT[i];
@@ -476,8 +476,8 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         for (int j = 0; j < hostList.Count; j++)
                         {
-                            String bn = hostList[j].GetType().ToString();
-                            if (bn.IndexOf("String") != -1)
+                            String typeName = hostList[j].GetType().ToString();
+                            if (typeName.IndexOf("String") != -1)
                             {
                                 string hostStr = (string)hostList[j];
                                 fieldRow = new List<FieldColumn>();
@@ -487,74 +487,74 @@ namespace solvaZa.objectTTS.DB.Extern {
                                 fieldRow.Add(fieldC);
                                 host.insertDB(fieldRow,false);
                             }
-                            else if (bn.IndexOf("StructIniDB") != -1)
+                            else if (typeName.IndexOf("StructIniDB") != -1)
                             {
-                                StructIniDB bo = (StructIniDB)hostList[j];
+                                StructIniDB iniDB = (StructIniDB)hostList[j];
                                 fieldRow = new List<FieldColumn>();
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[0];
-                                fieldC.objField = bo.typeDB;
+                                fieldC.objField = iniDB.typeDB;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[1];
-                                fieldC.objField = bo.database;
+                                fieldC.objField = iniDB.database;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[2];
-                                fieldC.objField = bo.scheme;
+                                fieldC.objField = iniDB.scheme;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[3];
-                                fieldC.objField = bo.ipserver;
+                                fieldC.objField = iniDB.ipserver;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[4];
-                                fieldC.objField = bo.user;
+                                fieldC.objField = iniDB.user;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostDB[5];
-                                fieldC.objField = bo.password;
+                                fieldC.objField = iniDB.password;
                                 fieldRow.Add(fieldC);
                                 hostDB.insertDB(fieldRow,false);
                             }
-                            else if (bn.IndexOf("StructIniVAC") != -1)
+                            else if (typeName.IndexOf("StructIniVAC") != -1)
                             {
-                                StructIniVAC bp = (StructIniVAC)hostList[j];
+                                StructIniVAC iniVAC = (StructIniVAC)hostList[j];
                                 fieldRow = new List<FieldColumn>();
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostVAC[0];
-                                fieldC.objField = bp.ipMaster;
+                                fieldC.objField = iniVAC.ipMaster;
                                 fieldRow.Add(fieldC);
                                 fieldC = new FieldColumn();
                                 fieldC.nameField = tabHostVAC[1];
-                                fieldC.objField = bp.portVAC;
+                                fieldC.objField = iniVAC.portVAC;
                                 fieldRow.Add(fieldC);
                                 hostVAC.insertDB(fieldRow,false);
-                            } else if (bn.IndexOf("StructIniWebServer") != -1)
+                            } else if (typeName.IndexOf("StructIniWebServer") != -1)
                             {
                                 try
                                 {
-                                    StructIniWebServer bq = (StructIniWebServer)hostList[j];
+                                    StructIniWebServer iniWEB = (StructIniWebServer)hostList[j];
                                     fieldRow = new List<FieldColumn>();
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[0];
-                                    fieldC.objField = bq.workingDir;
+                                    fieldC.objField = iniWEB.workingDir;
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[1];
-                                    fieldC.objField = bq.phpDir;
+                                    fieldC.objField = iniWEB.phpDir;
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[2];
-                                    fieldC.objField = bq.classHandler;
+                                    fieldC.objField = iniWEB.classHandler;
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[3];
-                                    fieldC.objField = bq.portHTTP.ToString() ?? "";
+                                    fieldC.objField = iniWEB.portHTTP.ToString();
                                     fieldRow.Add(fieldC);
                                     fieldC = new FieldColumn();
                                     fieldC.nameField = tabHostWEB[4];
-                                    fieldC.objField = bq.localHost;
+                                    fieldC.objField = iniWEB.localHost;
                                     fieldRow.Add(fieldC);
                                     hostWEB.insertDB(fieldRow,false);
                                 }
@@ -573,15 +573,15 @@ namespace solvaZa.objectTTS.DB.Extern {
                 {
                     for (int j = 0; j < beListT.Count; j++)
                     {
-                        BundOPC beList = (BundOPC)beListT[j];
+                        BundOPC bundOPC = (BundOPC)beListT[j];
                         fieldRow = new List<FieldColumn>();
                         fieldC = new FieldColumn();
                         fieldC.nameField = "tabOPC" + uScore + "type";
-                        fieldC.objField = beList.typeMach;
+                        fieldC.objField = bundOPC.typeMach;
                         fieldRow.Add(fieldC);
                         tabOPC.insertDB(fieldRow,false);
 
-                        ArrayList beListI = beList.tabOPC;
+                        ArrayList beListI = bundOPC.tabOPC;
                         for (int i = 0; i < beListI.Count; i++)
                         {
                             FieldOPC beFieldI = (FieldOPC)beListI[i];
@@ -608,7 +608,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                             fieldRow.Add(fieldC);
                             fieldC = new FieldColumn();
                             fieldC.nameField = varOPC[5];
-                            fieldC.objField = beList.typeMach;
+                            fieldC.objField = bundOPC.typeMach;
                             fieldRow.Add(fieldC);
                             fieldOPC.insertDB(fieldRow,false);
                         }
@@ -688,7 +688,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     for (int k = 0; k < tabM.Count; k++)
                     {
                         structMaster = new StructMaster();
-                        ArrayList kM = (ArrayList)tabM[k];
+                        ArrayList kM = tabM[k];
                         structMaster.add = getObject(kM, tabMaster[0]);
                         structMaster.position = getObject(kM, tabMaster[1]);
                         structMaster.application = getObject(kM, tabMaster[2]);
@@ -697,12 +697,12 @@ namespace solvaZa.objectTTS.DB.Extern {
                         structMaster.confM = getObject(kM, tabMaster[5]);
                         structMaster.logM = getObject(kM, tabMaster[6]);
 
-                        string dr = structMaster.add ?? "";
-                        if (typeDB == 2 || typeDB == 6 || typeDB == 9) dr = "'" + structMaster.add + "'";
-                        string stri = "WHERE parmaster" + uScore+ "addM = " + dr;
+                        string addM = structMaster.add ?? "";
+                        if (typeDB == ObjectDB.typeDB2 || typeDB == ObjectDB.typeSybase || typeDB == ObjectDB.typePostgreSQL) addM = "'" + structMaster.add + "'";
+                        string stri = "WHERE parmaster" + uScore+ "addM = " + addM;
                         List<ArrayList> tabD = parmMasterDB.letTable(null, stri);
                         ArrayList parmMast = new ArrayList();
-                        ArrayList kMd = (ArrayList)tabD[0];
+                        ArrayList kMd = tabD[0];
                         for (int j = 0; j < nparm; j++)
                         {
                             parmMast.Add(getObject(kMd, "parmaster_parm" + (char)('A' + j)));
@@ -712,37 +712,37 @@ namespace solvaZa.objectTTS.DB.Extern {
                         ArrayList slaveList = new ArrayList();
                         try
                         {
-                            stri = "WHERE slave_addM = " + dr;
+                            stri = "WHERE slave_addM = " + addM;
                             List<ArrayList> tabS = slaveDB.letTable(null, stri);
                             for (int i = 0; i < tabS.Count; i++)
                             {
                                 structSlave = new StructSlave();
-                                ArrayList ksT = (ArrayList)tabS[i];
+                                ArrayList ksT = tabS[i];
                                 structSlave.add = getObject(ksT, tabSlave[0]);
                                 structSlave.position = getObject(ksT, tabSlave[1]);
                                 structSlave.application = getObject(ksT, tabSlave[2]);
                                 structSlave.type = getObject(ksT, tabSlave[3]);
                                 structSlave.desc = getObject(ksT, tabSlave[4]);
                                 ArrayList hwoL = new ArrayList();
-                                string ds = structSlave.add ?? "";
-                                if (typeDB == 2 || typeDB == 6 || typeDB == 9) ds = "'" + structSlave.add + "'";
+                                string addS = structSlave.add ?? "";
+                                if (typeDB == ObjectDB.typeDB2 || typeDB == ObjectDB.typeSybase || typeDB == ObjectDB.typePostgreSQL) addS = "'" + structSlave.add + "'";
                                 //----------------------
-                                stri = "WHERE hwo"+ uScore+ "addS = " + ds + " AND  hwo" + uScore + "addM = " + dr+
+                                stri = "WHERE hwo"+ uScore+ "addS = " + addS + " AND  hwo" + uScore + "addM = " + addM+
                                     " ORDER by hwo" + uScore+ "ihwo";
                                 List<ArrayList> tabH = hwoDB.letTable(null, stri);
                                 //-----------------
-                                stri = "WHERE parmhwo" + uScore + "addS = " + ds + " AND  parmhwo" + uScore + "addM = " + dr +
+                                stri = "WHERE parmhwo" + uScore + "addS = " + addS + " AND  parmhwo" + uScore + "addM = " + addM +
                                     " ORDER by parmhwo" + uScore+ "ihwo";
                                 List<ArrayList> tabP = parmHwoDB.letTable(null, stri);
                                 //------------------
-                                stri = "WHERE checkhwo" + uScore + "addS = " + ds + " AND  checkhwo" + uScore + "addM = " + dr +
+                                stri = "WHERE checkhwo" + uScore + "addS = " + addS + " AND  checkhwo" + uScore + "addM = " + addM +
                                     " ORDER by checkhwo" + uScore+ "ihwo";
                                 List<ArrayList> tabC = checkHwoDB.letTable(null, stri);
                                 //-------------------
                                 for (int h = 0; h < tabH.Count; h++)
                                 {
                                     structHwo = new StructHwo();
-                                    ArrayList hwoT = (ArrayList)tabH[h];
+                                    ArrayList hwoT = tabH[h];
                                     int iHwo = Convert.ToInt32(getObject(hwoT, "hwo" + uScore+ "ihwo"));
                                     structHwo.tipHwo = getObject(hwoT, tabHwo[0]);
                                     structHwo.existHwo = getObject(hwoT, tabHwo[1]);
@@ -751,14 +751,14 @@ namespace solvaZa.objectTTS.DB.Extern {
                                     structHwo.setupHwo = getObject(hwoT, tabHwo[4]);
                                     structHwo.setupStr = getObject(hwoT, tabHwo[5]);
                                     ArrayList parmHwo = new ArrayList();
-                                    ArrayList kP = (ArrayList)tabP[h];
+                                    ArrayList kP = tabP[h];
                                     for (int j = 0; j < ParmDefault.n_parm_lu[iHwo]; j++)
                                     {
                                         parmHwo.Add(getObject(kP,  "parmhwo" + uScore + "parm" + (char)('A' + j)));
                                     }
                                     structHwo.parmHwo = parmHwo;
                                     ArrayList checkHwo = new ArrayList();
-                                    ArrayList kC = (ArrayList)tabC[h];
+                                    ArrayList kC = tabC[h];
                                     for (int j = 0; j < ParmDefault.n_parm_lu[iHwo]; j++)
                                     {
                                         checkHwo.Add(getObject(kC, "checkhwo" + uScore + "parm" + (char)('A' + j)));
@@ -785,7 +785,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     for (int k = 0; k < tabMask.Count; k++)
                     {
                         structMask = new StructMask();
-                        ArrayList maskT = (ArrayList)tabMask[k];
+                        ArrayList maskT = tabMask[k];
                         structMask.nmask = getObject(maskT, "display"+ uScore+ "indMask");
                         structMask.type = getObject(maskT, "display"+uScore+ "tipMask");
                         structMask.mask = getObject(maskT, "display" + uScore+"mask");
@@ -801,7 +801,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     for (int k = 0; k < tabMach.Count; k++)
                     {
                         structMach = new StructMachine();
-                        ArrayList machT = (ArrayList)tabMach[k];
+                        ArrayList machT = tabMach[k];
                         structMach.type = getObject(machT, tabMachine[0]);
                         structMach.desc = getObject(machT, tabMachine[1]);
                         structMach.typeCon = getObject(machT, tabMachine[2]);
@@ -828,7 +828,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         if (tabHostCon.Count > 0)
                         {
-                            ArrayList tabH = (ArrayList)tabHostCon[0];
+                            ArrayList tabH = tabHostCon[0];
                             hostCon = getObject(tabH, "host" + uScore + "hostCon");
                         }
                     }
@@ -839,7 +839,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         if (tabHDB.Count > 0)
                         {
-                            ArrayList tabH = (ArrayList)tabHDB[0];
+                            ArrayList tabH = tabHDB[0];
                             structDB.typeDB = Convert.ToInt32(getObject(tabH, tabHostDB[0]));
                             structDB.database = getObject(tabH, tabHostDB[1]);
                             structDB.scheme = getObject(tabH, tabHostDB[2]);
@@ -855,7 +855,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     {
                         if (tabHVAC.Count > 0)
                         {
-                            ArrayList tabH = (ArrayList)tabHVAC[0];
+                            ArrayList tabH = tabHVAC[0];
                             structVAC.ipMaster = getObject(tabH, tabHostVAC[0]);
                             structVAC.portVAC = getObject(tabH, tabHostVAC[1]);
                         }
@@ -870,7 +870,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         {
                             try
                             {
-                                ArrayList tabH = (ArrayList)tabHWEB[0];
+                                ArrayList tabH = tabHWEB[0];
                                 structWEB.workingDir = getObject(tabH, tabHostWEB[0]);
                                 structWEB.phpDir = getObject(tabH, tabHostWEB[1]);
                                 structWEB.classHandler = getObject(tabH, tabHostWEB[2]);
@@ -891,7 +891,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 {
                     for (int kT = 0; kT < tabT.Count; kT++)
                     {
-                        ArrayList tabOPCT = (ArrayList)tabT[kT];
+                        ArrayList tabOPCT = tabT[kT];
                         BundOPC bundT = new BundOPC();
                         bundT.typeMach = getObject(tabOPCT, "tabOPC" + uScore+ "type");
                         ArrayList bundI = new ArrayList();
@@ -901,7 +901,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                         {
                             for (int k = 0; k < tabF.Count; k++)
                             {
-                                ArrayList tabO = (ArrayList)tabF[k];
+                                ArrayList tabO = tabF[k];
                                 FieldOPC field = new FieldOPC();
                                 field.row = getObject(tabO, varOPC[0]);
                                 field.item = getObject(tabO, varOPC[1]);
@@ -926,7 +926,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 {
                     for (int k = 0; k < listT.Count; k++)
                     {
-                        ArrayList listTT = (ArrayList)listT[k];
+                        ArrayList listTT = listT[k];
                         ArrayList user = new ArrayList();
                         for (int i = 1; i < listTT.Count; i += 2)
                         {
@@ -967,7 +967,7 @@ namespace solvaZa.objectTTS.DB.Extern {
             try
             {
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "master_id";
@@ -981,7 +981,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     masterDB = new ObjectDB(typeDB, database, masterN, columnTab, ipserver,mPRe);
                 //--------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "parmaster_id";
@@ -1005,7 +1005,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     parmMasterDB = new ObjectDB(typeDB,database, parmasterN, columnTab, ipserver,mPRe);
                 //---------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "slave_id";
@@ -1019,7 +1019,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     slaveDB = new ObjectDB(typeDB, database, slaveN, columnTab, ipserver,mPRe);
                 //----------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hwo_id";
@@ -1037,7 +1037,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     hwoDB = new ObjectDB(typeDB, database, hwoN, columnTab, ipserver,mPRe);
                 //------------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "parmhwo_id";
@@ -1069,7 +1069,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     parmHwoDB = new ObjectDB(typeDB, database, parmhwoN, columnTab, ipserver,mPRe);
                 //------------------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "checkhwo_id";
@@ -1102,7 +1102,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 //------------------------------------------
                 //----------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "display_id";
@@ -1127,7 +1127,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     displayDB = new ObjectDB(typeDB, database, displayN, columnTab, ipserver,mPReBig);
                 //----------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "mach_id";
@@ -1141,7 +1141,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     machineDB = new ObjectDB(typeDB, database1, machineN, columnTab, ipserver,mPRe);
                 //--------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "host_id";
@@ -1158,7 +1158,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     host = new ObjectDB(typeDB, database1, hostN, columnTab, ipserver,mPRe);
                 //--------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hostDB_id";
@@ -1172,7 +1172,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     hostDB = new ObjectDB(typeDB, database1, hostDBN, columnTab, ipserver,mPRe);
                 //----------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hostVAC_id";
@@ -1187,7 +1187,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 //--------------
                 String hostWEBN = scheme + "hostWEB";
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "hostWEB_id";
@@ -1202,7 +1202,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                 //--------------------
                 //----------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "tabOPC_id";
@@ -1219,7 +1219,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     tabOPC = new ObjectDB(typeDB, database1, tabOPCN, columnTab, ipserver,mPRe);
                 //----------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "varOPC_id";
@@ -1233,7 +1233,7 @@ namespace solvaZa.objectTTS.DB.Extern {
                     fieldOPC = new ObjectDB(typeDB, database1, varOPCN, columnTab, ipserver,mPRe);
                 //------------------------
                 columnTab = new List<FieldColumn>();
-                if (typeDB != 7)
+                if (typeDB != ObjectDB.typeAbas)
                 {
                     fieldC = new FieldColumn();
                     fieldC.nameField = "parmUser_id";
