@@ -598,19 +598,19 @@ namespace solvaZa.objectTTS {
                }
                // add0 must be numeric, or Convert throws.
                int add1 = Convert.ToInt32(add0);
-               // has5 is threaded through every setParmSlave call for this slave, so each call
+               // newSlv is threaded through every setParmSlave call for this slave, so each call
                // receives the previous result.
-               bool has5 = true;
+               bool newSlv = true;
 
                parmBuild.setTypeSlave(add, add1, type0);
                parmBuild.setDescSlave(add, add1, desc);
 
                for (int j = 0; j < hwoAr.Count; j++)
                {
-                   object sA_1 = hwoAr[j];
-                   Type typeS_1 = sA_1.GetType();
+                   object hA = hwoAr[j];
+                   Type typeH = hA.GetType();
 
-                   System.Reflection.FieldInfo[] fims_1 = typeS_1.GetFields();
+                   System.Reflection.FieldInfo[] fimsH = typeH.GetFields();
 
                    int nsg = j;
                    string tipHwo = "";
@@ -628,20 +628,20 @@ namespace solvaZa.objectTTS {
 
                    try
                    {
-                       tipHwo = (string)util.actLoad(fims_1, "tipHwo").GetValue(sA_1);
-                       existHwo = (string)util.actLoad(fims_1, "existHwo").GetValue(sA_1);
-                       confHwo = (string)util.actLoad(fims_1, "confHwo").GetValue(sA_1);
-                       lockHwo = (string)util.actLoad(fims_1, "lockHwo").GetValue(sA_1);
-                       setupHwo = (string)util.actLoad(fims_1, "setupHwo").GetValue(sA_1);
-                       setupStr = (string)util.actLoad(fims_1, "setupStr").GetValue(sA_1);
+                       tipHwo = (string)util.actLoad(fimsH, "tipHwo").GetValue(hA);
+                       existHwo = (string)util.actLoad(fimsH, "existHwo").GetValue(hA);
+                       confHwo = (string)util.actLoad(fimsH, "confHwo").GetValue(hA);
+                       lockHwo = (string)util.actLoad(fimsH, "lockHwo").GetValue(hA);
+                       setupHwo = (string)util.actLoad(fimsH, "setupHwo").GetValue(hA);
+                       setupStr = (string)util.actLoad(fimsH, "setupStr").GetValue(hA);
                        // The literal text "null" stands for no setup string.
                        if (setupStr.Equals("null"))
                        {
                            setupStr = "";
                        }
 
-                       parmHwo = (ArrayList)util.actLoad(fims_1, "parmHwo").GetValue(sA_1);
-                       checkHwo = (ArrayList)util.actLoad(fims_1, "checkHwo").GetValue(sA_1);
+                       parmHwo = (ArrayList)util.actLoad(fimsH, "parmHwo").GetValue(hA);
+                       checkHwo = (ArrayList)util.actLoad(fimsH, "checkHwo").GetValue(hA);
                    }
                    catch (Exception sex)
                    {
@@ -678,7 +678,7 @@ namespace solvaZa.objectTTS {
                            {
                                if (temp2.Equals("1"))
                                {
-                                   has5 = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, has5);
+                                   newSlv = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, newSlv);
                                    listHwo += (char)(65 + k);
                                }
                            }
@@ -688,7 +688,7 @@ namespace solvaZa.objectTTS {
                                {
                                    case 4:
                                        {
-                                           has5 = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, has5);
+                                           newSlv = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, newSlv);
                                            for (int flu = 0; flu < 4; flu++)
                                            {
                                                if(temp2.Substring(flu,1).Equals("1"))
@@ -698,7 +698,7 @@ namespace solvaZa.objectTTS {
                                        break;
                                    case 8:
                                        {
-                                           has5 = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, has5);
+                                           newSlv = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, newSlv);
                                            for (int flu = 0; flu < 8; flu++)
                                            {
                                                if (temp2.Substring(flu, 1).Equals("1"))
@@ -708,7 +708,7 @@ namespace solvaZa.objectTTS {
                                        break;
                                    case 10:
                                        {
-                                           has5 = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, has5);
+                                           newSlv = parmBuild.setParmSlave(add, add1, nsg, (char)(65 + k) + "", temp, newSlv);
                                            for (int flu = 0; flu < 12; flu++)
                                            {
                                                if (temp2.Substring(flu, 1).Equals("1"))
