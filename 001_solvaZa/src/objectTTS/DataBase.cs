@@ -334,7 +334,7 @@ namespace solvaZa.objectTTS {
              stm.parmMast = new ArrayList();
              // There are 26 parameters, one per letter. setSingle maps index i to the letter
              // 'A'+i.
-             for (int i = 0; i < 26; i++)
+             for (int i = 0; i < DefConst.n_parm; i++)
              {
                  stm.parmMast.Insert(i, tF.p_let(add, i));
              }
@@ -359,7 +359,7 @@ namespace solvaZa.objectTTS {
                   ArrayList hwoA = new ArrayList();
                   // There are 16 hardware object types per slave. k2 indexes ParmDefault.dechw and
                   // ParmDefault.n_parm_lu.
-                  for (int k2 = 0; k2 < 16; k2++)
+                  for (int k2 = 0; k2 < DefConst.n_lu; k2++)
                   {
 
                       StructHwo stho = new StructHwo();
