@@ -741,8 +741,7 @@ namespace solvaZa.objectTTS {
        public ArrayList getAllConf()
        {
 
-           ArrayList cf = confObj.letAllConf();
-           return cf;
+           return confObj.letAllConf();
        }
 
        public void setAllConf(ArrayList confTTS)
