@@ -217,12 +217,12 @@ namespace solvaZa.socketIP
 			{
 				if(crc[crcL_0]) {
 					crc[crcL_1] = !crc[crcL_1];
-					crc[1] = !crc[1];
+					crc[crcH_6] = !crc[crcH_6];
 				}
 			} else {
 				if(crc[crcL_0]) {
 					crc[crcL_4] = !crc[crcL_4];
-					crc[4] = !crc[4];
+					crc[crcH_3] = !crc[crcH_3];
 				}
 			}
 			
