@@ -241,7 +241,7 @@ namespace solvaZa.socketIP
 		string convChar(byte bYte) 
 		{
 			// Upper-case hex pair: 0x3C gives "3C".
-			return gAsc((byte)((bYte & 0xf0)/16)) + "" + gAsc((byte)(bYte & crcL_0));
+			return gAsc((byte)((bYte & 0xf0)/16)) + "" + gAsc((byte)(bYte & 0x0f));
 		}
 
 		/// <summary>
@@ -285,7 +285,7 @@ namespace solvaZa.socketIP
 		byte asHex(byte sem) {
 			// Accepts digits and upper-case A to F only; lower-case letters give wrong values.
 			if(sem < 58) {				
-				sem = (byte)(sem & crcL_0);
+				sem = (byte)(sem & 0x0f);
 			} else {
 				sem = (byte)(sem - 55);
 			}
