@@ -94,8 +94,8 @@ namespace solvaZa.socketIP
 					strax01 = asHoeExt(strax01, (strax01.Length - 2)/2);
 				}
 				// pongo crc nel frame
-				strax01[strax01.Length - 2] = (byte)hexCRC[0];	
-				strax01[strax01.Length - 1] = (byte)hexCRC[1];	
+				strax01[strax01.Length - 2] = hexCRC[0];	
+				strax01[strax01.Length - 1] = hexCRC[1];	
 				
 				return strax01;
 			} else return null;
@@ -176,8 +176,8 @@ namespace solvaZa.socketIP
 
 			byte[] checkSum = new byte[2];
 			
-			checkSum[0] = (byte)0;
-			checkSum[1] = (byte)0;
+			checkSum[0] = 0;
+			checkSum[1] = 0;
 			
 			// crc[0..7] become the high-bit-first bits of checkSum[1], and crc[8..15] those of
 			// checkSum[0].
