@@ -7,14 +7,13 @@ using solvaZa.userTTS;
 
 namespace solvaZa.objectTTS
 {
-    // the configuration manager of the object 
+    /// <summary>
+    /// Holds per-controller states in stateObjectTTS.xml and per-machine-type states in
+    /// stateMachine.xml, both relative to the working directory. Every call rereads the whole
+    /// file, and receiveState and receiveStateMach write it back whole.
+    /// </summary>
     public class CommState
     {
-        /// <summary>
-        /// Holds per-controller states in stateObjectTTS.xml and per-machine-type states in
-        /// stateMachine.xml, both relative to the working directory. Every call rereads and
-        /// rewrites the whole file.
-        /// </summary>
         private bool externMode;
         private XmlDataDocument conFDocum = null;
         private XmlElement conFElem = null;
