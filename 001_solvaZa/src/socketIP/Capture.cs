@@ -7,7 +7,8 @@ using System.Runtime.CompilerServices;
 namespace solvaZa.socketIP
 {
 	/// <summary>
-	/// normal thread
+	/// Watches the sniffer's packets of one TCP connection (from the remote end to the local
+	/// port) on its own thread and latches FIN, RST and frame flags
 	/// </summary>
 	public class Capture: CaptureInt
 	{
@@ -134,7 +135,7 @@ namespace solvaZa.socketIP
 		}
 				
 		/// <summary>
-		/// set source port
+		/// set local port, the destination port of the packets watched
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void setDport(int dport)
