@@ -94,8 +94,8 @@ namespace solvaZa.socketIP
 					strax01 = asHoeExt(strax01, (strax01.Length - 2)/2);
 				}
 				// pongo crc nel frame
-				strax01[strax01.Length - 2] = (byte)hexCRC[0];	
-				strax01[strax01.Length - 1] = (byte)hexCRC[1];	
+				strax01[strax01.Length - 2] = hexCRC[0];	
+				strax01[strax01.Length - 1] = hexCRC[1];	
 				
 				return strax01;
 			} else return null;
@@ -176,8 +176,8 @@ namespace solvaZa.socketIP
 
 			byte[] checkSum = new byte[2];
 			
-			checkSum[0] = (byte)0;
-			checkSum[1] = (byte)0;
+			checkSum[0] = 0;
+			checkSum[1] = 0;
 			
 			// crc[0..7] become the high-bit-first bits of checkSum[1], and crc[8..15] those of
 			// checkSum[0].
@@ -217,12 +217,12 @@ namespace solvaZa.socketIP
 			{
 				if(crc[crcL_0]) {
 					crc[crcL_1] = !crc[crcL_1];
-					crc[1] = !crc[1];
+					crc[crcH_6] = !crc[crcH_6];
 				}
 			} else {
 				if(crc[crcL_0]) {
 					crc[crcL_4] = !crc[crcL_4];
-					crc[4] = !crc[4];
+					crc[crcH_3] = !crc[crcH_3];
 				}
 			}
 			
@@ -241,7 +241,7 @@ namespace solvaZa.socketIP
 		string convChar(byte bYte) 
 		{
 			// Upper-case hex pair: 0x3C gives "3C".
-			return gAsc((byte)((bYte & 0xf0)/16)) + "" + gAsc((byte)(bYte & crcL_0));
+			return gAsc((byte)((bYte & 0xf0)/16)) + "" + gAsc((byte)(bYte & 0x0f));
 		}
 
 		/// <summary>
@@ -285,7 +285,7 @@ namespace solvaZa.socketIP
 		byte asHex(byte sem) {
 			// Accepts digits and upper-case A to F only; lower-case letters give wrong values.
 			if(sem < 58) {				
-				sem = (byte)(sem & crcL_0);
+				sem = (byte)(sem & 0x0f);
 			} else {
 				sem = (byte)(sem - 55);
 			}
