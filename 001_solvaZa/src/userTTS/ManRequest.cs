@@ -220,7 +220,7 @@ namespace solvaZa.userTTS
                         for (int i = 0; i < mask.Length; i++)
                         {
                             StructMask amask = new StructMask();
-                            amask.nmask = i.ToString() ?? "";
+                            amask.nmask = i.ToString();
                             amask.type = typMask[i];
                             amask.mask = mask[i];
 
