@@ -666,23 +666,23 @@ public class FunctionFTP {
                 // a data chunk is taken and analysed under the function's lock, so a close event
                 // that takes the rest finds it in the records
                 lock (clientFTP) {
-                try {
-                    string txRX = clientFTP.clientTCPPasv.getSocket() ;
-                    if (txRX.Length > 0) {
-                        clientFTP.dataAnalizer(txRX) ;
-                    }
-                }
-                catch (System.Exception e) {}
-                try {
-                    if (clientFTP.sessionDATA != null) {
-                        string txDATA = clientFTP.sessionDATA.getSocket() ;
-                        if (txDATA.Length > 0) {
-                            clientFTP.dataAnalizer(txDATA) ;
-                            clientFTP.tiConnection.strTime(connTi) ;
+                    try {
+                        string txRX = clientFTP.clientTCPPasv.getSocket() ;
+                        if (txRX.Length > 0) {
+                            clientFTP.dataAnalizer(txRX) ;
                         }
                     }
-                }
-                catch (System.Exception e) {}
+                    catch (System.Exception e) {}
+                    try {
+                        if (clientFTP.sessionDATA != null) {
+                            string txDATA = clientFTP.sessionDATA.getSocket() ;
+                            if (txDATA.Length > 0) {
+                                clientFTP.dataAnalizer(txDATA) ;
+                                clientFTP.tiConnection.strTime(connTi) ;
+                            }
+                        }
+                    }
+                    catch (System.Exception e) {}
                 }
                 Thread.Sleep(1) ;
             } while (clientFTP.endthr) ;
